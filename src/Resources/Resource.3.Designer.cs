@@ -1,0 +1,36 @@
+#pragma warning disable 1591
+
+namespace LanviZa
+{
+	public partial class Resource
+	{
+		public partial class Styleable
+		{
+			private Styleable()
+			{
+			}
+		}
+		
+		public partial class Xml
+		{
+			// aapt resource value: 2132017152
+			public const int appsflyer_backup_rules = 2132017152;
+			
+			// aapt resource value: 2132017153
+			public const int image_share_filepaths = 2132017153;
+			
+			// aapt resource value: 2132017154
+			public const int xamarin_essentials_fileprovider_file_paths = 2132017154;
+			
+			static Xml()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Xml()
+			{
+			}
+		}
+	}
+}
+#pragma warning restore 1591
