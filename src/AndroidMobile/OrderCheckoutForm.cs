@@ -22,8 +22,7 @@ using Android.Provider;
 
 using Newtonsoft.Json;
 
-using ApiDeliveryWorker;
-using ApiDeliveryWorker.Response;
+using static LanviZa.ApiDeliveryWorker;
 
 using Color = Android.Graphics.Color;
 using Gravity = Android.Views.GravityFlags;
@@ -510,7 +509,7 @@ namespace LanviZa
                     }
 
                     // check custom check first
-                    else if (vCustomCheckFirst.Visibility == ViewStates.Visible && isCustomCheckFirst && Util.IsNull(eCustomCheckFirst.Text))
+                    else if (vCustomCheckFirst.Visibility == ViewStates.Visible && isCustomCheckFirst && UtilShared.IsNull(eCustomCheckFirst.Text))
                     {
                         Util.ToastShow("Необходимо заполнить номер телефона друга, порекомендовавшего Вам GreenBowl", ToastLength.Short, this);
                         Overload.SetFocus(eCustomCheckFirst);
@@ -583,7 +582,7 @@ namespace LanviZa
                                 ShowBusy();
                                 try
                                 {
-                                    var response = await ApiDeliveryWorker.ApiDeliveryWorker.CheckAddressAsync(address);
+                                    var response = await ApiDeliveryWorker.CheckAddressAsync(address);
                                     if (response != null && response?.ErrorCode > AppProcessErrorType.Success || response?.CheckResult == false)
                                     {
                                         OrderSendMessageShow(!string.IsNullOrEmpty(response.DisplayMessage) ? response.DisplayMessage : "Заказ не может быть доставлен по указанному адресу");

@@ -31,6 +31,7 @@ namespace LanviZa
 	public enum AppStoreType
 	{
 		Undefined = 0,
+		None = Undefined,
 		AppStore = 1,
 		GooglePlay = 2,
 		AppGallery = 3
@@ -94,6 +95,7 @@ namespace LanviZa
 	public enum AppProcessStatusType
 	{
 		Success = 0,
+		Completed = Success,
 		Processing = 1,
 		Error = 2,
 		ErrorCheckCreateOrder = 3
@@ -102,6 +104,7 @@ namespace LanviZa
 	public enum OrderTypeEnum
 	{
 		None = 0,
+		Unknow = None, Undefined = None, All = None,
 		Delivery = 1,
 		SelfService = 2,
 		SelfInside = 3
@@ -117,6 +120,7 @@ namespace LanviZa
 	public enum OnlinePayType
 	{
 		None = 0,
+		NotUsed = None,
 		CloudPayments = 3,
 		Tinkoff = 4,
 		Bepaid = 5,

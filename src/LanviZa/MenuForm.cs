@@ -227,7 +227,7 @@ namespace LanviZa
             Overload.SetCornerRadius(vLogo, AppConfig.ListItemRound * density);
 
             // Отступ под системной панелью, если таб БЕЗ нижней панели
-            int tabPaddingBottom = Overload.TabHostActivity(context)?.FindViewById<TabHost>(Android.Resource.Id.Tabhost)?.TabWidget?.MeasuredHeight ?? 0;
+            int tabPaddingBottom = Overload.TabHostActivity(context)?.FindViewById<TabHost>(Android.Resource.Id.TabHost)?.TabWidget?.MeasuredHeight ?? 0;
             lblVersion.SetPadding(
                 lblVersion.PaddingLeft
                 , lblVersion.PaddingTop

@@ -16,8 +16,8 @@ namespace LanviZa
     using Android.Graphics;
     using Android.Graphics.Drawables;
     using Android.Net;
-    using Android.Nfc;
     using Android.OS;
+    using Android.Runtime;
     using Android.Text;
     using Android.Util;
     using Android.Views;
@@ -1543,7 +1543,7 @@ namespace LanviZa
 
             #region Marketing Action Image
 
-            List<MarketingAction> grList = null;
+            List<Group> grList = null;
             if (AppSettings.IsRefreshImage == false)
             {
                 AppSettings.IsRefreshImage = DatabaseHelper.IsBadPhotoExist();

@@ -11,9 +11,7 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Graphics;
 using Android.Text;
-using Android.Text.Method;
 using Android.Util;
-using Org.Json;
 using Android.Net;
 using Static = Android.Provider.Settings;
 

@@ -1,5 +1,15 @@
 // Stand-in for the delivery cloud API (api.lanviza.example / api.shopapp.example), bound to 127.0.0.1.
-var builder = WebApplication.CreateBuilder(args);
-var app = builder.Build();
-app.MapGet("/", () => "LanviZa API stand-in");
-app.Run();
+// Usage: ApiServer [--urls http://127.0.0.1:5180] [--data DIR] [--state FILE]
+namespace ApiServer;
+
+public static class Program
+{
+	public static async Task Main(string[] args)
+	{
+		string Arg(string name, string value = null) => Array.IndexOf(args, name) is int i && i >= 0 && i + 1 < args.Length ? args[i + 1] : value;
+
+		StandIn.Handle server = await StandIn.StartAsync(Arg("--urls", "http://127.0.0.1:5180"), Arg("--data"), Arg("--state"));
+		Console.WriteLine($"LanviZa API stand-in listening on {server.Address}");
+		await server.WaitForShutdownAsync();
+	}
+}

@@ -1,7 +1,6 @@
-// Stand-in for the Android host's part of starting the app: finds the MainLauncher activity of the app assembly.
+// Stand-in for the Android host's part of starting the app: `dotnet run --project stubs/Launcher -- [--data DIR]`, then one command per line on standard input.
 using System;
-using System.Linq;
-using System.Reflection;
+using System.IO;
 
 namespace Launcher
 {
@@ -9,9 +8,27 @@ namespace Launcher
 	{
 		public static int Main(string[] args)
 		{
-			Assembly app = typeof(LanviZa.AppLocalization).Assembly;
-			Type main = app.GetTypes().FirstOrDefault(t => t.GetCustomAttributesData().Any(a => a.AttributeType.Name == "ActivityAttribute" && a.NamedArguments.Any(n => n.MemberName == "MainLauncher" && Equals(n.TypedValue.Value, true))));
-			Console.WriteLine(main == null ? "LAUNCHER: the app assembly has no MainLauncher activity yet" : "LAUNCHER: starting " + main.Name);
+			string dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".lanviza");
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--data" && i + 1 < args.Length)
+					dataDir = args[++i];
+			}
+			TextWriter stdout = Console.Out;
+			using var driver = new Driver(stdout);
+			driver.Start(dataDir);
+			string line;
+			while (!driver.Exited && (line = Console.ReadLine()) != null)
+			{
+				string result = driver.Execute(line);
+				if (result.Length > 0)
+				{
+					stdout.WriteLine(result);
+					stdout.Flush();
+				}
+				if (line.Trim() == "quit")
+					break;
+			}
 			return 0;
 		}
 	}

@@ -17,8 +17,8 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using Newtonsoft.Json;
-using ApiDeliveryWorker;
-using ApiDeliveryWorker.Bonus;
+using static LanviZa.ApiDeliveryWorker;
+using static LanviZa.ApiDeliveryWorker.Bonus;
 
 namespace LanviZa
 {
@@ -1283,7 +1283,7 @@ namespace LanviZa
 				{
 					orderRequest.RestoException = response.OwnerMessage;
 				}
-				isSendResult = response.ErrorCode == ErrorCode.Success;
+				isSendResult = response.ErrorCode == ApiDeliveryWorker.ErrorCode.Success;
 				responseState = response.State;
 				responseStatus = response.Status;
 			}

@@ -8,7 +8,6 @@ using System.IO;
 using Android.Locations;
 using Android.Provider;
 using Newtonsoft.Json;
-using Xamarin.Essentials;
 using Android.Graphics;
 using Color = Android.Graphics.Color;
 using Uri = Android.Net.Uri;
@@ -32,13 +31,8 @@ using Android.Widget;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using String = System.String;
-using Android.Systems;
-using AppsFlyerSDK;
-using Android.Gms.Measurement;
 using Android.OS;
 using Android.Animation;
-using Y_Developing_EC.Models;
-using LanviZa.Api;
 
 namespace LanviZa
 {
@@ -439,7 +433,7 @@ namespace LanviZa
         #region ---------- SharedData. ----------
         //-------------------------------------------------------------------------------
         //-------------------------------------------------------------------------------
-        public static string GetSharedString(string key, string value)
+        public static string GetSharedString(string key, string value = null)
         {
             return AppDelegate.Sender.ApplicationContext.GetSharedPreferences(null, FileCreationMode.Private).GetString(key, value);
         }
@@ -730,14 +724,15 @@ namespace LanviZa
         #region ---------- Visual. ----------
         //-------------------------------------------------------------------------------
         //-------------------------------------------------------------------------------
-        public static void ToastShow(string message, int length, object context)
+        public static class ToastLength { public const Android.Widget.ToastLength Short = Android.Widget.ToastLength.Short, Long = Android.Widget.ToastLength.Long; }
+        public static void ToastShow(this string message, Android.Widget.ToastLength length = ToastLength.Short, object context = null)
         {
-            if ((context == null) || !(context is Activity)) return;
+            if ((context ??= UtilContext) == null || !(context is Activity)) return;
 
             Activity ac = (Activity)context;
             ac.RunOnUiThread(() =>
             {
-                Toast toast = Toast.MakeText(ac, message, length == 1 ? ToastLength.Long : ToastLength.Short);
+                Toast toast = Toast.MakeText(ac, message, length);
                 toast.SetGravity(GravityFlags.Bottom | GravityFlags.CenterHorizontal, 0, 400);
 
                 if ((context != null) && (context is Activity))
@@ -785,7 +780,7 @@ namespace LanviZa
         }
         //-------------------------------------------------------------------------------
         //-------------------------------------------------------------------------------
-        public static void HideKeyboard(Activity context)
+        public static void HideKeyboard(this Activity context)
         {
             InputMethodManager inputManager = (InputMethodManager)context.GetSystemService(Context.InputMethodService);
             if ((inputManager != null) && (context.CurrentFocus != null))
@@ -795,7 +790,7 @@ namespace LanviZa
         }
         //-------------------------------------------------------------------------------
         //-------------------------------------------------------------------------------
-        public static bool IsOnline(object context)
+        public static bool IsOnline(this object context)
         {
             ConnectivityManager cm = (ConnectivityManager)((Context)context).GetSystemService(Context.ConnectivityService);
             if (cm != null)
@@ -993,7 +988,7 @@ namespace LanviZa
         }
         //-------------------------------------------------------------------------------
         //-------------------------------------------------------------------------------
-        public static void ShowPopupDialog(Android.Content.Context context, string title, string message, bool isCall)
+        public static void ShowPopupDialog(Android.Content.Context context, string title, string message, bool isCall = false)
         {
             PopupSimpleDialog d = new PopupSimpleDialog(
                 title,

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Graphics;
 using Android.Views.Animations;
 using Android.OS;
-using Xamarin.Facebook;
 
 namespace LanviZa
 {

@@ -15,18 +15,12 @@ using Square.Picasso;
 using Android.Media;
 using Java.IO;
 using Android.Animation;
-using Android.Graphics.Drawables.Shapes;
-using Android.Nfc;
-using Java.Text;
 using ZXing.Mobile;
-using Java.Interop;
-using Android.Text.Method;
 using Color = Android.Graphics.Color;
 using Debug = System.Diagnostics.Debug;
 using Exception = System.Exception;
 using Object = Java.Lang.Object;
 using ImageView = Android.Widget.ImageView;
-using Javax.Security.Auth;
 
 namespace LanviZa
 {

@@ -14,7 +14,6 @@ using System.Security.Cryptography;
 using Android.Content.PM;
 using AndroidX.Core.View;
 using static Android.Views.View;
-using static Android.Renderscripts.ScriptGroup;
 using System.Runtime.CompilerServices;
 
 namespace LanviZa
@@ -117,6 +116,7 @@ namespace LanviZa
 			ivPhoto.StartAnimation(AnimationUtils.LoadAnimation(this, Resource.Animation.AlphaIntroView));
 
 			CheckDatabaseRebuild(AppSettings.VersionCode);
+			AppSettings.VersionCode = this.PackageManager.GetPackageInfo(this.PackageName, 0).VersionCode;
 
 			AppSettings.Version = this.PackageManager.GetPackageInfo(this.PackageName, 0).VersionName;
 			lblVersion.Visibility = ViewStates.Visible;

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using System;
-using static Android.Views.GestureDetector;
 
 namespace LanviZa
 {

@@ -488,7 +488,7 @@ namespace LanviZa
                 {
                     intent = new Intent(context, typeof(ProfileLoginConfirmForm));
                     intent.PutExtra("paramUserPhone", AppSettings.OwnerPhone);
-                    intent.PutExtra("paramActivationType", (int)ActivationTypeEnum.Account);
+                    intent.PutExtra("paramActivationType", (int)ApiDeliveryWorker.Bonus.ActivationType.Push);
                     intent.PutExtra("paramIsActivationSend", true);
                     context.StartActivity(intent, ActivityOptions.MakeCustomAnimation(context, Resource.Animation.slide_left_in, Resource.Animation.slide_right_out).ToBundle());
                     OverridePendingTransition(Resource.Animation.slide_left_in, 0);

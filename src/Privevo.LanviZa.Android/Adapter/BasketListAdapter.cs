@@ -1,12 +1,11 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Telephony;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using ApiDeliveryWorker.Bonus;
-using ApiDeliveryWorker.Customers;
+using static LanviZa.ApiDeliveryWorker.Bonus;
+using static LanviZa.ApiDeliveryWorker.Customers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,7 +71,7 @@ namespace LanviZa
             this.cardHeightWithoutPhoto = (int)(AppConfig.ListItemHeight * this.density);
 
             deliveryServiceOnBasketHidden = AppConfig.External.DeliveryServiceOnBasketHidden;
-            tabWidgetHeight = (((context?.Parent?.FindViewById(Android.Resource.Id.Tabhost)) as TabHost)?.TabWidget?.MeasuredHeight).GetValueOrDefault();
+            tabWidgetHeight = (((context?.Parent?.FindViewById(Android.Resource.Id.TabHost)) as TabHost)?.TabWidget?.MeasuredHeight).GetValueOrDefault();
             selfServiceInsideText = AppConfig.External.SelfServiceInsideText;
         }
 

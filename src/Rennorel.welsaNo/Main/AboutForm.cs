@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using Uri = Android.Net.Uri;
-using DMCloudMobile;
 
 namespace LanviZa
 {
@@ -131,7 +130,7 @@ namespace LanviZa
 
             vScrollContent.Post(() => 
             {
-                int paddingBottomExtra = Parent?.Parent?.FindViewById<TabHost>(Android.Resource.Id.Tabhost)?.TabWidget?.MeasuredHeight ?? 0;
+                int paddingBottomExtra = Parent?.Parent?.FindViewById<TabHost>(Android.Resource.Id.TabHost)?.TabWidget?.MeasuredHeight ?? 0;
                 vScrollContent.SetPadding(vScrollContent.PaddingLeft, vScrollContent.PaddingTop, vScrollContent.PaddingRight,
                     vScrollContent.PaddingBottom + paddingBottomExtra);
             });
@@ -485,7 +484,7 @@ namespace LanviZa
                 if (configExternal.OnlinePayAgreementUrl.IsNotNull())
                 {
                     if (AppConfig.IsBankReviewBuild) cardAgreementVisible = true;
-                    else if (configExternal.OnlinePayType != AppConfigMain.EnumOnlinePayType.None)
+                    else if (configExternal.OnlinePayType != OnlinePayType.None)
                     {
                         var paymentTypeList = DatabaseHelper.GetPaymentTypeList();
                         cardAgreementVisible = (paymentTypeList != null) && (paymentTypeList.FindIndex(x => 

@@ -13,7 +13,6 @@ using Android.Views;
 using Android.Content;
 using Android.Content.PM;
 using Android.Media;
-using PopupDialog;
 using Context = Android.Content.Context;
 using Newtonsoft.Json;
 
@@ -280,7 +279,7 @@ namespace LanviZa
                 {
                     intent = new Intent(context, typeof(ProfileLoginConfirmForm));
                     intent.PutExtra("paramUserPhone", AppSettings.OwnerPhone);
-                    intent.PutExtra("paramActivationType", (int)ActivationType.Order);
+                    intent.PutExtra("paramActivationType", (int)ApiDeliveryWorker.Bonus.ActivationType.Push);
                     intent.PutExtra("paramIsActivationSend", true);
                     context.StartActivity(intent, ActivityOptions.MakeCustomAnimation(context, Resource.Animation.activity_anim_slide_up_to, Resource.Animation.activity_anim_slide_up_from).ToBundle());
                     OverridePendingTransition(Resource.Animation.activity_anim_slide_up_to, 0);

@@ -2,14 +2,12 @@ namespace LanviZa
 {
     using System;
     using System.Collections.Generic;
-    using System.Web.Services.Protocols;
     using Android.App;
     using Android.Content;
     using Android.Content.PM;
     using Android.Net;
     using Android.OS;
     using Android.Text;
-    using Android.Text.Style;
     using Android.Views;
     using Android.Widget;
     using Newtonsoft.Json;

@@ -1,5 +1,4 @@
-using ApiDeliveryWorker.Bonus;
-using LanviZa.Common.Enum;
+using static LanviZa.ApiDeliveryWorker.Bonus;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,10 +13,8 @@ using Android.Webkit;
 using Android.Gms.Wallet;
 using Newtonsoft.Json;
 using Android.Content.PM;
-using Android.Telephony;
 using Android.Runtime;
 
-using Android.InputMethodServices;
 using System.Text;
 using Android.Content.Res;
 

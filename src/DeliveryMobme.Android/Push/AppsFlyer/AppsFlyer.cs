@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.App;
 using Com.Appsflyer;
-using Java.Util;
 using Java.Lang;
 
 namespace LanviZa

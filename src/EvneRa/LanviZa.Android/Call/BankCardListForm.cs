@@ -9,8 +9,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
-using Xamarin.Essentials;
-using static Android.Graphics.ColorSpace;
 
 namespace LanviZa
 {
@@ -343,7 +341,7 @@ namespace LanviZa
 
         private async void ShowOnlinePayFormCall(OrderRequest orderRequest)
         {
-            OnlinePayForm.Show(context, REQUESTCODE_ONLINE_PAY, orderRequest, isVisibleCancelButton: true, onlinePaySubtype: OnlinePaySubtypeEnum.BankCard);
+            OnlinePayForm.Show(context, REQUESTCODE_ONLINE_PAY, orderRequest, true, null, OnlinePaySubtypeEnum.BankCard, null, null, false);
             await Task.Delay(300);
             btnAddCard.SetEnabled(true);
         }

@@ -14,7 +14,6 @@ using Android.Runtime;
 using Android.Graphics;
 using Java.Lang;
 using Newtonsoft.Json;
-using Plugin.CurrentActivity;
 using static LanviZa.AppSettings;
 
 namespace LanviZa

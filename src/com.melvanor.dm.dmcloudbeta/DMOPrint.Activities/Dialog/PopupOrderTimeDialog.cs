@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using System;
-using static Android.App.TimePickerDialog;
 using static LanviZa.PopupOrderDateDialog;
 
 namespace LanviZa {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Android.App;
-using Android.App.Admin;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;

@@ -1,5 +1,5 @@
 using Android.App;
-using ApiDeliveryWorker;
+using static LanviZa.ApiDeliveryWorker;
 using ZXing;
 using ZXing.Mobile;
 using System;
@@ -12,11 +12,8 @@ using Android.Graphics;
 using Android.Content.PM;
 using Android.Graphics.Drawables;
 using Android.OS;
-using Java.Util.Concurrent;
-using Android.Graphics.Fonts;
 using Android.Provider;
 using Java.IO;
-using Environment = Android.OS.Environment;
 using ZXing.Common;
 using ZXing.Rendering;
 using Android.Views.Animations;
@@ -72,7 +69,7 @@ namespace LanviZa
 			if (Util.IsLight(AppColor.StatusBarBG))
 			{
 				int statusBarColorLight = (int)Window.DecorView.SystemUiVisibility;
-				statusBarColorLight |= (int)StatusBarVisibility.Light;
+				statusBarColorLight |= (int)SystemUiFlags.LightStatusBar;
 				Window.DecorView.SystemUiVisibility = (StatusBarVisibility)statusBarColorLight;
 			}
 			if ((int)Build.VERSION.SdkInt >= 27 && Util.IsLight(AppColor.ListItemBottomPanelBG))

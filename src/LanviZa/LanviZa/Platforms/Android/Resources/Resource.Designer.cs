@@ -5,7 +5,6 @@ namespace LanviZa
 	/// <summary>
 	///  Auto-generated Resource For Android
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource
 	{
 		public partial class Color

@@ -7,11 +7,10 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using static ApiDeliveryWorker.Bonus;
+using static LanviZa.ApiDeliveryWorker.Bonus;
 using AndroidUri = Android.Net.Uri;
 
 namespace LanviZa

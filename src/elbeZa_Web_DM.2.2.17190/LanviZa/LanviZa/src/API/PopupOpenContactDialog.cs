@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Android.OS;
-using Android.Text.Method;
 using Android.Text;
 using Android.Util;
 using Android.Views;

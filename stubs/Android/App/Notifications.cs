@@ -1,0 +1,146 @@
+// Stand-in for the Android host (Mono.Android): notifications keep what is built; posting one prints "NOTIFICATION: <title> <text>".
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Host;
+using Android.Runtime;
+
+namespace Android.App
+{
+	[Flags]
+	public enum PendingIntentFlags
+	{
+		UpdateCurrent = 0x08000000,
+		Mutable = 0x02000000,
+	}
+
+	public sealed class PendingIntent : Java.Lang.Object
+	{
+		PendingIntent(Context context, Intent intent)
+		{
+			Context = context;
+			Intent = intent;
+		}
+
+		internal Context Context { get; }
+		internal Intent Intent { get; }
+
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, new Intent(intent));
+
+		/// <summary>Fires the intent (as tapping the notification does).</summary>
+		public void Send() => Context.StartActivity(Intent);
+	}
+
+	public enum NotificationImportance
+	{
+		Default = 3,
+	}
+
+	public class NotificationChannel : Java.Lang.Object
+	{
+		public NotificationChannel(string id, string name, NotificationImportance importance)
+		{
+			Id = id;
+			Name = name;
+			Importance = importance;
+		}
+
+		public string Id { get; }
+		public string Name { get; }
+		public NotificationImportance Importance { get; }
+	}
+
+	public class Notification : Java.Lang.Object
+	{
+		internal string Title;
+		internal string Text;
+		internal int SmallIcon;
+		internal bool AutoCancel;
+		internal PendingIntent ContentIntent;
+		internal Android.Net.Uri Sound;
+		internal string ChannelId;
+
+		public class Builder : Java.Lang.Object
+		{
+			readonly Notification n = new Notification();
+
+			public Builder(Context context)
+			{
+			}
+
+			public Builder(Context context, string channelId)
+			{
+				n.ChannelId = channelId;
+			}
+
+			public Builder SetSmallIcon(int icon)
+			{
+				n.SmallIcon = icon;
+				return this;
+			}
+
+			public Builder SetContentTitle(string title)
+			{
+				n.Title = title;
+				return this;
+			}
+
+			public Builder SetContentText(string text)
+			{
+				n.Text = text;
+				return this;
+			}
+
+			public Builder SetAutoCancel(bool autoCancel)
+			{
+				n.AutoCancel = autoCancel;
+				return this;
+			}
+
+			public Builder SetContentIntent(PendingIntent intent)
+			{
+				n.ContentIntent = intent;
+				return this;
+			}
+
+			public Builder SetSound(Android.Net.Uri sound)
+			{
+				n.Sound = sound;
+				return this;
+			}
+
+			public Notification Build() => n;
+		}
+	}
+
+	public sealed class NotificationManager : Java.Lang.Object
+	{
+		static readonly NotificationManager instance = new NotificationManager();
+		readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
+		readonly Dictionary<string, Notification> active = new Dictionary<string, Notification>();
+
+		public static NotificationManager FromContext(Context context) => instance;
+
+		public void CreateNotificationChannel(NotificationChannel channel) => channels[channel.Id] = channel;
+
+		public void Notify(string tag, int id, Notification notification)
+		{
+			active[tag + "/" + id] = notification;
+			AndroidHost.Print("NOTIFICATION: " + notification.Title + " " + notification.Text);
+		}
+	}
+}
+
+namespace Android.Media
+{
+	public enum RingtoneType
+	{
+		Notification = 2,
+		Alarm = 4,
+	}
+
+	public static class RingtoneManager
+	{
+		public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse("content://settings/system/" + (type == RingtoneType.Notification ? "notification_sound" : type == RingtoneType.Alarm ? "alarm_alert" : "ringtone"));
+	}
+}

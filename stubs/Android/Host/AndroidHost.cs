@@ -1,0 +1,344 @@
+// Stand-in for the Android host: what the Launcher and the tests use to start the app, act as the user and look at the screen.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Host
+{
+	/// <summary>The top window: its name (activity chain or dialog class) and its root view.</summary>
+	public sealed class HostWindow
+	{
+		internal HostWindow(string name, View root, Activity activity, bool isDialog)
+		{
+			Name = name;
+			Root = root;
+			Activity = activity;
+			IsDialog = isDialog;
+		}
+
+		public string Name { get; }
+		public View Root { get; }
+		public Activity Activity { get; }
+		public bool IsDialog { get; }
+	}
+
+	/// <summary>A host call that cannot be done as asked (no such row...); the app's own exceptions are printed instead.</summary>
+	public sealed class HostException : Exception
+	{
+		public HostException(string message) : base(message)
+		{
+		}
+	}
+
+	public static class AndroidHost
+	{
+		static readonly object outputGate = new object();
+		static readonly TextWriter standardOutput = Console.Out;
+		static MainLoop loop;
+		static string dataDir;
+		static TextWriter output;
+
+		/// <summary>Where TOAST/INTENT/NOTIFICATION lines and uncaught exceptions are written (standard output by default).</summary>
+		public static TextWriter Output
+		{
+			get => output ?? standardOutput;
+			set => output = value;
+		}
+
+		public static Assembly AppAssembly { get; private set; }
+
+		public static string DataDirectory => dataDir ??= Path.Combine(Path.GetTempPath(), "android-host-data");
+
+		public static Application Application { get; internal set; }
+
+		public static string PackageName { get; private set; } = "com.melvanor.dm.samplecafe";
+
+		public static string VersionName { get; private set; } = "1.0";
+
+		public static long VersionCode { get; private set; } = 1;
+
+		/// <summary>True once the last activity has finished (the app closed itself).</summary>
+		public static bool HasExited => ActivityThread.HasExited;
+
+		internal static MainLoop Loop => loop ??= new MainLoop();
+
+		internal static View FocusedView { get; set; }
+
+		/// <summary>Starts the app: the main thread, the [Application] class (its OnCreate), then the MainLauncher activity. Returns that activity's type.</summary>
+		public static Type Start(Assembly app, string dataDirectory, TextWriter hostOutput = null)
+		{
+			if (hostOutput != null)
+				output = hostOutput;
+			AppAssembly = app;
+			// The app's own Console writes are its logcat: they go to standard error, the host's lines stay on standard output.
+			if (Console.Out == standardOutput)
+				Console.SetOut(Console.Error);
+			dataDir = Path.GetFullPath(dataDirectory);
+			Directory.CreateDirectory(dataDir);
+			HttpWatch.Install();
+			ReadAppIdentity(app);
+			ResourceMap.Load(app);
+			Type main = ActivityThread.FindMainLauncher(app);
+			Invoke(() =>
+			{
+				Application = ActivityThread.CreateApplication(app);
+				if (main != null)
+					ActivityThread.StartActivity(Application, new Android.Content.Intent(Application, main).AddFlags(Android.Content.ActivityFlags.NewTask), null, null, -1, null);
+			});
+			return main;
+		}
+
+		/// <summary>The activity marked [Activity(MainLauncher = true)] in the app assembly.</summary>
+		public static Type FindMainLauncher(Assembly app) => ActivityThread.FindMainLauncher(app);
+
+		static void ReadAppIdentity(Assembly app)
+		{
+			Type config = app.GetTypes().FirstOrDefault(t => t.Name == "AppConfig");
+			if (config?.GetField("PackageName", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) is string package)
+				PackageName = package;
+			Version v = app.GetName().Version;
+			string info = app.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion?.Split('+')[0];
+			if (v != null && v != new Version(1, 0, 0, 0))
+			{
+				VersionName = info ?? v.ToString(v.Build > 0 ? 3 : 2);
+				VersionCode = Math.Max(1, v.Major * 10000 + v.Minor * 100 + Math.Max(0, v.Build));
+			}
+		}
+
+		/// <summary>Stops the main thread; activities are not destroyed (the process ends, as when Android kills it).</summary>
+		public static void Stop()
+		{
+			loop?.Quit();
+			loop = null;
+			FocusedView = null;
+			Application = null;
+			ActivityThread.Reset();
+			WindowList.Reset();
+			Android.Locations.LocationManager.Reset();
+		}
+
+		public static T Invoke<T>(Func<T> func) => Loop.Invoke(func);
+
+		/// <summary>A user's act on the main thread: what the app throws is printed (EXCEPTION: ...), not passed on.</summary>
+		static T Act<T>(Func<T> func) => Loop.Invoke(() =>
+		{
+			try
+			{
+				return func();
+			}
+			catch (Exception e) when (!(e is HostException))
+			{
+				ReportException(e);
+				return default;
+			}
+		});
+
+		static void Act(Action action) => Act<object>(() =>
+		{
+			action();
+			return null;
+		});
+
+		public static void Invoke(Action action) => Loop.Invoke<object>(() =>
+		{
+			action();
+			return null;
+		});
+
+		public static void Post(Action action) => Loop.Post(action);
+
+		/// <summary>Lets the app run until its queue is empty, no async-void work or HTTP request is outstanding and no delayed post is due within the wait; false when <paramref name="seconds"/> ran out first.</summary>
+		public static bool WaitIdle(double seconds) => Loop.WaitIdle(TimeSpan.FromSeconds(seconds));
+
+		public static void Print(string line)
+		{
+			lock (outputGate)
+			{
+				Output.WriteLine(line);
+				Output.Flush();
+			}
+		}
+
+		internal static void ReportException(Exception e)
+		{
+			if (e is TargetInvocationException tie && tie.InnerException != null)
+				e = tie.InnerException;
+			Print("EXCEPTION: " + e);
+		}
+
+		internal static Java.IO.File DataFolder(string sub)
+		{
+			string path = Path.Combine(DataDirectory, sub);
+			Directory.CreateDirectory(path);
+			return new Java.IO.File(path);
+		}
+
+		// Looking at the screen
+
+		/// <summary>The top-level activities, bottom first.</summary>
+		public static IReadOnlyList<Activity> Activities => Invoke(() => (IReadOnlyList<Activity>)ActivityThread.Stack.ToArray());
+
+		/// <summary>The window the user sees: the last shown dialog of the top activity, else the top activity (with its embedded chain in the name).</summary>
+		public static HostWindow TopWindow => Invoke(() =>
+		{
+			Activity top = ActivityThread.Top;
+			if (top == null)
+				return null;
+			HostWindow dialog = WindowList.TopFor(top);
+			if (dialog != null)
+				return dialog;
+			LayoutPass(top.Window.DecorView);
+			return new HostWindow(string.Join(" > ", Chain(top).Select(a => a.GetType().Name)), top.Window.DecorView, top, false);
+		});
+
+		/// <summary>The activity and its current embedded children (tab, then group child).</summary>
+		public static IEnumerable<Activity> Chain(Activity top)
+		{
+			for (Activity a = top; a != null; a = (a as ActivityGroup)?.LocalActivityManager.CurrentActivity)
+				yield return a;
+		}
+
+		/// <summary>True for the frames a window adds around its content (not part of the app's layout).</summary>
+		public static bool IsWindowFrame(View view) => view is DecorView || (view?.Id == Android.Resource.Id.Content && view.Parent is DecorView);
+
+		/// <summary>Rows of a list or pager: position and view of each row built now.</summary>
+		public static IReadOnlyList<KeyValuePair<int, View>> Rows(View view)
+		{
+			switch (view)
+			{
+				case AdapterView av:
+					return av.Rows.ToList();
+				case AndroidX.ViewPager.Widget.ViewPager vp:
+					return vp.Pages.ToList();
+				default:
+					return null;
+			}
+		}
+
+		public static string IdName(int id) => ResourceMap.IdName(id);
+
+		public static int IdValue(string name) => ResourceMap.IdValue(name);
+
+		// Acting as the user (call from outside the main thread)
+
+		/// <summary>A tap on the view: the touch goes to the innermost view that takes it (touch listener, clickable view, list row).</summary>
+		public static string Tap(View view)
+		{
+			return Act(() => Touch.Tap(view));
+		}
+
+		/// <summary>A long press: touch down, the long-press time passes (the main thread runs), touch up.</summary>
+		public static string LongPress(View view)
+		{
+			var press = Act(() => Touch.Down(view));
+			System.Threading.Thread.Sleep(600);
+			return Act(() => Touch.LongUp(press));
+		}
+
+		/// <summary>Typing: the field takes focus, then gets the text (TextChanged and the watchers run).</summary>
+		public static void Type(TextView view, string text) => Act(() =>
+		{
+			view.RequestFocus();
+			view.Text = text;
+			if (view is EditText edit)
+				edit.SetSelection(text.Length);
+		});
+
+		/// <summary>Row <paramref name="position"/> of a list (its item click; when the app listens on the row's own views instead, a tap on the first of them) or pager (page change).</summary>
+		public static void Item(View view, int position) => Act(() =>
+		{
+			switch (view)
+			{
+				case AdapterView av:
+					View row = av.RowAt(position);
+					if (row == null)
+						throw new HostException("no row " + position + " in " + view);
+					if (av.HasItemClick)
+						av.PerformItemClick(row, position, av.GetItemIdAtPosition(position));
+					else
+						Touch.Tap(FirstTouchable(row) ?? row);
+					break;
+				case AndroidX.ViewPager.Widget.ViewPager vp:
+					vp.SetCurrentItem(position, true);
+					break;
+				default:
+					throw new HostException(view + " has no rows");
+			}
+		});
+
+		static View FirstTouchable(View view)
+		{
+			if (view.Visibility != ViewStates.Visible)
+				return null;
+			if (view.HasOnClickListeners || view.HasTouchListener)
+				return view;
+			if (view is ViewGroup group)
+			{
+				for (int i = 0; i < group.ChildCount; i++)
+				{
+					View found = FirstTouchable(group.GetChildAt(i));
+					if (found != null)
+						return found;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>The back button: the top dialog, else the key goes to the innermost embedded activity first.</summary>
+		public static void Back() => Act(() =>
+		{
+			Activity top = ActivityThread.Top;
+			if (top == null)
+				return;
+			if (WindowList.Back(top))
+				return;
+			top.DispatchBack();
+		});
+
+		/// <summary>The device's position fix, as the location providers report it.</summary>
+		public static void SetLocation(double latitude, double longitude) => Act(() => Android.Locations.LocationManager.Fix(latitude, longitude));
+
+		/// <summary>A push message arriving: handed to the app's [BroadcastReceiver]s and its messaging [Service].</summary>
+		public static void Push(IDictionary<string, string> data) => Act(() => ActivityThread.DeliverPush(data));
+
+		/// <summary>True when the view's window is on screen: a showing dialog, or the top activity (with its embedded children).</summary>
+		internal static bool IsInShownWindow(View view)
+		{
+			if (!(view.RootView is DecorView decor))
+				return false;
+			if (decor.Window.Owner is Dialog dialog)
+				return dialog.IsShowing;
+			Activity a = decor.Window.Context as Activity;
+			while (a?.Parent != null)
+				a = a.Parent;
+			return a != null && a == ActivityThread.Top && !a.IsDestroyed;
+		}
+
+		// Layout
+
+		internal static void ScheduleLayout(View view)
+		{
+			View root = view;
+			while (root.Parent is View p)
+				root = p;
+			if (root is DecorView decor && !decor.LayoutPending)
+			{
+				decor.LayoutPending = true;
+				Loop.Post(() => LayoutPass(decor));
+			}
+		}
+
+		internal static void LayoutPass(View root)
+		{
+			root.PerformLayoutPass(Android.Util.DisplayMetrics.Default.WidthPixels, Android.Util.DisplayMetrics.Default.HeightPixels);
+			if (root is DecorView decor)
+				decor.LayoutPending = false;
+		}
+	}
+}
