@@ -110,6 +110,7 @@ namespace LanviZa
             SetContentView(Resource.Layout.ContentNewOrderCheckout);
 
             configExternal = AppConfig.External;
+            isPromocodeAvailable = configExternal.PromoCodeAvailable;
 
             imgCaptionBG = FindViewById<ImageView>(Resource.Id.imgCaptionBG);
             svMain = FindViewById<ScrollView>(Resource.Id.svMain);

@@ -278,7 +278,7 @@ namespace LanviZa
 
             // Показ формы с карточкой товара
             if (await IsShowProductForm(product))
-                ShowProductForm(new List<Product>() { product }, position);
+                ShowProductForm(new List<Product>() { product }, 0);
             else
             {
                 try

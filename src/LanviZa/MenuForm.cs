@@ -825,6 +825,15 @@ namespace LanviZa
                         case "feedback":
                             menuList.Add(new ProfileItem { Code = eProfileList, Title = "Оставить отзыв", Description = "Оставьте свой отзыв о нашей работе" });
                             break;
+                        case "reviews":
+                            menuList.Add(new ProfileItem { Code = eProfileList, Title = "Отзывы", Description = "Отзывы о нашей работе" });
+                            break;
+                        case "contacts":
+                            menuList.Add(new ProfileItem { Code = eProfileList, Title = "Контакты", Description = "Адреса и телефоны" });
+                            break;
+                        case "news":
+                            menuList.Add(new ProfileItem { Code = eProfileList, Title = "Новости", Description = "Новости и акции" });
+                            break;
                         case "url":
                             if (iUrlCount < (GetConfigExternal().ProfileUrlList?.Count ?? 0))
                             {
@@ -889,6 +898,15 @@ namespace LanviZa
                     break;
                 case "feedback":
                     ShowFeedbackForm();
+                    break;
+                case "reviews":
+                    parent.StartChildActivity(typeof(ReviewListForm).Name, new Intent(parent, typeof(ReviewListForm)));
+                    break;
+                case "contacts":
+                    context.StartActivity(new Intent(context, typeof(ContactListForm)));
+                    break;
+                case "news":
+                    parent.StartChildActivity(typeof(NewsListForm).Name, new Intent(parent, typeof(NewsListForm)));
                     break;
                 default:
                     if (menu.UrlList?.Any() == true)

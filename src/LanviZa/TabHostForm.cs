@@ -506,7 +506,14 @@ namespace LanviZa
 
         void ForceClose(string message = null)
         {
+            void dialog_CancelClick()
+            {
+                AppDelegate.Sender?.RaiseEventAppInitStart();
+            }
             var dialog = new PopupSimpleDialog("Запуск приложения", message, null, "Повторить", null);
+            dialog.CancelClick -= dialog_CancelClick;
+            dialog.CancelClick += dialog_CancelClick;
+            dialog.Cancelable = false;
             dialog.Show(this);
         }
 

@@ -283,7 +283,7 @@ namespace LanviZa
             void delWorkForm()
            {
                vOrderTypeContent.RemoveAllViews();
-               newView.Dispose();
+               newView?.Dispose();
                newView = null;
                vOrderType.SetHidden();
            };
@@ -649,13 +649,13 @@ namespace LanviZa
                 return;
             }
 
-            isChildFormVisible = true;
-
             if(group.LinkList != null && group.LinkList.Any ())
             {
                 OpenLink(group.LinkList);
                 return;
             }
+
+            isChildFormVisible = true;
 
             var newIntent = new Intent(context, typeof(ProductListForm));
             newIntent.PutExtra("paramGroup", Newtonsoft.Json.JsonConvert.SerializeObject(group));

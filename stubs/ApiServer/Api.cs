@@ -26,6 +26,7 @@ public class Api
 
 	readonly Store store;
 	readonly Dictionary<string, Func<Call, JsonObject>> handlers;
+	readonly Dictionary<string, int> calls = new();
 	int brokenSignatures;
 
 	State S => store.S;
@@ -101,6 +102,7 @@ public class Api
 			status = 401;
 			return new JsonObject { [onlinePay ? "errorCode" : "ErrorCode"] = 9999, [onlinePay ? "displayMessage" : "DisplayMessage"] = "Токен доступа недействителен" };
 		}
+		calls[method] = calls.GetValueOrDefault(method) + 1;
 		Refresh();
 		try
 		{
@@ -155,10 +157,11 @@ public class Api
 	{
 		lock (store)
 		{
-			PaymentRec pay = S.Payments.Values.FirstOrDefault(p => p.OrderId == orderId);
+			PaymentRec pay = S.Payments.Values.LastOrDefault(p => p.OrderId == orderId);
 			if (pay == null)
 				return false;
 			pay.State = "payment.succeeded";
+			pay.Changed = DateTimeOffset.Now.ToUnixTimeSeconds();
 			store.Print($"PAYMENT {pay.PaymentId} of order {orderId}: paid (test)");
 			store.Save();
 			return true;
@@ -179,11 +182,18 @@ public class Api
 			return S.Codes.TryGetValue(Phone(phone) ?? string.Empty, out CodeRec code) ? code.Code : null;
 	}
 
-	/// <summary>Change a setting of data/server.json (e.g. StatusStepSeconds) while running</summary>
+	/// <summary>Change a setting of data/server.json (e.g. StatusStepSeconds) while running; "config.NAME" changes NAME of the app's config (data/config.json)</summary>
 	public void Configure(string name, JsonNode value)
 	{
 		lock (store)
 			store.Overrides[name] = value;
+	}
+
+	/// <summary>How many times METHOD was served to the app (e.g. getNomenclature: downloads of the menu)</summary>
+	public int Calls(string method)
+	{
+		lock (store)
+			return calls.GetValueOrDefault(method);
 	}
 
 	/// <summary>Sign the next COUNT answers wrongly</summary>
@@ -215,6 +225,8 @@ public class Api
 	JsonNode Config()
 	{
 		JsonNode config = store.Data("config");
+		foreach (KeyValuePair<string, JsonNode> item in store.Overrides.Where(o => o.Key.StartsWith("config.")))
+			config[item.Key["config.".Length..]] = item.Value?.DeepClone();
 		JsonObject revisions = new();
 		foreach (KeyValuePair<string, string> list in Lists)
 			revisions[list.Key] = store.Revision(list.Value);
@@ -815,10 +827,10 @@ public class Api
 		{
 			answer["state"] = pay.State;
 			answer["paymentId"] = pay.PaymentId;
-			answer["utstamp"] = DateTimeOffset.Now.ToUnixTimeSeconds();
+			answer["utstamp"] = pay.Changed;
 			answer["info"] = pay.State == "payment.webview"
 				? new JsonObject { ["url"] = pay.Url, ["contentType"] = "text/html" }
-				: new JsonObject { ["pan"] = "4242 42** **** 4242", ["cardType"] = "visa", ["bankName"] = "Тестовый банк" };
+				: new JsonObject { ["pan"] = "4242 42** **** 4242", ["cardType"] = "visa", ["bankName"] = "Тестовый банк", ["paymentKey"] = pay.SaveCard && pay.State == "payment.succeeded" ? $"card-{pay.PaymentId}" : null };
 		}
 		return answer;
 	}
@@ -835,7 +847,7 @@ public class Api
 			List<JsonNode> external = request?["Order"]?["PaymentItems"]?.AsArray().Where(p => Bool(p["IsProcessedExternally"])).ToList() ?? new();
 			decimal sum = external.Count > 0 ? external.Sum(p => Dec(p["Sum"])) : Dec(request?["Order"]?["FullSum"]) - Dec(request?["Bonus"]) - Dec(request?["Discount"]);
 			string paymentId = Guid.NewGuid().ToString("N");
-			pay = new PaymentRec { OrderId = orderId, PaymentId = paymentId, Sum = sum, State = "payment.webview", Url = $"https://{c.Host}/onlinepay/form/{paymentId}" };
+			pay = new PaymentRec { OrderId = orderId, PaymentId = paymentId, Sum = sum, State = "payment.webview", Url = $"https://{c.Host}/onlinepay/form/{paymentId}", SaveCard = Bool(c.Post["isSaveCard"]), Changed = DateTimeOffset.Now.ToUnixTimeSeconds() };
 			S.Payments[Guid.Parse(paymentId)] = pay;
 			store.Print($"PAYMENT {paymentId} of order {orderId}: {sum:0.##} ₽ registered, unpaid, form {pay.Url}");
 		}
@@ -854,6 +866,7 @@ public class Api
 		if (pay == null)
 			return Error("Платеж не найден", true);
 		pay.State = pay.State == "payment.succeeded" ? "refund.succeeded" : "payment.canceled";
+		pay.Changed = DateTimeOffset.Now.ToUnixTimeSeconds();
 		store.Print($"PAYMENT {pay.PaymentId} of order {pay.OrderId}: {pay.State}");
 		return PayAnswer();
 	}

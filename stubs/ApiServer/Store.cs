@@ -165,4 +165,10 @@ public class PaymentRec
 	/// <summary>payment.webview (unpaid), payment.succeeded, payment.canceled, refund.succeeded</summary>
 	public string State { get; set; }
 	public string Url { get; set; }
+
+	/// <summary>Unix time of the last change of State (utstamp of the answers)</summary>
+	public long Changed { get; set; }
+
+	/// <summary>The card is to be bound: a paid payment answers with its paymentKey</summary>
+	public bool SaveCard { get; set; }
 }

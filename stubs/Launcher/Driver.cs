@@ -1,4 +1,4 @@
-// Stand-in for the user's hands: turns the Launcher's lines (screen, tap, type, item, tab, back, wait, location, push, quit) into acts on the stand-in Android host.
+// Stand-in for the user's hands: turns the Launcher's lines (screen, tap, type (text fields and pickers), item, tab, back, wait, location, push, notification, token, quit) into acts on the stand-in Android host.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -95,7 +95,25 @@ namespace Launcher
 				case "type":
 				{
 					string[] parts = rest.Split(new[] { ' ' }, 2);
-					if (!(Find(parts[0], v => v is EditText) is TextView field))
+					View view = Find(parts[0], v => v is EditText || v is TimePicker || v is DatePicker);
+					if (view is TimePicker || view is DatePicker)
+					{
+						// A picker takes HH:mm or dd.MM.yyyy, as the user turns its wheels
+						if (!DateTime.TryParseExact(parts.Length > 1 ? parts[1] : "", view is TimePicker ? "H:mm" : "d.M.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value))
+							throw new LauncherException(view is TimePicker ? "usage: type ID HH:mm" : "usage: type ID dd.MM.yyyy");
+						AndroidHost.Invoke(() =>
+						{
+							if (view is TimePicker time)
+							{
+								time.CurrentHour = Java.Lang.Integer.ValueOf(value.Hour);
+								time.CurrentMinute = Java.Lang.Integer.ValueOf(value.Minute);
+							}
+							else
+								((DatePicker)view).DateTime = value;
+						});
+						return "";
+					}
+					if (!(view is TextView field))
 						throw new LauncherException(parts[0] + " is not a text field");
 					AndroidHost.Type(field, parts.Length > 1 ? parts[1] : "");
 					return "";
@@ -126,6 +144,11 @@ namespace Launcher
 				case "push":
 					AndroidHost.Push(ParsePairs(rest));
 					return "";
+				case "notification":
+					return AndroidHost.OpenNotification() ? "" : "LAUNCHER: no notification is shown";
+				case "token":
+					AndroidHost.Invoke(() => FirebaseHost.NewToken(rest.Length > 0 ? rest : null));
+					return "";
 				default:
 					throw new LauncherException("unknown command '" + command + "'");
 			}
@@ -150,17 +173,21 @@ namespace Launcher
 
 		HostWindow Top => AndroidHost.TopWindow ?? throw new LauncherException("no window is shown");
 
-		/// <summary>The first visible view with that id name, else the first whose text contains <paramref name="key"/>.</summary>
+		/// <summary>The first visible view with that id name ("ID N": the N-th from 0, for an id repeated in rows), else the first whose text contains <paramref name="key"/>.</summary>
 		View Find(string key, Func<View, bool> filter = null)
 		{
 			if (key.Length == 0)
 				throw new LauncherException("which view?");
 			filter ??= v => true;
+			string[] idN = key.Split(' ');
+			int n = 0;
+			bool isNth = idN.Length == 2 && int.TryParse(idN[1], out n);
 			HostWindow top = Top;
 			View found = AndroidHost.Invoke(() =>
 			{
 				List<View> views = Visible(top.Root).ToList();
-				return views.FirstOrDefault(v => v.Id != -1 && AndroidHost.IdName(v.Id) == key && filter(v))
+				return (isNth ? views.Where(v => v.Id != -1 && AndroidHost.IdName(v.Id) == idN[0] && filter(v)).Skip(n).FirstOrDefault() : null)
+					?? views.FirstOrDefault(v => v.Id != -1 && AndroidHost.IdName(v.Id) == key && filter(v))
 					?? views.FirstOrDefault(v => v is TextView t && t.Text.Contains(key, StringComparison.Ordinal) && filter(v))
 					?? views.FirstOrDefault(v => v is TextView t && t.Text.Contains(key, StringComparison.OrdinalIgnoreCase) && filter(v))
 					?? views.FirstOrDefault(v => v is TextView t && (t.Hint ?? "").Contains(key, StringComparison.OrdinalIgnoreCase) && filter(v));
@@ -265,6 +292,12 @@ namespace Launcher
 				if (!string.IsNullOrEmpty(t.Hint))
 					sb.Append(" [").Append(t.Hint).Append(']');
 			}
+			if (view is TimePicker time)
+				sb.Append(' ').Append(((int)time.CurrentHour).ToString("00")).Append(':').Append(((int)time.CurrentMinute).ToString("00"));
+			if (view is DatePicker date)
+				sb.Append(' ').Append(date.DateTime.ToString("dd.MM.yyyy"));
+			if (view is Android.Webkit.WebView web && web.Url != null)
+				sb.Append(' ').Append(web.Url);
 			if (view is CompoundButton c && c.Checked)
 				sb.Append(" (checked)");
 			if (!view.Enabled)

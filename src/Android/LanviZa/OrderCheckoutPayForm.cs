@@ -578,6 +578,7 @@ namespace LanviZa
                 }
                 Overload.SetImage(imgCard, Resource.Drawable.PaymentTypeCard);
                 break;
+              case OnlinePaySubtypeEnum.GooglePay:
               case OnlinePaySubtypeEnum.ApplePay:
                 if (UtilShared.IsNotNull(googlePayGateway) && UtilShared.IsNotNull(googlePayMerchantId))
                 {

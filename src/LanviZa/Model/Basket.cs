@@ -29,7 +29,15 @@ namespace LanviZa
 
 		/// <summary>Подарок добавлен в корзину автоматически</summary>
 		public bool IsAutoAdd { get; set; }
-		public bool IsSaleByTerminal { get; set; }
+		/// <summary>Блюдо продается в активных точках (AppSettings.TerminalIdActiveList): запрещено к продаже не во всех</summary>
+		public bool IsSaleByTerminal
+		{
+			get
+			{
+				List<Guid> terminalIdList = AppSettings.TerminalIdActiveList;
+				return Product != null && (terminalIdList == null || Product.ProhibitedToSaleOn == null || terminalIdList.Except(Product.ProhibitedToSaleOn.Select(t => t.TerminalId)).Any());
+			}
+		}
 
 		public Guid? ProgramId { get; set; }
 		public Guid? SourceActionId { get; set; }

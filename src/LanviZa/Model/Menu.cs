@@ -105,6 +105,10 @@ namespace LanviZa
 		/// <summary>0 - без ограничения</summary>
 		public int MaxCountInOrder { get; set; }
 		public List<OrderTypeEnum> OrderTypeTagList { get; set; }
+
+		/// <summary>Метки блюда (острое, вегетарианское...): фильтры списка блюд</summary>
+		public List<string> TagList { get; set; }
+
 		public string KodIkpu { get; set; }
 		public string PackageCode { get; set; }
 

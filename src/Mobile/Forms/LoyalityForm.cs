@@ -736,7 +736,7 @@ namespace LanviZa
                     {
                         View convertView = lvMain.GetChildAt(i - lvMain.FirstVisiblePosition + lvMain.HeaderViewsCount);
                         if (convertView == null) return;
-                        ImageView imgView = convertView.FindViewById<ImageView>(Resource.Id.listItemImage);
+                        ImageView imgView = convertView.FindViewById<ImageView>(Resource.Id.imgPhoto);
                         int dpWidth = -1;
                         int dpHeight = -1;
                         ProductListAdapter.LoadImage(imgView, fileName, dpWidth, dpHeight);

@@ -340,7 +340,7 @@ namespace LanviZa
 
                     if (kind == TabHostForm.UpdateImageProgress.KindImage.Sticker)
                     {
-                        ProductListAdapter.LoadSticker(viewRow.FindViewById<ImageView>(Resource.Id.imgStickerImage), DatabaseHelper.GetPhotoFileName("stickerList", basketList[index].Product.StickerImageId));
+                        ProductListAdapter.LoadSticker(viewRow.FindViewById<ImageView>(Resource.Id.imgSticker), DatabaseHelper.GetPhotoFileName("stickerList", basketList[index].Product.StickerImageId));
                         return;
                     }
 
@@ -352,14 +352,14 @@ namespace LanviZa
                         height = (int)(width / AppConfig.ListItemPhotoAspect);
                     }
 
-                    ProductListAdapter.LoadImage(viewRow.FindViewById<ImageView>(Resource.Id.imgListItemPhoto), fileName, width, height);
+                    ProductListAdapter.LoadImage(viewRow.FindViewById<ImageView>(Resource.Id.imgPhoto), fileName, width, height);
 
                     if (basketList[index].Product.IsStickerImageExist)
                     {
                         string fileNameSticker = DatabaseHelper.GetPhotoFileName("stickerList", basketList[index].Product.StickerImageId);
 
                         if (DatabaseHelper.CheckPhoto(fileNameSticker))
-                            ProductListAdapter.LoadSticker(viewRow.FindViewById<ImageView>(Resource.Id.imgStickerImage), fileNameSticker);
+                            ProductListAdapter.LoadSticker(viewRow.FindViewById<ImageView>(Resource.Id.imgSticker), fileNameSticker);
                     }
                 }
             }

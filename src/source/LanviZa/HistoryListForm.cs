@@ -182,9 +182,9 @@ namespace LanviZa
                 {
                     return;
                 }
-                HistoryListAdapter.ChangeStatus(view.FindViewById<TextView>(Resource.Id.tvTextStatus),
-                                                view.FindViewById<TextView>(Resource.Id.tvNumber),
-                                                view.FindViewById<TextView>(Resource.Id.tvOrderName),
+                HistoryListAdapter.ChangeStatus(view.FindViewById<TextView>(Resource.Id.lblProductName),
+                                                view.FindViewById<TextView>(Resource.Id.lblStatus),
+                                                view.FindViewById<TextView>(Resource.Id.lblPrice),
                                                 historyList[historyIndex]);
             }
         }
@@ -451,7 +451,7 @@ namespace LanviZa
                         {
                             count = 1;
                         }
-                        if (count > product.MaxCountInOrder)
+                        if (product.MaxCountInOrder > 0 && count > product.MaxCountInOrder)
                         {
                             count = product.MaxCountInOrder;
                         }

@@ -1,4 +1,4 @@
-// Stand-in for the Android host (Mono.Android): notifications keep what is built; posting one prints "NOTIFICATION: <title> <text>".
+// Stand-in for the Android host (Mono.Android): notifications keep what is built; posting one prints "NOTIFICATION: <title> <text>"; the host taps the newest one (OpenNotification).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -117,7 +117,7 @@ namespace Android.App
 	{
 		static readonly NotificationManager instance = new NotificationManager();
 		readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
-		readonly Dictionary<string, Notification> active = new Dictionary<string, Notification>();
+		readonly List<KeyValuePair<string, Notification>> active = new List<KeyValuePair<string, Notification>>();
 
 		public static NotificationManager FromContext(Context context) => instance;
 
@@ -125,8 +125,21 @@ namespace Android.App
 
 		public void Notify(string tag, int id, Notification notification)
 		{
-			active[tag + "/" + id] = notification;
+			active.RemoveAll(n => n.Key == tag + "/" + id);
+			active.Add(new KeyValuePair<string, Notification>(tag + "/" + id, notification));
 			AndroidHost.Print("NOTIFICATION: " + notification.Title + " " + notification.Text);
+		}
+
+		/// <summary>The user taps the newest notification shown: an auto-cancel one goes away, its content intent fires; false when none is shown.</summary>
+		internal static bool OpenNewest()
+		{
+			if (instance.active.Count == 0)
+				return false;
+			Notification notification = instance.active[instance.active.Count - 1].Value;
+			if (notification.AutoCancel)
+				instance.active.RemoveAt(instance.active.Count - 1);
+			notification.ContentIntent?.Send();
+			return true;
 		}
 	}
 }

@@ -307,6 +307,9 @@ namespace Android.Host
 		/// <summary>A push message arriving: handed to the app's [BroadcastReceiver]s and its messaging [Service].</summary>
 		public static void Push(IDictionary<string, string> data) => Act(() => ActivityThread.DeliverPush(data));
 
+		/// <summary>A tap on the newest notification in the status bar (its content intent fires); false when none is shown.</summary>
+		public static bool OpenNotification() => Act(() => Android.App.NotificationManager.OpenNewest());
+
 		/// <summary>True when the view's window is on screen: a showing dialog, or the top activity (with its embedded children).</summary>
 		internal static bool IsInShownWindow(View view)
 		{

@@ -232,6 +232,7 @@ namespace Android.Widget
 				wrapper = null;
 				Wrap();
 				FirstVisiblePosition = 0;
+				rows.Clear();   // a new adapter gets no convert views of the old one (ListView.setAdapter clears its recycler)
 				Invalidated();
 			}
 		}

@@ -51,7 +51,7 @@ namespace LanviZa
         ApiOnlinePayWorker.State onlinePayStatus;
         string onlinePayMessage;
         string onlinePayId;
-        double? onlinePayTstamp;
+        double? onlinePayTstamp, onlinePayTstampPaused;
         ApiOnlinePayWorker.InfoType onlinePayInfo;
         ApiOnlinePayWorker.ConfigType onlinePayConfig;
         Guid orderId;
@@ -401,7 +401,7 @@ namespace LanviZa
                 onlinePayStatus = status;
                 onlinePayMessage = message;
                 onlinePayId = paymentId;
-                onlinePayTstamp = tstamp;
+                onlinePayTstampPaused = tstamp;
                 onlinePayInfo = info;
                 onlinePayConfig = config;
             }
@@ -415,7 +415,7 @@ namespace LanviZa
 
             if (isUpdateOnlinePayStatus)
             {
-                UpdateOnlinePayStatusIfNeeded(onlinePayStatus, onlinePayMessage, onlinePayId, onlinePayTstamp, onlinePayInfo, onlinePayConfig);
+                UpdateOnlinePayStatusIfNeeded(onlinePayStatus, onlinePayMessage, onlinePayId, onlinePayTstampPaused, onlinePayInfo, onlinePayConfig);
             }
         }
 

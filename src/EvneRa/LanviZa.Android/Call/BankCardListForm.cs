@@ -185,7 +185,8 @@ namespace LanviZa
                         new Basket
                         {
                             Product = new Product { Id = Guid.NewGuid(), Name = "Привязка карты", Price = minSumTransaction },
-                            Count = 1
+                            Count = 1,
+                            Sum = minSumTransaction
                         }
                     },
                     RequestSource = RequestSourceEnum.AddBankCard,

@@ -386,6 +386,7 @@ namespace LanviZa
                     AppSettings.AddressName = address.Name;
                 }
 
+                OnSelect?.Invoke(orderType);
                 CloseForm();
                 AppDelegate.Sender?.RaiseEventChangeOrderType();
             }

@@ -365,17 +365,17 @@ namespace LanviZa
 
                     if (kind == TabHostForm.UpdateImageProgress.KindImage.Sticker)
                     {
-                        ImageView iv = v.FindViewById<ImageView>(Resource.Id.imvSticker);
+                        ImageView iv = v.FindViewById<ImageView>(Resource.Id.imgSticker);
                         ProductListAdapter.LoadSticker(iv, DatabaseHelper.GetPhotoFileName("stickerList", searchList[indexId].Product.StickerImageId, 0));
                     }
                     else
                     {
-                        ImageView iv = v.FindViewById<ImageView>(Resource.Id.imvProduct);
+                        ImageView iv = v.FindViewById<ImageView>(Resource.Id.imgPhoto);
                         ProductListAdapter.LoadImage(iv, fileName);
 
                         if (searchList[indexId].Product.IsStickerImageExist)
                         {
-                            ImageView ivSticker = v.FindViewById<ImageView>(Resource.Id.imvSticker);
+                            ImageView ivSticker = v.FindViewById<ImageView>(Resource.Id.imgSticker);
                             ProductListAdapter.LoadSticker(ivSticker, DatabaseHelper.GetPhotoFileName("stickerList", searchList[indexId].Product.StickerImageId, 0));
                         }
                     }

@@ -32,6 +32,7 @@ namespace LanviZa
         private readonly List<UpdateImageProgress> updateImageList = new List<UpdateImageProgress>();
 
         private List<ProductEx> productExList;
+        private List<DmCloud.ProductFilter> filterList;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -178,7 +179,7 @@ namespace LanviZa
                     {
                         if (kind == KindImage.Sticker)
                         {
-                            ProductListAdapter.LoadSticker(vItem.FindViewById<ImageView>(Resource.Id.vSticker), DatabaseHelper.GetPhotoFileName("stickerList", productExList[productIndex].Product.StickerImageId));
+                            ProductListAdapter.LoadSticker(vItem.FindViewById<ImageView>(Resource.Id.imgSticker), DatabaseHelper.GetPhotoFileName("stickerList", productExList[productIndex].Product.StickerImageId));
                             return;
                         }
                         int menuImageWidth = -1, menuImageHeight = -1;
@@ -188,14 +189,14 @@ namespace LanviZa
                             menuImageWidth = (int)(this.Resources.DisplayMetrics.WidthPixels - ((AppConfig.ListItemMarginLeft + AppConfig.ListItemMarginRight) * density));
                             menuImageHeight = (int)(menuImageWidth / AppConfig.ListItemPhotoAspect);
                         }
-                        ProductListAdapter.LoadImage(vItem.FindViewById<ImageView>(Resource.Id.imageProduct), fileName, menuImageWidth, menuImageHeight);
+                        ProductListAdapter.LoadImage(vItem.FindViewById<ImageView>(Resource.Id.imgPhoto), fileName, menuImageWidth, menuImageHeight);
 
                         if (productExList[productIndex].Product.IsStickerImageExist)
                         {
                             var stickerFileName = DatabaseHelper.GetPhotoFileName("stickerList", productExList[productIndex].Product.StickerImageId);
                             if (DatabaseHelper.CheckPhoto(stickerFileName))
                             {
-                                ProductListAdapter.LoadSticker(vItem.FindViewById<ImageView>(Resource.Id.vSticker), stickerFileName);
+                                ProductListAdapter.LoadSticker(vItem.FindViewById<ImageView>(Resource.Id.imgSticker), stickerFileName);
                             }
                         }
                     }
@@ -250,6 +251,15 @@ namespace LanviZa
 
         private void ShowFilterDialog(object sender, EventArgs e)
         {
+            if (filterList == null || filterList.Count == 0) return;
+            var dialog = new PopupProductFilterDialog(filterList);
+            dialog.OnOk += () => LoadProductList();
+            dialog.OnClear += () =>
+            {
+                filterList.ForEach(f => f.IsChecked = false);
+                LoadProductList();
+            };
+            dialog.Show(FragmentManager.BeginTransaction(), "dialog fragment");
         }
 
         public static void DeterminedScrollTo(ListView listView, int index, int offset, int attempts = 0)
@@ -434,6 +444,12 @@ namespace LanviZa
                             productExList = productExList?.Where(p => stopList.Count(s => s == p.Product.Id) < terminalIdList.Count()).ToList();
                         }
                     }
+
+                    // фильтры - метки блюд списка; остаются блюда со всеми отмеченными метками
+                    filterList = productExList.Where(p => p.Product.TagList != null).SelectMany(p => p.Product.TagList).Distinct()
+                        .Select(name => new DmCloud.ProductFilter { Name = name, IsChecked = filterList?.Any(f => f.Name == name && f.IsChecked) == true }).ToList();
+                    List<string> checkedList = filterList.Where(f => f.IsChecked).Select(f => f.Name).ToList();
+                    productExList = productExList.Where(p => checkedList.All(name => p.Product.TagList?.Contains(name) == true)).ToList();
                     productExList.ForEach(productEx =>
                     {
                         if (productEx?.Product != null)
@@ -483,6 +499,7 @@ namespace LanviZa
 
             SetAdapter();
             btnOrder.SetHidden(true);
+            FilerLayoutVisible(filterList?.Any() == true);
         }
 
         private List<ProductEx> GetFreeProductExList(ApiDeliveryWorker.CheckinAndCheckCreateOrderResult loyality)

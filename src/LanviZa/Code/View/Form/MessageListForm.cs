@@ -273,7 +273,7 @@ namespace LanviZa
 
       //Диалог перехода по ссылке.
       Message newMessage;
-      try { newMessage = JsonConvert.DeserializeObject<Message>(Intent.GetStringExtra("paramMessage") ?? string.Empty); }
+      try { newMessage = JsonConvert.DeserializeObject<Message>(intent.GetStringExtra("paramMessage") ?? string.Empty); }
       catch { newMessage = null; }
 
       if (newMessage != null && UtilShared.IsNotNull(newMessage.Url))

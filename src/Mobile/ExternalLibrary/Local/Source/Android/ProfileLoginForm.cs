@@ -35,6 +35,82 @@ namespace LanviZa
         private ConfigExternal configExternal;
         private bool isCall;
 
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            void btnCaptionClose_Click(object sender, EventArgs e)
+            {
+                CloseForm();
+            }
+
+            void btnNext_Click(object sender, EventArgs e)
+            {
+                Activation(ePhone.Text.Trim(), isCall ? ActivationType.IncomingCall : ActivationType.Sms);
+            }
+
+            void btnTelegram_Click(object sender, EventArgs e)
+            {
+                Activation(ePhone.Text.Trim(), ActivationType.Telegram);
+            }
+
+            void btnHaveCode_Click(object sender, EventArgs e)
+            {
+                Activation(ePhone.Text.Trim(), ActivationType.HaveCode);
+            }
+
+            base.OnCreate(savedInstanceState);
+
+            SetContentView(Resource.Layout.profile_login_layout);
+
+            Overload.SetStatusBarColor(this, AppColor.StatusBarBG);
+            Window.SetNavigationBarColor(AppColor.ListItemBottomPanelBG);
+
+            Util.UtilContext = this;
+
+            configExternal = AppConfig.External;
+
+            vBusy = FindViewById<RelativeLayout>(Resource.Id.vBusy);
+            pbBusy = FindViewById<ImageView>(Resource.Id.pbBusy);
+            ePhone = FindViewById<EditText>(Resource.Id.ePhone);
+            lblPhoneCaption = FindViewById<TextView>(Resource.Id.lblPhoneCaption);
+            btnHaveCode = FindViewById<TextView>(Resource.Id.btnHaveCode);
+            btnTelegram = FindViewById<Button>(Resource.Id.btnTelegram);
+            btnNext = FindViewById<Button>(Resource.Id.btnNext);
+
+            var lblCaptionText = FindViewById<TextView>(Resource.Id.lblCaptionText);
+            var btnCaptionClose = FindViewById<ImageButton>(Resource.Id.btnCaptionClose);
+            var lblAgreement = FindViewById<TextView>(Resource.Id.lblAgreement);
+
+            Util.SetTextFont(AppConfig.CaptionTextBold, AppConfig.CaptionTextFont, lblCaptionText);
+            Util.SetTextFont(lblPhoneCaption, ePhone, btnNext, btnTelegram, btnHaveCode, lblAgreement);
+            Overload.SetColor(pbBusy, AppColor.FormText);
+
+            Overload.SetText(lblCaptionText, "Авторизация".ToUpper(AppConfig.CaptionTextUpper));
+            Overload.SetHint(ePhone, "+7***********");
+            Overload.SetText(ePhone, UtilShared.IsNotNull(AppSettings.OwnerPhone) ? AppSettings.OwnerPhone : "+7");
+            Overload.SetText(btnTelegram, "Войти через Telegram");
+            Overload.SetText(btnHaveCode, "У меня уже есть код");
+            Overload.SetText(lblAgreement, "Нажимая на кнопку, Вы принимаете\nусловия предоставления услуги");
+            Overload.SetVisible(lblAgreement, UtilShared.IsNotNull(configExternal.PlatiusAgreementUrl), true);
+            Overload.SetHidden(vBusy, true);
+
+            InitAuthorizationType();
+
+            btnCaptionClose.Click -= btnCaptionClose_Click;
+            btnCaptionClose.Click += btnCaptionClose_Click;
+
+            btnNext.Click -= btnNext_Click;
+            btnNext.Click += btnNext_Click;
+
+            btnTelegram.Click -= btnTelegram_Click;
+            btnTelegram.Click += btnTelegram_Click;
+
+            btnHaveCode.Click -= btnHaveCode_Click;
+            btnHaveCode.Click += btnHaveCode_Click;
+
+            lblAgreement.Click -= ShowAgreementActivity;
+            lblAgreement.Click += ShowAgreementActivity;
+        }
+
         private void ShowAgreementActivity(object sender, EventArgs e)
         {
             if (!String.IsNullOrEmpty(AppConfig.External.PlatiusAgreementUrl))
