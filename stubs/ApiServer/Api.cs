@@ -168,6 +168,13 @@ public class Api
 		}
 	}
 
+	/// <summary>A look at the stored state (orders, payments, customers...), taken under the store's lock</summary>
+	public T Read<T>(Func<State, T> read)
+	{
+		lock (store)
+			return read(S);
+	}
+
 	public void ExpireTokens()
 	{
 		lock (store)
@@ -416,7 +423,7 @@ public class Api
 
 		return new JsonObject
 		{
-			["DiscountSum"] = discount,
+			["DiscountSum"] = discount - promo, // the app subtracts DiscountSumByPromoCode besides
 			["DiscountSumByPromoCode"] = promo,
 			["PromoCode"] = promoCode == null ? null : Str(promoCode["Code"]),
 			["AvailablePaymentList"] = wallets,
@@ -453,7 +460,7 @@ public class Api
 		if (k.Problem != null)
 			return Error(k.Problem);
 		JsonObject checkin = Checkin(k, request);
-		decimal discount = Dec(checkin["DiscountSum"]);
+		decimal discount = Dec(checkin["DiscountSum"]) + Dec(checkin["DiscountSumByPromoCode"]);
 
 		// оплата бонусами - не больше доступного
 		decimal bonus = request["BonusPaymentList"]?.AsArray().Sum(b => Dec(b["Sum"])) ?? 0;
@@ -705,7 +712,7 @@ public class Api
 		r.Name = Str(p["Name"]) ?? r.Name;
 		r.Email = Str(p["Email"])?.Trim() is string email ? (email.Length > 0 ? email : null) : r.Email;
 		r.Birthday = p["Birthday"] == null ? r.Birthday : DateTime.Parse(Str(p["Birthday"]), CultureInfo.InvariantCulture);
-		r.Sex = Int(p["Sex"]);
+		r.Sex = Int(p["Sex"]) is int sex && sex != 0 ? sex : r.Sex;   // 0 (NotSpecified): not given, e.g. the referral code update of the profile menu
 		r.ShouldReceivePromoActionsInfo = Bool(p["ShouldReceivePromoActionsInfo"]);
 		r.CardNumber = Str(p["CardNumber"]) ?? r.CardNumber;
 		r.ReferralCode = Str(p["ReferralCode"]) ?? r.ReferralCode;

@@ -173,7 +173,7 @@ namespace Launcher
 
 		HostWindow Top => AndroidHost.TopWindow ?? throw new LauncherException("no window is shown");
 
-		/// <summary>The first visible view with that id name ("ID N": the N-th from 0, for an id repeated in rows), else the first whose text contains <paramref name="key"/>.</summary>
+		/// <summary>The first visible view with that id name ("ID N": the N-th from 0, for an id repeated in rows), else an icon without id by its picture ("@drawable [N]"), else the first whose text contains <paramref name="key"/>.</summary>
 		View Find(string key, Func<View, bool> filter = null)
 		{
 			if (key.Length == 0)
@@ -188,6 +188,7 @@ namespace Launcher
 				List<View> views = Visible(top.Root).ToList();
 				return (isNth ? views.Where(v => v.Id != -1 && AndroidHost.IdName(v.Id) == idN[0] && filter(v)).Skip(n).FirstOrDefault() : null)
 					?? views.FirstOrDefault(v => v.Id != -1 && AndroidHost.IdName(v.Id) == key && filter(v))
+					?? views.Where(v => v.Id == -1 && "@" + AndroidHost.ImageName(v) == idN[0] && filter(v)).Skip(isNth ? n : 0).FirstOrDefault()
 					?? views.FirstOrDefault(v => v is TextView t && t.Text.Contains(key, StringComparison.Ordinal) && filter(v))
 					?? views.FirstOrDefault(v => v is TextView t && t.Text.Contains(key, StringComparison.OrdinalIgnoreCase) && filter(v))
 					?? views.FirstOrDefault(v => v is TextView t && (t.Hint ?? "").Contains(key, StringComparison.OrdinalIgnoreCase) && filter(v));
@@ -292,6 +293,8 @@ namespace Launcher
 				if (!string.IsNullOrEmpty(t.Hint))
 					sb.Append(" [").Append(t.Hint).Append(']');
 			}
+			if (view.Id == -1 && AndroidHost.ImageName(view) is string image)
+				sb.Append(" @").Append(image);
 			if (view is TimePicker time)
 				sb.Append(' ').Append(((int)time.CurrentHour).ToString("00")).Append(':').Append(((int)time.CurrentMinute).ToString("00"));
 			if (view is DatePicker date)

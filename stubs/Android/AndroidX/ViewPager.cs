@@ -72,6 +72,7 @@ namespace AndroidX.ViewPager.Widget
 		readonly Observer observer;
 		PagerAdapter adapter;
 		int curItem;
+		bool firstLayout = true;
 
 		public ViewPager(Context context) : base(context)
 		{
@@ -100,7 +101,13 @@ namespace AndroidX.ViewPager.Widget
 				if (adapter != null)
 				{
 					adapter.Register(observer);
-					Populate();
+					// as Android's setAdapter: a pager not laid out yet builds its pages at its first measure
+					bool wasFirstLayout = firstLayout;
+					firstLayout = true;
+					if (wasFirstLayout)
+						RequestLayout();
+					else
+						Populate();
 				}
 			}
 		}
@@ -122,10 +129,33 @@ namespace AndroidX.ViewPager.Widget
 			item = Math.Max(0, Math.Min(item, adapter.Count - 1));
 			bool changed = item != curItem;
 			curItem = item;
+			if (firstLayout)
+			{
+				// as Android: before the first layout only the position is kept
+				if (changed)
+					PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
+				RequestLayout();
+				return;
+			}
 			Populate();
 			ScrollTo(item);
 			if (changed)
 				PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
+		}
+
+		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+		{
+			if (adapter != null && adapter.Count > 0)
+				Populate();
+			base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+		}
+
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			base.OnLayout(changed, l, t, r, b);
+			if (firstLayout && adapter != null && adapter.Count > 0)
+				ScrollTo(curItem);
+			firstLayout = false;
 		}
 
 		void ScrollTo(int item)

@@ -207,8 +207,8 @@ namespace Android.Content
 		{
 			if (extras != null)
 			{
-				foreach (string key in extras.KeySet())
-					Put(key, extras.Get(key));
+				foreach (KeyValuePair<string, object> kv in extras.Values)
+					Put(kv.Key, kv.Value);
 			}
 			return this;
 		}

@@ -225,6 +225,9 @@ namespace Android.Host
 
 		public static int IdValue(string name) => ResourceMap.IdValue(name);
 
+		/// <summary>The Resource.Drawable name of the picture an ImageView shows, else null (how the user tells icons without text apart).</summary>
+		public static string ImageName(View view) => view is ImageView image && image.Drawable != null ? ResourceMap.Name("Drawable", image.Drawable.ResourceId) : null;
+
 		// Acting as the user (call from outside the main thread)
 
 		/// <summary>A tap on the view: the touch goes to the innermost view that takes it (touch listener, clickable view, list row).</summary>

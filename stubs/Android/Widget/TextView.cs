@@ -300,6 +300,19 @@ namespace Android.Widget
 
 		public string TextOn { get; set; }
 		public string TextOff { get; set; }
+
+		/// <summary>As Android's ToggleButton.setChecked: the text shown follows the state (TextOn / TextOff, when set).</summary>
+		public override bool Checked
+		{
+			get => base.Checked;
+			set
+			{
+				base.Checked = value;
+				string text = value ? TextOn : TextOff;
+				if (text != null)
+					Text = text;
+			}
+		}
 	}
 
 }

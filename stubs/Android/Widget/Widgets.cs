@@ -134,14 +134,23 @@ namespace Android.Widget
 
 		public void SmoothScrollBy(int dx, int dy) => ScrollToPosition(this, ScrollX + dx, ScrollY + dy);
 
+		/// <summary>As Android's ScrollView/HorizontalScrollView.scrollTo: the position is clamped to what the child leaves to scroll.</summary>
 		internal static void ScrollToPosition(View view, int x, int y)
 		{
+			if (view is ViewGroup group && group.ChildCount > 0)
+			{
+				View child = group.GetChildAt(0);
+				x = Clamp(x, view.Width - view.PaddingLeft - view.PaddingRight, child.Width);
+				y = Clamp(y, view.Height - view.PaddingTop - view.PaddingBottom, child.Height);
+			}
 			int oldX = view.ScrollX, oldY = view.ScrollY;
 			if (oldX == x && oldY == y)
 				return;
 			view.SetScroll(x, y);
 			view.OnScrollChangedInternal(x, y, oldX, oldY);
 		}
+
+		static int Clamp(int n, int my, int child) => my >= child || n < 0 ? 0 : my + n > child ? child - my : n;
 	}
 
 	public class HorizontalScrollView : FrameLayout
