@@ -745,9 +745,6 @@ namespace LanviZa {
 			// aapt resource value: 0x7f080556
 			public const int form_photo_fullscreen_image = 2131232086;
 			
-			// aapt resource value: 0x7f080557
-			public const int imageProduct = 2131232087;
-			
 			// aapt resource value: 0x7f080558
 			public const int imageViewBackground = 2131232088;
 			
@@ -790,9 +787,6 @@ namespace LanviZa {
 			// aapt resource value: 0x7f080565
 			public const int imgCoTime = 2131232101;
 			
-			// aapt resource value: 0x7f080566
-			public const int imgListItemPhoto = 2131232102;
-			
 			// aapt resource value: 0x7f080567
 			public const int imgStar1 = 2131232103;
 			
@@ -807,15 +801,6 @@ namespace LanviZa {
 			
 			// aapt resource value: 0x7f08056b
 			public const int imgStar5 = 2131232107;
-			
-			// aapt resource value: 0x7f08056c
-			public const int imgStickerImage = 2131232108;
-			
-			// aapt resource value: 0x7f08056d
-			public const int imvProduct = 2131232109;
-			
-			// aapt resource value: 0x7f08056e
-			public const int imvSticker = 2131232110;
 			
 			// aapt resource value: 0x7f08056f
 			public const int ivCaptionLogo = 2131232111;
@@ -990,9 +975,6 @@ namespace LanviZa {
 			
 			// aapt resource value: 0x7f0805a8
 			public const int lblSeparatorTopOk = 2131232168;
-			
-			// aapt resource value: 0x7f0805a9
-			public const int listItemImage = 2131232169;
 			
 			// aapt resource value: 0x7f0805aa
 			public const int list_bonustrans_date = 2131232170;
@@ -1218,15 +1200,6 @@ namespace LanviZa {
 			
 			// aapt resource value: 0x7f0805f4
 			public const int topDelimiter = 2131232244;
-			
-			// aapt resource value: 0x7f0805f5
-			public const int tvNumber = 2131232245;
-			
-			// aapt resource value: 0x7f0805f6
-			public const int tvOrderName = 2131232246;
-			
-			// aapt resource value: 0x7f0805f7
-			public const int tvTextStatus = 2131232247;
 			
 			// aapt resource value: 0x7f0805f8
 			public const int txtActionName = 2131232248;

@@ -66,10 +66,11 @@ namespace Android.App
 			base.DispatchActivityResult(who, requestCode, resultCode, data);
 		}
 
+		/// <summary>Back goes to the embedded activity when its window holds the focus (a tab's activity always does), else to the group's own window.</summary>
 		internal override bool DispatchBack()
 		{
 			Activity child = LocalActivityManager.CurrentActivity;
-			if (child != null && child.DispatchBack())
+			if (child != null && (this is TabActivity || child.Window?.DecorView?.FindFocus() != null) && child.DispatchBack())
 				return true;
 			return base.DispatchBack();
 		}

@@ -251,7 +251,6 @@ namespace Android.OS
 
 		internal void Put(string key, object value) => Values[key] = value;
 
-		public ICollection<string> KeySet() => Values.Keys.ToList();
 
 		public bool ContainsKey(string key) => Values.ContainsKey(key);
 

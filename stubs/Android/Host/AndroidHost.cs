@@ -81,6 +81,8 @@ namespace Android.Host
 				Console.SetOut(Console.Error);
 			dataDir = Path.GetFullPath(dataDirectory);
 			Directory.CreateDirectory(dataDir);
+			// the device's locale: the app is Russian
+			System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
 			HttpWatch.Install();
 			ReadAppIdentity(app);
 			ResourceMap.Load(app);

@@ -28,8 +28,9 @@ namespace Android.Host
 		long lastActivity;
 		bool quit;
 
-		/// <summary>Async-void work older than this, with the app quiet for <see cref="QuietMillis"/>, is a background loop waiting on a timer (not pending work).</summary>
+		/// <summary>Async-void work is pending while the app has been active within <see cref="YoungQuietMillis"/> (work younger than <see cref="OldOperationMillis"/>) or <see cref="QuietMillis"/> (older work); quieter, it is a loop waiting on a timer.</summary>
 		const long OldOperationMillis = 5000;
+		const long YoungQuietMillis = 2000;
 		const long QuietMillis = 1000;
 
 		public MainLoop()
@@ -87,20 +88,22 @@ namespace Android.Host
 			}
 		}
 
-		/// <summary>Outstanding async-void work: any that started recently; old ones only while the app is still active.</summary>
+		/// <summary>Outstanding async-void work, unless the app has been quiet long enough for it to be a timer loop.</summary>
 		bool OperationsBusy(long now)
 		{
-			bool old = false;
+			bool young = false, old = false;
 			foreach (ItemContext c in active)
 			{
 				foreach (long start in c.Starts)
 				{
 					if (now - start < OldOperationMillis)
-						return true;
-					old = true;
+						young = true;
+					else
+						old = true;
 				}
 			}
-			return old && now - Math.Max(lastActivity, HttpWatch.LastActivity) < QuietMillis;
+			long quiet = now - Math.Max(lastActivity, HttpWatch.LastActivity);
+			return (young && quiet < YoungQuietMillis) || (old && quiet < QuietMillis);
 		}
 
 		/// <summary>Runs <paramref name="func"/> on the main thread and returns its result (at once when already there).</summary>

@@ -149,35 +149,14 @@ namespace Android.Views
 		internal void OnScrollChangedInternal(int l, int t, int oldl, int oldt)
 		{
 			OnScrollChanged(l, t, oldl, oldt);
-			scrollChange?.Invoke(this, new ScrollChangeEventArgs(l, t, oldl, oldt));
 		}
 
 		protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt)
 		{
 		}
 
-		EventHandler<ScrollChangeEventArgs> scrollChange;
-
-		public event EventHandler<ScrollChangeEventArgs> ScrollChange
-		{
-			add => scrollChange += value;
-			remove => scrollChange -= value;
-		}
-
 		public sealed class ScrollChangeEventArgs : EventArgs
 		{
-			public ScrollChangeEventArgs(int scrollX, int scrollY, int oldScrollX, int oldScrollY)
-			{
-				ScrollX = scrollX;
-				ScrollY = scrollY;
-				OldScrollX = oldScrollX;
-				OldScrollY = oldScrollY;
-			}
-
-			public int ScrollX { get; }
-			public int ScrollY { get; }
-			public int OldScrollX { get; }
-			public int OldScrollY { get; }
 		}
 
 		public virtual void RequestLayout()

@@ -55,7 +55,6 @@ namespace Android.Views
 
 		public View DecorView { get; }
 
-		internal FrameLayout ContentParent => content;
 
 		public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
 

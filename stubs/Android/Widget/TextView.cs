@@ -223,7 +223,6 @@ namespace Android.Widget
 	public abstract class CompoundButton : Button
 	{
 		bool isChecked;
-		bool broadcasting;
 
 		protected CompoundButton(Context context) : base(context)
 		{
@@ -241,11 +240,6 @@ namespace Android.Widget
 				if (isChecked == value)
 					return;
 				isChecked = value;
-				if (broadcasting)
-					return;
-				broadcasting = true;
-				checkedChange?.Invoke(this, new CheckedChangeEventArgs(isChecked));
-				broadcasting = false;
 			}
 		}
 
@@ -256,24 +250,6 @@ namespace Android.Widget
 		{
 			Toggle();
 			return base.PerformClick();
-		}
-
-		EventHandler<CheckedChangeEventArgs> checkedChange;
-
-		public event EventHandler<CheckedChangeEventArgs> CheckedChange
-		{
-			add => checkedChange += value;
-			remove => checkedChange -= value;
-		}
-
-		public class CheckedChangeEventArgs : EventArgs
-		{
-			public CheckedChangeEventArgs(bool isChecked)
-			{
-				IsChecked = isChecked;
-			}
-
-			public bool IsChecked { get; }
 		}
 	}
 

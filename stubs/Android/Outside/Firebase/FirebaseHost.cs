@@ -1,4 +1,4 @@
-// Stand-in for Google Play services' side of Firebase Cloud Messaging: what arrives at the app when a push message or a new token is delivered.
+// Stand-in for Google Play services' side of Firebase Cloud Messaging: what arrives at the app when a new token is delivered (push messages: ActivityThread.DeliverPush).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,24 +11,7 @@ namespace Android.Host
 {
 	public static class FirebaseHost
 	{
-		const string ReceiveAction = "com.google.android.c2dm.intent.RECEIVE";
 		const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
-
-		/// <summary>A push message arriving: the app's receivers of the RECEIVE broadcast get its values as extras,
-		/// then its messaging service gets it in OnMessageReceived (see RemoteMessage for how the values are read).</summary>
-		public static void DeliverMessage(IDictionary<string, string> values)
-		{
-			var intent = new Intent(ReceiveAction);
-			foreach (KeyValuePair<string, string> pair in values)
-				intent.PutExtra(pair.Key, pair.Value);
-			AndroidHost.Application.SendBroadcast(intent);
-			var message = new RemoteMessage(values);
-			foreach (FirebaseMessagingService service in StartServices())
-			{
-				service.OnMessageReceived(message);
-				service.OnDestroy();
-			}
-		}
 
 		/// <summary>The device gets a registration token (null: none); a running app's messaging service hears of it in OnNewToken.</summary>
 		public static void NewToken(string token)
