@@ -1,15 +1,12 @@
 namespace LanviZa
 {
 	/// <summary>
-	/// Карты Google. На Android ключ API читается картами из манифеста приложения; ключ из настроек сервера запоминается здесь.
+	/// Карты Google. Ключ API из настроек сервера картам не передается: ключ карт на Android задается в манифесте приложения.
 	/// </summary>
 	public static class Maps
 	{
-		public static string ApiKey { get; private set; }
-
 		public static void Init(string apiKey)
 		{
-			ApiKey = apiKey;
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace LanviZa
 			try
 			{
 				var basketList = DatabaseHelper.GetBasketList();
-				if (basketList?.Any() == true)
+				if (basketList.Any())
 				{
 					if (orderType == OrderTypeEnum.None)
 						orderType = AppSettings.OrderTypeActive;

@@ -29,7 +29,7 @@ namespace LanviZa
 			else { Util.SetSharedValue(Key + name, value); }
 		}
 
-		static Guid GetGuid(string name, bool isEncrypt = false) => Guid.TryParse(GetString(name, isEncrypt), out Guid value) ? value : Guid.Empty;
+		static Guid GetGuid(string name) => Guid.TryParse(GetString(name), out Guid value) ? value : Guid.Empty;
 
 		static DateTime GetDateTime(string name) => DateTime.TryParse(GetString(name), null, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime value) ? value : DateTime.MinValue;
 
@@ -87,7 +87,7 @@ namespace LanviZa
 		/// <summary>Справочник нужно загрузить: на клиенте его нет или ревизия сервера (ConfigExternal.RevisionServer) другая.</summary>
 		public static bool IsNeedUpdate(Dictionary<RevisionType, long> revisionClient, RevisionType type)
 		{
-			ConfigExternal.RevisionServerType server = AppConfig.External?.RevisionServer;
+			ConfigExternal.RevisionServerType server = AppConfig.External.RevisionServer;
 			long? revisionServer = server == null ? null : type switch
 			{
 				RevisionType.CityList => server.CityList,
@@ -259,10 +259,9 @@ namespace LanviZa
 		public static List<BankCard> GetBankCardList(OnlinePayType onlinePayType)
 		{
 			return Util.GetSharedStringListDecrypt(KeyBankCard)?
-				.Select(x => { try { return JsonConvert.DeserializeObject<BankCard>(x); } catch { return null; } })
-				.Where(x => x != null && x.OnlinePayType == onlinePayType)
-				.OrderBy(x => x.Date)
-				.ToList() ?? new List<BankCard>();
+				.Select(x => JsonConvert.DeserializeObject<BankCard>(x))
+				.Where(x => x.OnlinePayType == onlinePayType)
+				.ToList();
 		}
 
 		public static BankCard GetBankCard(Guid id, OnlinePayType onlinePayType)
@@ -270,11 +269,7 @@ namespace LanviZa
 			return GetBankCardList(onlinePayType).Find(x => x.Id == id);
 		}
 
-		public static void SaveBankCard(BankCard card)
-		{
-			if (card.Date == DateTime.MinValue) { card.Date = DateTime.Now; }
-			Util.SetSharedValueEncrypt(KeyBankCard + card.Id, JsonConvert.SerializeObject(card));
-		}
+		public static void SaveBankCard(BankCard card) => Util.SetSharedValueEncrypt(KeyBankCard + card.Id, JsonConvert.SerializeObject(card));
 
 		public static void RemoveBankCard(Guid id)
 		{
@@ -339,12 +334,11 @@ namespace LanviZa
 			/// <summary>Среди типов оплат есть оплата бонусами.</summary>
 			public static bool IsBonusWalletAvailable { get => Util.GetSharedBoolean(Key + nameof(IsBonusWalletAvailable), false); set => Util.SetSharedValue(Key + nameof(IsBonusWalletAvailable), value); }
 
-			/// <summary>Выйти из личного кабинета: данные клиента, токен доступа и архив заказов сбрасываются.</summary>
+			/// <summary>Выйти из личного кабинета: данные клиента и признак загруженного архива заказов сбрасываются.</summary>
 			public static void Logout()
 			{
 				foreach (string key in Keys) { Util.RemoveKey(key); }
 				ShouldReceivePromoActionsInfo = false;
-				Delivery.UpdateCashAccessToken(null, null);
 				ArchiveIsload = false;
 			}
 		}

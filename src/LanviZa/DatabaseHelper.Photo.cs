@@ -20,8 +20,6 @@ namespace LanviZa
 			/// <summary>Владелец изображения: id элемента или имя ("stickerList", "news", "splashScreen"...)</summary>
 			public string Key { get; set; }
 			public Guid ImageId { get; set; }
-			public string Url { get; set; }
-			public string UploadDate { get; set; }
 			public string FileName { get; set; }
 
 			/// <summary>Изображение не удалось разобрать</summary>
@@ -66,12 +64,12 @@ namespace LanviZa
 		/// <param name="isReplace">удалить прочие изображения с этим ключом</param>
 		/// <param name="maxSide">наибольшая сторона (0 - без ограничения)</param>
 		public static void AddImage(string key, Guid imageId, string url, string uploadDate, byte[] data, int size, bool isReplace, int maxSide = 0) =>
-			SaveImage(key, imageId, url, uploadDate, data, size, isReplace, maxSide);
+			SaveImage(key, imageId, data, size, isReplace, maxSide);
 
-		public static Task<Bitmap> AddImageAsync(string key, Guid imageId, string url, string uploadDate, byte[] data, int size, bool isReplace, int maxSide = 0) =>
-			Task.Run(() => SaveImage(key, imageId, url, uploadDate, data, size, isReplace, maxSide));
+		public static Task<Bitmap> AddImageAsync(string key, Guid imageId, string url, string uploadDate, byte[] data, int size, bool isReplace) =>
+			Task.Run(() => SaveImage(key, imageId, data, size, isReplace, 0));
 
-		static Bitmap SaveImage(string key, Guid imageId, string url, string uploadDate, byte[] data, int size, bool isReplace, int maxSide)
+		static Bitmap SaveImage(string key, Guid imageId, byte[] data, int size, bool isReplace, int maxSide)
 		{
 			Bitmap bitmap = Util.ByteArrayToBitmap(data, size);
 			if (bitmap != null && maxSide > 0 && Math.Max(bitmap.Width, bitmap.Height) > maxSide)
@@ -92,7 +90,7 @@ namespace LanviZa
 					bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
 				}
 			}
-			SaveItem(ListPhoto, fileName, new PhotoInfo { Key = key, ImageId = imageId, Url = url, UploadDate = uploadDate, FileName = fileName, IsBad = bitmap == null });
+			SaveItem(ListPhoto, fileName, new PhotoInfo { Key = key, ImageId = imageId, FileName = fileName, IsBad = bitmap == null });
 			return bitmap;
 		}
 

@@ -59,7 +59,6 @@ namespace LanviZa
 
 			/// <summary>Состав корзины, по которой выполнен расчет</summary>
 			public string BasketKey { get; set; }
-			public DateTime Date { get; set; }
 		}
 
 		static readonly object sync = new object();
@@ -148,7 +147,7 @@ namespace LanviZa
 		/// <summary>
 		/// Добавляет или заменяет элемент списка
 		/// </summary>
-		static void SaveItem<T>(string list, string id, T item, bool isEncrypt = false)
+		static void SaveItem<T>(string list, string id, T item)
 		{
 			lock (sync)
 			{
@@ -156,7 +155,7 @@ namespace LanviZa
 				db.RunInTransaction(() =>
 				{
 					db.Execute("DELETE FROM Item WHERE List = ? AND Id = ?", list, id);
-					db.Insert(new ItemRow { List = list, Id = id, Json = Encode(item, isEncrypt) });
+					db.Insert(new ItemRow { List = list, Id = id, Json = Encode(item, false) });
 				});
 			}
 		}
@@ -485,7 +484,7 @@ namespace LanviZa
 		/// Сохраняет расчет лояльности для текущей корзины
 		/// </summary>
 		public static void SaveOrderLoyality(ApiDeliveryWorker.CheckinAndCheckCreateOrderResult response) =>
-			SaveItem(ListOrderLoyality, ListOrderLoyality, new OrderLoyality { Response = response, BasketKey = GetBasketKey(), Date = DateTime.Now });
+			SaveItem(ListOrderLoyality, ListOrderLoyality, new OrderLoyality { Response = response, BasketKey = GetBasketKey() });
 
 		/// <param name="isActual">только расчет по текущему составу корзины</param>
 		public static OrderLoyality GetOrderLoyality(bool isActual)

@@ -7,7 +7,7 @@ using Android.Widget;
 namespace LanviZa
 {
     // Список пунктов меню профиля (с активным заказом в пункте "Мои заказы" и кнопками выхода в футере)
-    public class MenuListAdapter : BaseAdapter<ProfileItem>
+    public class MenuListAdapter : ActivityListAdapter<ProfileItem>
     {
         public event EventHandler OnLogoutClick;
         public event EventHandler OnDeleteAccountClick;
@@ -18,28 +18,8 @@ namespace LanviZa
         public delegate void eOnOrderClick(Guid historyLocalId);
         public event eOnOrderClick OnOrderClick;
 
-        private readonly List<ProfileItem> items;
-        private readonly Activity context;
-
-        public MenuListAdapter(Activity context, List<ProfileItem> items)
+        public MenuListAdapter(Activity context, List<ProfileItem> items) : base(context, items)
         {
-            this.context = context;
-            this.items = items;
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override ProfileItem this[int position]
-        {
-            get { return items[position]; }
-        }
-
-        public override int Count
-        {
-            get { return items?.Count ?? 0; }
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

@@ -28,7 +28,7 @@ namespace LanviZa
 
 		public PopupWaitDialogHelper(object context, string title, string message = null, bool isCancelable = false)
 		{
-			activity = context as Activity;
+			activity = (Activity)context;
 			this.title = title;
 			this.message = message;
 			this.isCancelable = isCancelable;
@@ -37,9 +37,9 @@ namespace LanviZa
 
 		public void Show()
 		{
-			activity?.RunOnUiThread(() =>
+			activity.RunOnUiThread(() =>
 			{
-				if (!IsClosing && activity.FragmentManager != null)
+				if (!IsClosing)
 				{
 					dialog.Cancelable = isCancelable;
 					dialog.Show(activity.FragmentManager.BeginTransaction(), string.Empty);
@@ -51,37 +51,30 @@ namespace LanviZa
 		{
 			IsClosing = true;
 			TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-			if (activity == null)
+			activity.RunOnUiThread(() =>
 			{
+				dialog.DismissAllowingStateLoss();
 				tcs.SetResult(true);
-			}
-			else
-			{
-				activity.RunOnUiThread(() =>
-				{
-					dialog.DismissAllowingStateLoss();
-					tcs.SetResult(true);
-				});
-			}
+			});
 			return tcs.Task;
 		}
 
 		public void SetTitle(string title)
 		{
 			this.title = title;
-			activity?.RunOnUiThread(dialog.Update);
+			activity.RunOnUiThread(dialog.Update);
 		}
 
 		public void SetMessage(string message)
 		{
 			this.message = message;
-			activity?.RunOnUiThread(dialog.Update);
+			activity.RunOnUiThread(dialog.Update);
 		}
 
 		public void SetCancelable(bool isCancelable)
 		{
 			this.isCancelable = isCancelable;
-			activity?.RunOnUiThread(() => dialog.Cancelable = isCancelable);
+			activity.RunOnUiThread(() => dialog.Cancelable = isCancelable);
 		}
 
 		class WaitDialog : DialogFragment

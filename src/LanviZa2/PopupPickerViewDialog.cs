@@ -43,9 +43,7 @@ namespace LanviZa
             Util.SetTextColor(AppColor.Link, btnCancel);
 
             lblTitle.Text = title;
-            lblTitle.SetVisible(UtilShared.IsNotNull(title));
             Overload.SetText(btnCancel, "Отмена");
-            btnCancel.SetVisible(Cancelable);
 
             lvPickerView.Adapter = new PickerViewAdapter(inflater, items);
             lvPickerView.ItemClick += (sender, e) =>

@@ -163,7 +163,6 @@ public class Api
 			pay.State = "payment.succeeded";
 			pay.Changed = DateTimeOffset.Now.ToUnixTimeSeconds();
 			store.Print($"PAYMENT {pay.PaymentId} of order {orderId}: paid (test)");
-			store.Save();
 			return true;
 		}
 	}

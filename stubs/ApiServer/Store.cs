@@ -1,8 +1,7 @@
 // Stand-in for the delivery cloud API: its data (data/*.json, read afresh when a file changes) and its state
-// (tokens, customers, codes, orders, payments, bookings, reviews), kept in memory and optionally in a JSON file.
+// (tokens, customers, codes, orders, payments, bookings, reviews), kept in memory.
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace ApiServer;
@@ -12,18 +11,14 @@ public class Store
 	public static readonly JsonNodeOptions NodeOptions = new() { PropertyNameCaseInsensitive = true };
 
 	readonly string dataDir;
-	readonly string stateFile;
 	readonly Dictionary<string, (DateTime Time, JsonNode Node, int Revision)> cache = new();
 	public readonly TextWriter Log;
 	public State S = new();
 
-	public Store(string dataDir, string stateFile, TextWriter log)
+	public Store(string dataDir, TextWriter log)
 	{
 		this.dataDir = dataDir;
-		this.stateFile = stateFile;
 		Log = log;
-		if (stateFile != null && File.Exists(stateFile))
-			S = JsonSerializer.Deserialize<State>(File.ReadAllText(stateFile)) ?? new State();
 	}
 
 	/// <summary>Data file data/NAME.json (a copy, free to change) and its revision (changes with the file's content)</summary>
@@ -61,12 +56,6 @@ public class Store
 	}
 
 	public readonly Dictionary<string, JsonNode> Overrides = new();
-
-	public void Save()
-	{
-		if (stateFile != null)
-			File.WriteAllText(stateFile, JsonSerializer.Serialize(S));
-	}
 
 	public void Print(string line)
 	{

@@ -36,7 +36,7 @@ namespace Launcher
 			Assembly app = Assembly.Load("LanviZa");
 			AndroidHost.Output = output;
 			Type main = AndroidHost.FindMainLauncher(app);
-			string line = main == null ? "LAUNCHER: the app assembly has no MainLauncher activity" : "LAUNCHER: starting " + main.Name;
+			string line = "LAUNCHER: starting " + main.Name;
 			AndroidHost.Print(line);
 			AndroidHost.Start(app, dataDir);
 			started = true;
@@ -198,7 +198,6 @@ namespace Launcher
 
 		View FindTab(string key)
 		{
-			HostWindow top = Top;
 			View indicator = AndroidHost.Invoke(() =>
 			{
 				Activity root = AndroidHost.Activities.LastOrDefault();

@@ -230,7 +230,7 @@ namespace LanviZa.Tests
 				Until(app, s => s.StartsWith("OrderCheckoutPayForm"), "tap btnCoSendOrder");
 		}
 
-		static void PickPoint(AppSession app, string point)
+		internal static void PickPoint(AppSession app, string point)
 		{
 			string list = app.Do("tap btnCoTerminal", "screen");
 			string row = list.Split('\n').First(l => l.Contains("Пример кафе на " + point)).Trim();

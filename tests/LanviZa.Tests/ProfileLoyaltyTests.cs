@@ -45,8 +45,9 @@ namespace LanviZa.Tests
 		/// <summary>Orders two cheesecakes for pickup, cash; returns the order's short code (the check-in code of its receipt).</summary>
 		string PlaceOrder(AppSession app)
 		{
-			app.Do("tab Меню", "tap ДЕСЕРТЫ", "tap 250 ₽", "tab Корзина", "tap btnOrder", "tap btnCoSelfService", "tap btnCoTerminal",
-				"item lvTerminal 1", "tap btnOk", "tap btnCoSendOrder", "tap lblCash", "tap btnSendOrder", "wait 4");
+			app.Do("tab Меню", "tap ДЕСЕРТЫ", "tap 250 ₽", "tab Корзина", "tap btnOrder", "tap btnCoSelfService");
+			CheckoutTests.PickPoint(app, "Тверской");
+			app.Do("tap btnCoSendOrder", "tap lblCash", "tap btnSendOrder", "wait 4");
 			if (app.Screen().Contains("Нет, спасибо"))
 				app.Do("tap Нет, спасибо");
 			app.Do("tap btnMain");

@@ -29,7 +29,7 @@ namespace LanviZa
         public async void Register(OrderRequest orderRequest, bool isSaveCard, string paymentKey, OnlinePaySubtypeEnum paymentSubtype, string encryptedPaymentData)
         {
             var orderId = orderRequest.Order.ExternalId.Value;
-            this.isSaveCard = isSaveCard || orderRequest.RequestSource == Enum.GetName(typeof(RequestSourceEnum), RequestSourceEnum.AddBankCard);
+            this.isSaveCard = isSaveCard;
             AppSettings.OnlinePaySavedState = new AppSettings.SavedState { OrderRequest = orderRequest };
 
             var token = StartFlow();

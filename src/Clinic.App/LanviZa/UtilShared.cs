@@ -120,9 +120,9 @@ namespace LanviZa
 			return $"https://play.google.com/store/apps/details?id={AppConfig.PackageName}";
 		}
 
-		public static int GetUpdateMinBuild(AppStoreType appStoreType) => AppConfig.External?.UpdateMinBuild?.GetValueOrDefault(appStoreType) ?? 0;
+		public static int GetUpdateMinBuild(AppStoreType appStoreType) => AppConfig.External.UpdateMinBuild?.GetValueOrDefault(appStoreType) ?? 0;
 
-		public static int GetUpdateMinBuildRecommended(AppStoreType appStoreType) => AppConfig.External?.UpdateMinBuildRecommended?.GetValueOrDefault(appStoreType) ?? 0;
+		public static int GetUpdateMinBuildRecommended(AppStoreType appStoreType) => AppConfig.External.UpdateMinBuildRecommended?.GetValueOrDefault(appStoreType) ?? 0;
 
 		#endregion
 
@@ -159,7 +159,7 @@ namespace LanviZa
 			}
 			catch (Exception ex)
 			{
-				if (AppConfig.External?.LoggingFullEnable == true)
+				if (AppConfig.External.LoggingFullEnable)
 				{
 					ApiDeliveryWorker.SendError("Ошибка загрузки изображения", "UtilShared.GetImage", name, url, ex.Message);
 				}

@@ -13,7 +13,7 @@ namespace LanviZa
 
 		public static void Init(Context context)
 		{
-			string devKey = AppConfig.External?.AppsFlyerDevKey;
+			string devKey = AppConfig.External.AppsFlyerDevKey;
 			isAppsFlyer = UtilShared.IsNotNull(devKey) && AppsFlyer.Init(context, devKey);
 		}
 

@@ -172,12 +172,7 @@ namespace LanviZa
 	{
 		public enum ItemType
 		{
-			Product = 0,
 			FooterByCategory = 1
-		}
-
-		public ProductEx()
-		{
 		}
 
 		public ProductEx(Product product, Group group = null)

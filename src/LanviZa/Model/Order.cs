@@ -11,34 +11,25 @@ namespace LanviZa
 	/// <summary>Тип строки корзины (числовые значения совпадают с BasketItemType)</summary>
 	public enum ItemTypeEnum
 	{
-		Product = 0,
-		Footer = 1,
-		UpSale = 2,
-		FreeProduct = 3,
-		Hint = 4
+		Product = 0
 	}
 
 	/// <summary>Результат проверки на сервере (больше Success - ошибка)</summary>
 	public enum AppProcessErrorType
 	{
-		Success = 0,
-		Error = 1,
-		AuthError = 2
+		Success = 0
 	}
 
 	public static class OrderRequestCustomData
 	{
 		public enum DepositKindType
 		{
-			SelfService = 0,
-			Delivery = 1
+			SelfService = 0
 		}
 
 		public enum HowTimesPeriodTypeEnum
 		{
-			Asap = 0,
-			EveryDay = 1,
-			EveryWeek = 2
+			Asap = 0
 		}
 	}
 

@@ -13,12 +13,7 @@ namespace LanviZa
 		/// <summary>Отправить заказ письмом; true - письмо отправлено.</summary>
 		public async Task<bool> SendOrderEmail(OrderRequest orderRequest, OrderInfo orderInfo)
 		{
-			Order order = orderRequest?.Order;
-			if (order == null)
-			{
-				return false;
-			}
-
+			Order order = orderRequest.Order;
 			StringBuilder html = new StringBuilder();
 			void Line(string caption, string value)
 			{
@@ -28,7 +23,7 @@ namespace LanviZa
 			Line("Номер", orderInfo?.Number);
 			Line("Клиент", orderRequest.Customer?.Name);
 			Line("Телефон", orderRequest.Customer?.Phone ?? order.Phone);
-			Line("Тип заказа", order.IsSelfService ? (orderRequest.IsSelfInside ? AppConfig.External?.SelfServiceInsideText : "Самовывоз") : "Доставка");
+			Line("Тип заказа", order.IsSelfService ? (orderRequest.IsSelfInside ? AppConfig.External.SelfServiceInsideText : "Самовывоз") : "Доставка");
 			Line("Адрес", order.IsSelfService ? orderRequest.DeliveryRestaurantName : order.Address?.Name);
 			Line("Дата", order.Date);
 			Line("Комментарий", order.Comment);
@@ -44,7 +39,7 @@ namespace LanviZa
 			if (orderRequest.Bonus != 0) { Line("Бонусы", UtilShared.ToCurrencyStr(orderRequest.Bonus, true)); }
 			Line("Оплата", string.Join(", ", order.PaymentItems?.Select(x => $"{x.PaymentType?.Name} {UtilShared.ToCurrencyStr(x.Sum, true)}") ?? Enumerable.Empty<string>()));
 
-			return await ApiEmailWorker.Send(AppConfig.External?.EmailServiceExternal, AppLocalization.EmailHelper.SubjectOrderNew, html.ToString());
+			return await ApiEmailWorker.Send(AppConfig.External.EmailServiceExternal, AppLocalization.EmailHelper.SubjectOrderNew, html.ToString());
 		}
 	}
 }

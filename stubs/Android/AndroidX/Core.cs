@@ -105,7 +105,6 @@ namespace AndroidX.Core.View
 
 		public static class Type
 		{
-			public static int StatusBars() => StatusBar;
 			public static int NavigationBars() => NavigationBar;
 			public static int SystemBars() => StatusBar | NavigationBar;
 			public static int SystemGestures() => Gestures;
@@ -146,16 +145,10 @@ namespace AndroidX.Core.Widget
 {
 	public class NestedScrollView : FrameLayout
 	{
-		public NestedScrollView(Context context) : base(context)
-		{
-		}
-
 		public NestedScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
 
 		public void ScrollTo(int x, int y) => ScrollView.ScrollToPosition(this, x, y);
-
-		public void SmoothScrollTo(int x, int y) => ScrollView.ScrollToPosition(this, x, y);
 	}
 }

@@ -37,12 +37,6 @@ namespace AndroidX.ViewPager.Widget
 
 		public virtual float GetPageWidth(int position) => 1f;
 
-		public virtual void NotifyDataSetChanged()
-		{
-			foreach (DataSetObserver o in observers.ToArray())
-				o.OnChanged();
-		}
-
 		internal void Register(DataSetObserver observer) => observers.Add(observer);
 
 		internal void Unregister(DataSetObserver observer) => observers.Remove(observer);
@@ -94,7 +88,7 @@ namespace AndroidX.ViewPager.Widget
 					foreach (ItemInfo ii in items.ToArray())
 						adapter.DestroyItem(this, ii.Position, ii.Object);
 					items.Clear();
-					ScrollTo(0);
+					OnPageScrolled();
 				}
 				adapter = value;
 				curItem = 0;
@@ -138,7 +132,7 @@ namespace AndroidX.ViewPager.Widget
 				return;
 			}
 			Populate();
-			ScrollTo(item);
+			OnPageScrolled();
 			if (changed)
 				PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
 		}
@@ -154,14 +148,11 @@ namespace AndroidX.ViewPager.Widget
 		{
 			base.OnLayout(changed, l, t, r, b);
 			if (firstLayout && adapter != null && adapter.Count > 0)
-				ScrollTo(curItem);
+				OnPageScrolled();
 			firstLayout = false;
 		}
 
-		void ScrollTo(int item)
-		{
-			PageScrolled?.Invoke(this, new PageScrolledEventArgs(item, 0f, 0));
-		}
+		void OnPageScrolled() => PageScrolled?.Invoke(this, new PageScrolledEventArgs());
 
 		/// <summary>Instantiates the pages within the offscreen limit of the current one and destroys the others.</summary>
 		void Populate()
@@ -247,16 +238,6 @@ namespace AndroidX.ViewPager.Widget
 
 		public class PageScrolledEventArgs : EventArgs
 		{
-			public PageScrolledEventArgs(int position, float positionOffset, int positionOffsetPixels)
-			{
-				Position = position;
-				PositionOffset = positionOffset;
-				PositionOffsetPixels = positionOffsetPixels;
-			}
-
-			public int Position { get; }
-			public float PositionOffset { get; }
-			public int PositionOffsetPixels { get; }
 		}
 	}
 }

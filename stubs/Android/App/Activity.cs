@@ -42,10 +42,6 @@ namespace Android.App
 		{
 		}
 
-		protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		internal void AttachTo(Context baseContext, Intent intent, Activity parent, string embeddedId)
 		{
 			Attach(baseContext);
@@ -61,8 +57,6 @@ namespace Android.App
 		public bool IsFinishing { get; internal set; }
 
 		public bool IsDestroyed => LifeState == State.Destroyed;
-
-		public string Title { get; set; }
 
 		public Application Application => AndroidHost.Application;
 
@@ -86,12 +80,6 @@ namespace Android.App
 		{
 			Window.SetContentView(view);
 			OnContentChanged();
-		}
-
-		public virtual void SetContentView(View view, ViewGroup.LayoutParams @params)
-		{
-			view.LayoutParameters = @params;
-			SetContentView(view);
 		}
 
 		public virtual void OnContentChanged()

@@ -17,14 +17,7 @@ namespace Android.App
 			LocalActivityManager = new LocalActivityManager(this, true);
 		}
 
-		public ActivityGroup(bool singleActivityMode)
-		{
-			LocalActivityManager = new LocalActivityManager(this, singleActivityMode);
-		}
-
 		public LocalActivityManager LocalActivityManager { get; }
-
-		public Activity CurrentActivity => LocalActivityManager.CurrentActivity;
 
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
@@ -79,15 +72,6 @@ namespace Android.App
 	public class TabActivity : ActivityGroup
 	{
 		TabHost tabHost;
-
-		public TabHost TabHost
-		{
-			get
-			{
-				EnsureTabHost();
-				return tabHost;
-			}
-		}
 
 		public override void OnContentChanged()
 		{

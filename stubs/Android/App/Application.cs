@@ -39,10 +39,6 @@ namespace Android.App
 		{
 		}
 
-		protected Service(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		internal void AttachHost() => Attach(AndroidHost.Application);
 
 		public virtual void OnCreate()
@@ -95,10 +91,6 @@ namespace Android.Content
 	public abstract class BroadcastReceiver : Java.Lang.Object
 	{
 		protected BroadcastReceiver()
-		{
-		}
-
-		protected BroadcastReceiver(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
 

@@ -16,18 +16,10 @@ namespace Android.App
 		IDialogInterfaceOnCancelListener cancelListener;
 		IDialogInterfaceOnDismissListener dismissListener;
 
-		public Dialog(Context context) : this(context, 0)
-		{
-		}
-
 		public Dialog(Context context, int themeResId)
 		{
 			Context = context;
 			Window = new Window(context) { Owner = this };
-		}
-
-		protected Dialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
 		}
 
 		public Context Context { get; }
@@ -41,13 +33,7 @@ namespace Android.App
 		/// <summary>The fragment that owns this dialog, when a DialogFragment made it (names the window).</summary>
 		internal DialogFragment Fragment { get; set; }
 
-		public void SetContentView(int layoutResID) => Window.SetContentView(layoutResID);
-
 		public void SetContentView(View view) => Window.SetContentView(view);
-
-		public View FindViewById(int id) => Window.FindViewById(id);
-
-		public T FindViewById<T>(int id) where T : View => (T)Window.FindViewById(id);
 
 		public void SetCancelable(bool flag) => cancelable = flag;
 
@@ -55,10 +41,6 @@ namespace Android.App
 		{
 			if (cancel)
 				cancelable = true;
-		}
-
-		public void SetTitle(string title)
-		{
 		}
 
 		public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
@@ -119,7 +101,7 @@ namespace Android.App
 			if (!IsShowing)
 				return;
 			IsShowing = false;
-			WindowList.Remove(this);
+			WindowList.Hide(this);
 			OnStop();
 			if (dismissListener != null)
 				AndroidHost.Loop.Post(() => dismissListener.OnDismiss(this));
@@ -157,10 +139,6 @@ namespace Android.App
 		{
 		}
 
-		protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public Dialog Dialog { get; private set; }
 
 		public bool ShowsDialog { get; set; } = true;
@@ -178,12 +156,6 @@ namespace Android.App
 		}
 
 		public void SetStyle(DialogFragmentStyle style, int theme) => Theme = theme;
-
-		public void Show(FragmentManager manager, string tag)
-		{
-			dismissed = false;
-			manager.BeginTransaction().Add(this, tag).Commit();
-		}
 
 		public int Show(FragmentTransaction transaction, string tag)
 		{

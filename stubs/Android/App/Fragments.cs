@@ -15,7 +15,6 @@ namespace Android.App
 	{
 		internal enum State
 		{
-			Initializing,
 			Created,
 			ActivityCreated,
 			Resumed,
@@ -26,10 +25,6 @@ namespace Android.App
 		internal ViewGroup Container;
 
 		public Fragment()
-		{
-		}
-
-		protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
 
@@ -223,14 +218,6 @@ namespace Android.App
 		public FragmentTransaction Add(Fragment fragment, string tag)
 		{
 			ops.Add(() => manager.Add(fragment, 0, tag));
-			return this;
-		}
-
-		public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
-
-		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
-		{
-			ops.Add(() => manager.Add(fragment, containerViewId, tag));
 			return this;
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Android host (Mono.Android): notifications keep what is built; posting one prints "NOTIFICATION: <title> <text>"; the host taps the newest one (OpenNotification).
+// Stand-in for the Android host (Mono.Android): notifications keep their title, text and tap action; posting one prints "NOTIFICATION: <title> <text>"; the host taps the newest one (OpenNotification).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -40,25 +40,15 @@ namespace Android.App
 	{
 		public NotificationChannel(string id, string name, NotificationImportance importance)
 		{
-			Id = id;
-			Name = name;
-			Importance = importance;
 		}
-
-		public string Id { get; }
-		public string Name { get; }
-		public NotificationImportance Importance { get; }
 	}
 
 	public class Notification : Java.Lang.Object
 	{
 		internal string Title;
 		internal string Text;
-		internal int SmallIcon;
 		internal bool AutoCancel;
 		internal PendingIntent ContentIntent;
-		internal Android.Net.Uri Sound;
-		internal string ChannelId;
 
 		public class Builder : Java.Lang.Object
 		{
@@ -70,14 +60,9 @@ namespace Android.App
 
 			public Builder(Context context, string channelId)
 			{
-				n.ChannelId = channelId;
 			}
 
-			public Builder SetSmallIcon(int icon)
-			{
-				n.SmallIcon = icon;
-				return this;
-			}
+			public Builder SetSmallIcon(int icon) => this;
 
 			public Builder SetContentTitle(string title)
 			{
@@ -103,11 +88,7 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetSound(Android.Net.Uri sound)
-			{
-				n.Sound = sound;
-				return this;
-			}
+			public Builder SetSound(Android.Net.Uri sound) => this;
 
 			public Notification Build() => n;
 		}
@@ -116,12 +97,13 @@ namespace Android.App
 	public sealed class NotificationManager : Java.Lang.Object
 	{
 		static readonly NotificationManager instance = new NotificationManager();
-		readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
 		readonly List<KeyValuePair<string, Notification>> active = new List<KeyValuePair<string, Notification>>();
 
 		public static NotificationManager FromContext(Context context) => instance;
 
-		public void CreateNotificationChannel(NotificationChannel channel) => channels[channel.Id] = channel;
+		public void CreateNotificationChannel(NotificationChannel channel)
+		{
+		}
 
 		public void Notify(string tag, int id, Notification notification)
 		{
@@ -149,11 +131,10 @@ namespace Android.Media
 	public enum RingtoneType
 	{
 		Notification = 2,
-		Alarm = 4,
 	}
 
 	public static class RingtoneManager
 	{
-		public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse("content://settings/system/" + (type == RingtoneType.Notification ? "notification_sound" : type == RingtoneType.Alarm ? "alarm_alert" : "ringtone"));
+		public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse("content://settings/system/notification_sound");
 	}
 }

@@ -50,15 +50,9 @@ namespace Android.Content
 
 		public virtual Java.Lang.Object GetSystemService(string name) => SystemServices.Get(this, name);
 
-		public string GetString(int resId) => Resources.GetString(resId);
-
 		public virtual void StartActivity(Intent intent) => ActivityThread.StartActivity(this, intent, null, null, -1, null);
 
 		public virtual void StartActivity(Intent intent, Android.OS.Bundle options) => StartActivity(intent);
-
-		public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-
-		public virtual void SendBroadcast(Intent intent) => ActivityThread.SendBroadcast(this, intent);
 	}
 
 	public class ContextWrapper : Context
@@ -90,14 +84,6 @@ namespace Android.Views
 	public class ContextThemeWrapper : Android.Content.ContextWrapper
 	{
 		public ContextThemeWrapper() : base((Android.Content.Context)null)
-		{
-		}
-
-		public ContextThemeWrapper(Android.Content.Context @base, int themeResId) : base(@base)
-		{
-		}
-
-		protected ContextThemeWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
 	}

@@ -11,9 +11,7 @@ namespace Android.Content
 	public enum ActivityFlags
 	{
 		SingleTop = 0x20000000,
-		NewTask = 0x10000000,
 		ClearTop = 0x04000000,
-		ClearTask = 0x00008000,
 	}
 
 	public class ComponentName : Java.Lang.Object
@@ -161,12 +159,6 @@ namespace Android.Content
 			return this;
 		}
 
-		public Intent PutExtra(string name, long value)
-		{
-			Put(name, value);
-			return this;
-		}
-
 		public Intent PutExtra(string name, bool value)
 		{
 			Put(name, value);
@@ -174,24 +166,6 @@ namespace Android.Content
 		}
 
 		public Intent PutExtra(string name, double value)
-		{
-			Put(name, value);
-			return this;
-		}
-
-		public Intent PutExtra(string name, float value)
-		{
-			Put(name, value);
-			return this;
-		}
-
-		public Intent PutExtra(string name, string[] value)
-		{
-			Put(name, value);
-			return this;
-		}
-
-		public Intent PutExtra(string name, Bundle value)
 		{
 			Put(name, value);
 			return this;
@@ -223,8 +197,6 @@ namespace Android.Content
 
 		public double GetDoubleExtra(string name, double defaultValue) => GetExtra(name, defaultValue);
 
-		public Bundle GetBundleExtra(string name) => GetExtra<Bundle>(name, null);
-
 		public override string ToString() => "Intent { " + string.Join(" ", new[] { Action == null ? null : "act=" + Action, Data == null ? null : "dat=" + Data, Component == null ? null : "cmp=" + Component.ClassName }.Where(s => s != null)) + " }";
 	}
 }
@@ -251,27 +223,12 @@ namespace Android.OS
 
 		internal void Put(string key, object value) => Values[key] = value;
 
-
-		public bool ContainsKey(string key) => Values.ContainsKey(key);
-
-		public Java.Lang.Object Get(string key) => Values.TryGetValue(key, out object v) ? Android.Host.JavaValues.Wrap(v) : null;
-
 		public string GetString(string key) => Values.TryGetValue(key, out object v) ? v as string : null;
-
-		public string GetString(string key, string defaultValue) => GetString(key) ?? defaultValue;
 
 		public int GetInt(string key) => GetInt(key, 0);
 
 		public int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
 
-		public bool GetBoolean(string key) => GetBoolean(key, false);
-
-		public bool GetBoolean(string key, bool defaultValue) => Values.TryGetValue(key, out object v) && v is bool b ? b : defaultValue;
-
-		public void PutString(string key, string value) => Values[key] = value;
-
 		public void PutInt(string key, int value) => Values[key] = value;
-
-		public void PutBoolean(string key, bool value) => Values[key] = value;
 	}
 }

@@ -13,7 +13,6 @@ namespace Android.Content.PM
 
 	public enum LaunchMode
 	{
-		Multiple = 0,
 		SingleTop = 1,
 	}
 
@@ -34,7 +33,6 @@ namespace Android.Content.PM
 		public string PackageName { get; set; }
 		public string VersionName { get; set; }
 		public int VersionCode { get; set; }
-		public long LongVersionCode { get; set; }
 	}
 
 	public sealed class InstallSourceInfo : Java.Lang.Object
@@ -51,7 +49,7 @@ namespace Android.Content.PM
 		{
 			if (packageName != AndroidHost.PackageName)
 				throw new NameNotFoundException(packageName);
-			return new PackageInfo { PackageName = packageName, VersionName = AndroidHost.VersionName, VersionCode = (int)AndroidHost.VersionCode, LongVersionCode = AndroidHost.VersionCode };
+			return new PackageInfo { PackageName = packageName, VersionName = AndroidHost.VersionName, VersionCode = AndroidHost.VersionCode };
 		}
 
 		/// <summary>The app was not installed from a store on the stand-in device.</summary>

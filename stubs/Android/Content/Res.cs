@@ -18,10 +18,6 @@ namespace Android.Content.Res
 
 		public DisplayMetrics DisplayMetrics => DisplayMetrics.Default;
 
-		public Configuration Configuration { get; } = new Configuration();
-
-		public string GetString(int id) => ResourceMap.ValueOf("string", "String", id) ?? throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
-
 		/// <summary>A dimension in pixels: from the app's values/dimens.xml, else 48dp (a list row's height).</summary>
 		public float GetDimension(int id) => Dimension(ResourceMap.ValueOf("dimen", "Dimension", id) ?? (id == StatusBarHeightId ? "24dp" : "48dp"));
 

@@ -12,9 +12,7 @@ namespace Android.Content
 	public interface ISharedPreferences : IJavaObject
 	{
 		IDictionary<string, object> All { get; }
-		bool Contains(string key);
 		string GetString(string key, string defValue);
-		int GetInt(string key, int defValue);
 		bool GetBoolean(string key, bool defValue);
 		ISharedPreferencesEditor Edit();
 	}
@@ -22,10 +20,8 @@ namespace Android.Content
 	public interface ISharedPreferencesEditor : IJavaObject
 	{
 		ISharedPreferencesEditor PutString(string key, string value);
-		ISharedPreferencesEditor PutInt(string key, int value);
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
 		ISharedPreferencesEditor Remove(string key);
-		ISharedPreferencesEditor Clear();
 		bool Commit();
 		void Apply();
 	}
@@ -115,12 +111,6 @@ namespace Android.Content
 			}
 		}
 
-		public bool Contains(string key)
-		{
-			lock (gate)
-				return values.ContainsKey(key);
-		}
-
 		/// <summary>A value of the asked type; a stored value of another type throws ClassCastException, as on Android.</summary>
 		T Get<T>(string key, T defValue)
 		{
@@ -135,7 +125,6 @@ namespace Android.Content
 		}
 
 		public string GetString(string key, string defValue) => Get(key, defValue);
-		public int GetInt(string key, int defValue) => Get(key, defValue);
 		public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
 
 		public ISharedPreferencesEditor Edit() => new Editor(this);
@@ -159,15 +148,8 @@ namespace Android.Content
 			}
 
 			public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-			public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
 			public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-
-			public ISharedPreferencesEditor Clear()
-			{
-				clear = true;
-				return this;
-			}
 
 			public bool Commit()
 			{

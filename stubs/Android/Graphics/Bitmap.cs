@@ -126,8 +126,6 @@ namespace Android.Graphics
 			return Bitmap.FromBytes(bytes, width, height);
 		}
 
-		public static Bitmap DecodeStream(Stream stream) => DecodeStream(stream, null, null);
-
 		public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
 		{
 			if (stream == null)
@@ -140,11 +138,9 @@ namespace Android.Graphics
 
 		/// <summary>App art is not shipped with the stand-in: a resource decodes to a blank 1x1 bitmap.</summary>
 		public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
-
-		public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id, Options opts) => DecodeResource(res, id);
 	}
 
-	/// <summary>Width and height from a PNG, JPEG, GIF, BMP or WebP header.</summary>
+	/// <summary>Width and height from a PNG or JPEG header.</summary>
 	internal static class ImageSize
 	{
 		public static bool TryRead(byte[] b, out int width, out int height)
@@ -154,37 +150,6 @@ namespace Android.Graphics
 			{
 				width = BigEndian(b, 16);
 				height = BigEndian(b, 20);
-				return true;
-			}
-			if (b.Length >= 10 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F')
-			{
-				width = b[6] | (b[7] << 8);
-				height = b[8] | (b[9] << 8);
-				return true;
-			}
-			if (b.Length >= 26 && b[0] == 'B' && b[1] == 'M')
-			{
-				width = BitConverter.ToInt32(b, 18);
-				height = Math.Abs(BitConverter.ToInt32(b, 22));
-				return true;
-			}
-			if (b.Length >= 30 && b[0] == 'R' && b[1] == 'I' && b[2] == 'F' && b[3] == 'F' && b[8] == 'W' && b[9] == 'E' && b[10] == 'B' && b[11] == 'P')
-			{
-				if (b[15] == 'X')
-				{
-					width = 1 + (b[24] | (b[25] << 8) | (b[26] << 16));
-					height = 1 + (b[27] | (b[28] << 8) | (b[29] << 16));
-				}
-				else if (b[15] == 'L')
-				{
-					width = 1 + (b[21] | ((b[22] & 0x3f) << 8));
-					height = 1 + ((b[22] >> 6) | (b[23] << 2) | ((b[24] & 0x0f) << 10));
-				}
-				else
-				{
-					width = (b[26] | (b[27] << 8)) & 0x3fff;
-					height = (b[28] | (b[29] << 8)) & 0x3fff;
-				}
 				return true;
 			}
 			if (b.Length >= 4 && b[0] == 0xff && b[1] == 0xd8)
@@ -250,10 +215,6 @@ namespace Android.Graphics
 
 	public class Canvas : Java.Lang.Object
 	{
-		public Canvas()
-		{
-		}
-
 		public Canvas(Bitmap bitmap)
 		{
 		}

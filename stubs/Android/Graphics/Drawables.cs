@@ -16,11 +16,7 @@ namespace Android.Graphics.Drawables
 
 		internal int ResourceId { get; private set; }
 
-		public virtual int Alpha { get; set; } = 255;
-
 		public ColorFilter ColorFilter { get; private set; }
-
-		public void SetColorFilter(ColorFilter colorFilter) => ColorFilter = colorFilter;
 
 		public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = new PorterDuffColorFilter(color, mode);
 
@@ -31,10 +27,6 @@ namespace Android.Graphics.Drawables
 
 	public class ColorDrawable : Drawable
 	{
-		public ColorDrawable()
-		{
-		}
-
 		public ColorDrawable(Color color)
 		{
 			Color = color;
@@ -83,7 +75,6 @@ namespace Android.Graphics.Drawables
 
 		ShapeType shape;
 		float cornerRadius;
-		float[] cornerRadii;
 		int[] colors;
 		Orientation orientation = Orientation.TopBottom;
 
@@ -92,8 +83,6 @@ namespace Android.Graphics.Drawables
 		public void SetShape(ShapeType shape) => this.shape = shape;
 
 		public void SetCornerRadius(float radius) => cornerRadius = radius;
-
-		public void SetCornerRadii(float[] radii) => cornerRadii = radii;
 
 		public void SetColor(int argb) => Color = new Color(argb);
 

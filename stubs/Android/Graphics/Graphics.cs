@@ -14,19 +14,6 @@ namespace Android.Graphics
 			this.argb = unchecked((uint)argb);
 		}
 
-		public Color(byte r, byte g, byte b) : this(255, r, g, b)
-		{
-		}
-
-		public Color(int r, int g, int b) : this(255, r, g, b)
-		{
-		}
-
-		public Color(int r, int g, int b, int a)
-		{
-			argb = (uint)(((a & 0xff) << 24) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff));
-		}
-
 		Color(int a, int r, int g, int b, bool _)
 		{
 			argb = (uint)(((a & 0xff) << 24) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff));
@@ -87,10 +74,6 @@ namespace Android.Graphics
 
 	public class Point : Java.Lang.Object
 	{
-		public Point()
-		{
-		}
-
 		public Point(int x, int y)
 		{
 			X = x;
@@ -103,10 +86,6 @@ namespace Android.Graphics
 
 	public class Rect : Java.Lang.Object
 	{
-		public Rect()
-		{
-		}
-
 		public Rect(int left, int top, int right, int bottom)
 		{
 			Set(left, top, right, bottom);
@@ -166,8 +145,6 @@ namespace Android.Graphics
 
 		/// <summary>A font from the app's assets: kept by name (nothing is drawn).</summary>
 		public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path) => new Typeface(path, TypefaceStyle.Normal);
-
-		public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface(family?.Name ?? "sans-serif", style);
 	}
 
 	public class PorterDuff : Java.Lang.Object
@@ -207,6 +184,5 @@ namespace Android.Graphics
 
 		public Rect Bounds { get; private set; }
 		public float Radius { get; private set; }
-		public float Alpha { get; set; }
 	}
 }

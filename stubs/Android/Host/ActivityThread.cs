@@ -27,54 +27,23 @@ namespace Android.Host
 			HasExited = false;
 		}
 
-		static IEnumerable<Type> AppTypes => TypesOf(AndroidHost.AppAssembly);
+		static IEnumerable<Type> AppTypes => AndroidHost.AppAssembly.GetTypes();
 
-		static IEnumerable<Type> TypesOf(Assembly app)
-		{
-			try
-			{
-				return app?.GetTypes() ?? Type.EmptyTypes;
-			}
-			catch (ReflectionTypeLoadException e)
-			{
-				return e.Types.Where(t => t != null);
-			}
-		}
+		public static Type FindMainLauncher(Assembly app) => app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 
-		public static Type FindMainLauncher(Assembly app) => TypesOf(app).FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-
+		/// <summary>The app's [Application] class, made with the Xamarin constructor as Android does.</summary>
 		public static Application CreateApplication(Assembly app)
 		{
-			Type type = AppTypes.FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null)
-				?? AppTypes.FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
-			Application application;
-			if (type == null)
-			{
-				application = new Application();
-			}
-			else
-			{
-				ConstructorInfo ctor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null);
-				application = ctor != null ? (Application)ctor.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }) : (Application)Activator.CreateInstance(type, true);
-			}
+			Type type = AppTypes.First(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
+			var application = (Application)Activator.CreateInstance(type, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 			application.AttachHost();
 			AndroidHost.Application = application;
 			application.OnCreate();
 			return application;
 		}
 
-		/// <summary>The activity class an intent names, by Type or by class name (C# or Java style).</summary>
-		public static Type ResolveActivity(Intent intent)
-		{
-			ComponentName c = intent?.Component;
-			if (c == null)
-				return null;
-			if (c.Type != null)
-				return c.Type;
-			if (c.PackageName != null && c.PackageName != AndroidHost.PackageName)
-				return null;
-			return AppTypes.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && (t.FullName == c.ClassName || t.GetCustomAttribute<ActivityAttribute>()?.Name == c.ClassName || t.Name == c.ClassName.Split('.').Last()));
-		}
+		/// <summary>The app's activity class an intent names (an intent made with the class); null for other apps.</summary>
+		public static Type ResolveActivity(Intent intent) => intent.Component?.Type;
 
 		public static Activity Instantiate(Type type) => (Activity)Activator.CreateInstance(type, true);
 
@@ -93,7 +62,7 @@ namespace Android.Host
 		/// <summary>An intent for another app (browser, dialer, maps, share...): printed, nothing else.</summary>
 		static void PrintIntent(Intent intent)
 		{
-			if (intent.Action == Intent.ActionChooser && intent.GetBundleExtra(Intent.ExtraIntent) == null && intent.Extras?.Values.TryGetValue(Intent.ExtraIntent, out object inner) == true && inner is Intent target)
+			if (intent.Action == Intent.ActionChooser && intent.Extras?.Values.TryGetValue(Intent.ExtraIntent, out object inner) == true && inner is Intent target)
 				intent = target;
 			string text = intent.Data?.ToString() ?? intent.GetStringExtra(Intent.ExtraText) ?? intent.Type ?? intent.Component?.PackageName ?? "";
 			AndroidHost.Print("INTENT: " + (intent.Action ?? intent.Component?.ClassName ?? "") + " " + text);
@@ -104,13 +73,7 @@ namespace Android.Host
 			ActivityAttribute attr = type.GetCustomAttribute<ActivityAttribute>();
 			bool singleTop = (intent.Flags & ActivityFlags.SingleTop) != 0 || attr?.LaunchMode == Android.Content.PM.LaunchMode.SingleTop;
 			Activity top = Top;
-			if ((intent.Flags & ActivityFlags.ClearTask) != 0 && (intent.Flags & ActivityFlags.NewTask) != 0)
-			{
-				foreach (Activity a in stack.ToArray())
-					Destroy(a);
-				top = null;
-			}
-			else if ((intent.Flags & ActivityFlags.ClearTop) != 0)
+			if ((intent.Flags & ActivityFlags.ClearTop) != 0)
 			{
 				Activity existing = stack.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
 				if (existing != null)
@@ -194,13 +157,12 @@ namespace Android.Host
 
 		// Broadcasts
 
-		/// <summary>A broadcast reaches the app's manifest receivers ([BroadcastReceiver] with a matching [IntentFilter] action, or named by the intent).</summary>
-		public static void SendBroadcast(Context from, Intent intent)
+		/// <summary>A broadcast reaches the app's manifest receivers ([BroadcastReceiver] with a matching [IntentFilter] action).</summary>
+		static void SendBroadcast(Intent intent)
 		{
 			foreach (Type t in AppTypes.Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null))
 			{
-				bool named = intent.Component?.ClassName == t.FullName || intent.Component?.Type == t;
-				if (named || t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
+				if (t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
 					AndroidHost.Loop.Post(() => ((BroadcastReceiver)Activator.CreateInstance(t, true)).OnReceive(AndroidHost.Application, intent));
 			}
 		}
@@ -215,7 +177,7 @@ namespace Android.Host
 			var intent = new Intent("com.google.android.c2dm.intent.RECEIVE");
 			foreach (KeyValuePair<string, string> kv in data)
 				intent.PutExtra(kv.Key, kv.Value);
-			SendBroadcast(AndroidHost.Application, intent);
+			SendBroadcast(intent);
 			foreach (Type t in AppTypes.Where(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ServiceAttribute>() != null))
 			{
 				if (!services.TryGetValue(t, out Service service))

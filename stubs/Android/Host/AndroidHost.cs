@@ -14,18 +14,14 @@ namespace Android.Host
 	/// <summary>The top window: its name (activity chain or dialog class) and its root view.</summary>
 	public sealed class HostWindow
 	{
-		internal HostWindow(string name, View root, Activity activity, bool isDialog)
+		internal HostWindow(string name, View root)
 		{
 			Name = name;
 			Root = root;
-			Activity = activity;
-			IsDialog = isDialog;
 		}
 
 		public string Name { get; }
 		public View Root { get; }
-		public Activity Activity { get; }
-		public bool IsDialog { get; }
 	}
 
 	/// <summary>A host call that cannot be done as asked (no such row...); the app's own exceptions are printed instead.</summary>
@@ -41,7 +37,6 @@ namespace Android.Host
 		static readonly object outputGate = new object();
 		static readonly TextWriter standardOutput = Console.Out;
 		static MainLoop loop;
-		static string dataDir;
 		static TextWriter output;
 
 		/// <summary>Where TOAST/INTENT/NOTIFICATION lines and uncaught exceptions are written (standard output by default).</summary>
@@ -51,17 +46,17 @@ namespace Android.Host
 			set => output = value;
 		}
 
-		public static Assembly AppAssembly { get; private set; }
+		internal static Assembly AppAssembly { get; private set; }
 
-		public static string DataDirectory => dataDir ??= Path.Combine(Path.GetTempPath(), "android-host-data");
+		internal static string DataDirectory { get; private set; }
 
-		public static Application Application { get; internal set; }
+		internal static Application Application { get; set; }
 
-		public static string PackageName { get; private set; } = "com.melvanor.dm.samplecafe";
+		internal static string PackageName { get; private set; }
 
-		public static string VersionName { get; private set; } = "1.0";
+		public static string VersionName { get; private set; }
 
-		public static long VersionCode { get; private set; } = 1;
+		internal static int VersionCode { get; private set; }
 
 		/// <summary>True once the last activity has finished (the app closed itself).</summary>
 		public static bool HasExited => ActivityThread.HasExited;
@@ -70,17 +65,15 @@ namespace Android.Host
 
 		internal static View FocusedView { get; set; }
 
-		/// <summary>Starts the app: the main thread, the [Application] class (its OnCreate), then the MainLauncher activity. Returns that activity's type.</summary>
-		public static Type Start(Assembly app, string dataDirectory, TextWriter hostOutput = null)
+		/// <summary>Starts the app: the main thread, the [Application] class (its OnCreate), then the MainLauncher activity.</summary>
+		public static void Start(Assembly app, string dataDirectory)
 		{
-			if (hostOutput != null)
-				output = hostOutput;
 			AppAssembly = app;
 			// The app's own Console writes are its logcat: they go to standard error, the host's lines stay on standard output.
 			if (Console.Out == standardOutput)
 				Console.SetOut(Console.Error);
-			dataDir = Path.GetFullPath(dataDirectory);
-			Directory.CreateDirectory(dataDir);
+			DataDirectory = Path.GetFullPath(dataDirectory);
+			Directory.CreateDirectory(DataDirectory);
 			// the device's locale: the app is Russian
 			System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
 			HttpWatch.Install();
@@ -90,27 +83,20 @@ namespace Android.Host
 			Invoke(() =>
 			{
 				Application = ActivityThread.CreateApplication(app);
-				if (main != null)
-					ActivityThread.StartActivity(Application, new Android.Content.Intent(Application, main).AddFlags(Android.Content.ActivityFlags.NewTask), null, null, -1, null);
+				ActivityThread.StartActivity(Application, new Android.Content.Intent(Application, main), null, null, -1, null);
 			});
-			return main;
 		}
 
 		/// <summary>The activity marked [Activity(MainLauncher = true)] in the app assembly.</summary>
 		public static Type FindMainLauncher(Assembly app) => ActivityThread.FindMainLauncher(app);
 
+		/// <summary>The package name (AppConfig.PackageName) and the version of the app assembly.</summary>
 		static void ReadAppIdentity(Assembly app)
 		{
-			Type config = app.GetTypes().FirstOrDefault(t => t.Name == "AppConfig");
-			if (config?.GetField("PackageName", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) is string package)
-				PackageName = package;
+			PackageName = (string)app.GetTypes().First(t => t.Name == "AppConfig").GetField("PackageName").GetValue(null);
 			Version v = app.GetName().Version;
-			string info = app.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion?.Split('+')[0];
-			if (v != null && v != new Version(1, 0, 0, 0))
-			{
-				VersionName = info ?? v.ToString(v.Build > 0 ? 3 : 2);
-				VersionCode = Math.Max(1, v.Major * 10000 + v.Minor * 100 + Math.Max(0, v.Build));
-			}
+			VersionName = app.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion.Split('+')[0];
+			VersionCode = v.Major * 10000 + v.Minor * 100 + v.Build;
 		}
 
 		/// <summary>Stops the main thread; activities are not destroyed (the process ends, as when Android kills it).</summary>
@@ -153,7 +139,7 @@ namespace Android.Host
 			return null;
 		});
 
-		public static void Post(Action action) => Loop.Post(action);
+		internal static void Post(Action action) => Loop.Post(action);
 
 		/// <summary>Lets the app run until its queue is empty, no async-void work or HTTP request is outstanding and no delayed post is due within the wait; false when <paramref name="seconds"/> ran out first.</summary>
 		public static bool WaitIdle(double seconds) => Loop.WaitIdle(TimeSpan.FromSeconds(seconds));
@@ -196,11 +182,11 @@ namespace Android.Host
 			if (dialog != null)
 				return dialog;
 			LayoutPass(top.Window.DecorView);
-			return new HostWindow(string.Join(" > ", Chain(top).Select(a => a.GetType().Name)), top.Window.DecorView, top, false);
+			return new HostWindow(string.Join(" > ", Chain(top).Select(a => a.GetType().Name)), top.Window.DecorView);
 		});
 
 		/// <summary>The activity and its current embedded children (tab, then group child).</summary>
-		public static IEnumerable<Activity> Chain(Activity top)
+		internal static IEnumerable<Activity> Chain(Activity top)
 		{
 			for (Activity a = top; a != null; a = (a as ActivityGroup)?.LocalActivityManager.CurrentActivity)
 				yield return a;
@@ -233,17 +219,14 @@ namespace Android.Host
 		// Acting as the user (call from outside the main thread)
 
 		/// <summary>A tap on the view: the touch goes to the innermost view that takes it (touch listener, clickable view, list row).</summary>
-		public static string Tap(View view)
-		{
-			return Act(() => Touch.Tap(view));
-		}
+		public static void Tap(View view) => Act(() => Touch.Tap(view));
 
 		/// <summary>A long press: touch down, the long-press time passes (the main thread runs), touch up.</summary>
-		public static string LongPress(View view)
+		public static void LongPress(View view)
 		{
 			var press = Act(() => Touch.Down(view));
 			System.Threading.Thread.Sleep(600);
-			return Act(() => Touch.LongUp(press));
+			Act(() => Touch.Up(press, true));
 		}
 
 		/// <summary>Typing: the field takes focus, then gets the text (TextChanged and the watchers run).</summary>
@@ -265,7 +248,7 @@ namespace Android.Host
 					if (row == null)
 						throw new HostException("no row " + position + " in " + view);
 					if (av.HasItemClick)
-						av.PerformItemClick(row, position, av.GetItemIdAtPosition(position));
+						av.PerformItemClick(position);
 					else
 						Touch.Tap(FirstTouchable(row) ?? row);
 					break;

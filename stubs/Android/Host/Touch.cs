@@ -34,7 +34,7 @@ namespace Android.Host
 				}
 				if (v.HasTouchListener && v.Enabled && v.DispatchTouchEvent(Event(v, MotionEventActions.Down)))
 					return new Press { Target = v, ByListener = true };
-				if (v.Clickable || v.LongClickable || v.HasOnClickListeners)
+				if (v.Clickable || v.HasOnClickListeners)
 					return new Press { Target = v };
 			}
 			return null;
@@ -45,46 +45,21 @@ namespace Android.Host
 			return row.HasTouchListener || row.HasOnClickListeners;
 		}
 
-		public static string Tap(View view)
-		{
-			Press press = Down(view);
-			if (press == null)
-				return "nothing takes a tap on " + view;
-			if (press.ByListener)
-			{
-				press.Target.DispatchTouchEvent(Event(press.Target, MotionEventActions.Up));
-				return "touched " + press.Target;
-			}
-			if (press.List != null)
-			{
-				press.List.PerformItemClick(press.Target, press.Position, press.List.GetItemIdAtPosition(press.Position));
-				return "item " + press.Position + " of " + press.List;
-			}
-			if (!press.Target.Enabled)
-				return press.Target + " is disabled";
-			press.Target.PerformClick();
-			return "clicked " + press.Target;
-		}
+		public static void Tap(View view) => Up(Down(view), false);
 
-		public static string LongUp(Press press)
+		/// <summary>The finger lifted: the touch listener gets the touch-up, a list row its item (long) click, else the view clicks (a view has no long-click listeners).</summary>
+		public static void Up(Press press, bool longPress)
 		{
 			if (press == null)
-				return "nothing takes a long press";
+				return;
 			if (press.ByListener)
-			{
 				press.Target.DispatchTouchEvent(Event(press.Target, MotionEventActions.Up));
-				return "long-touched " + press.Target;
-			}
-			if (press.List != null)
-			{
-				press.List.PerformItemLongClick(press.Target, press.Position, press.List.GetItemIdAtPosition(press.Position));
-				return "long item " + press.Position + " of " + press.List;
-			}
-			if (!press.Target.Enabled)
-				return press.Target + " is disabled";
-			if (!press.Target.PerformLongClick())
+			else if (press.List != null && longPress)
+				press.List.PerformItemLongClick(press.Position);
+			else if (press.List != null)
+				press.List.PerformItemClick(press.Position);
+			else if (press.Target.Enabled)
 				press.Target.PerformClick();
-			return "long-clicked " + press.Target;
 		}
 	}
 }

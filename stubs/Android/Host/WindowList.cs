@@ -24,14 +24,12 @@ namespace Android.Host
 
 		public static void Show(object owner, View root, Activity activity, string name, Action back)
 		{
-			shown.RemoveAll(e => e.Owner == owner);
+			Hide(owner);
 			shown.Add(new Entry { Owner = owner, Root = root, Activity = activity, Name = name, Back = back });
 			AndroidHost.ScheduleLayout(root);
 		}
 
 		public static void Hide(object owner) => shown.RemoveAll(e => e.Owner == owner);
-
-		public static void Remove(object owner) => shown.RemoveAll(e => e.Owner == owner);
 
 		/// <summary>Windows of a destroyed activity go with it.</summary>
 		public static void CloseAll(Activity activity) => shown.RemoveAll(e => e.Activity == activity);
@@ -51,7 +49,7 @@ namespace Android.Host
 			if (e == null)
 				return null;
 			AndroidHost.LayoutPass(e.Root);
-			return new HostWindow(e.Name, e.Root, e.Activity, true);
+			return new HostWindow(e.Name, e.Root);
 		}
 
 		public static bool Back(Activity top)

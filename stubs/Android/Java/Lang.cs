@@ -6,21 +6,13 @@ namespace Java.Lang
 {
 	public class Object : IJavaObject
 	{
-		static long nextHandle;
-
 		public Object()
 		{
-			Handle = new IntPtr(System.Threading.Interlocked.Increment(ref nextHandle));
 		}
 
 		public Object(IntPtr handle, JniHandleOwnership transfer)
 		{
-			Handle = handle == IntPtr.Zero ? new IntPtr(System.Threading.Interlocked.Increment(ref nextHandle)) : handle;
 		}
-
-		public IntPtr Handle { get; private set; }
-
-		public Class Class => new Class(GetType());
 
 		public void Dispose()
 		{
@@ -35,8 +27,6 @@ namespace Java.Lang
 		public static implicit operator Object(string value) => value == null ? null : new String(value);
 		public static implicit operator Object(int value) => new Integer(value);
 		public static implicit operator Object(bool value) => new Boolean(value);
-
-		public static explicit operator string(Object value) => value?.ToString();
 		public static explicit operator int(Object value) => ((Integer)value).IntValue();
 		public static explicit operator bool(Object value) => ((Boolean)value).BooleanValue();
 	}
@@ -81,7 +71,6 @@ namespace Java.Lang
 		}
 
 		public override string ToString() => value;
-		public int Length() => value.Length;
 	}
 
 	public sealed class Integer : ValueObject<int>
@@ -109,27 +98,14 @@ namespace Java.Lang
 
 	public interface ICharSequence
 	{
-		int Length();
 	}
 
 	public sealed class Class : Object
 	{
-		readonly Type type;
-
-		public Class(Type type)
-		{
-			this.type = type;
-		}
-
-		public string Name => type.FullName;
 	}
 
 	public class Exception : System.Exception
 	{
-		public Exception()
-		{
-		}
-
 		public Exception(string message) : base(message)
 		{
 		}

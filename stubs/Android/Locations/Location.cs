@@ -32,9 +32,6 @@ namespace Android.Locations
 
 	public enum Availability
 	{
-		OutOfService = 0,
-		TemporarilyUnavailable = 1,
-		Available = 2,
 	}
 
 	public interface ILocationListener : IJavaObject

@@ -6,8 +6,6 @@ namespace Android.Util
 {
 	public interface IAttributeSet : IJavaObject
 	{
-		int AttributeCount { get; }
-		string GetAttributeValue(string namespaceUri, string name);
 	}
 
 	public class DisplayMetrics : Java.Lang.Object
@@ -22,7 +20,6 @@ namespace Android.Util
 
 	public enum ComplexUnitType
 	{
-		Px = 0,
 		Dip = 1,
 		Sp = 2,
 	}

@@ -17,18 +17,8 @@ namespace Android.OS
 
 	public class Handler : Java.Lang.Object
 	{
-		public Handler()
-		{
-		}
-
 		public Handler(Looper looper)
 		{
-		}
-
-		public bool Post(Action action)
-		{
-			AndroidHost.Loop.Post(action, 0, this, action);
-			return true;
 		}
 
 		public bool PostDelayed(Action action, long delayMillis)

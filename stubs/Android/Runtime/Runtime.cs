@@ -10,7 +10,6 @@ namespace Android.Runtime
 
 	public interface IJavaObject : IDisposable
 	{
-		IntPtr Handle { get; }
 	}
 
 	public static class ResourceIdManager

@@ -126,7 +126,7 @@ namespace Android.Views
 			if (tag == "view")
 				tag = (string)element.Attribute("class");
 			Type type = FindType(tag, typeof(View)) ?? throw new InflateException("Binary XML: error inflating class " + tag);
-			var attrs = new XmlAttributeSet(element);
+			var attrs = new XmlAttributeSet();
 			View view;
 			ConstructorInfo withAttrs = type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
 			if (withAttrs != null)
@@ -255,16 +255,6 @@ namespace Android.Views
 		/// <summary>The element's attributes, handed to (Context, IAttributeSet) constructors.</summary>
 		sealed class XmlAttributeSet : Java.Lang.Object, IAttributeSet
 		{
-			readonly XElement element;
-
-			public XmlAttributeSet(XElement element)
-			{
-				this.element = element;
-			}
-
-			public int AttributeCount => element.Attributes().Count();
-
-			public string GetAttributeValue(string namespaceUri, string name) => (string)element.Attribute(XName.Get(name, namespaceUri ?? ""));
 		}
 	}
 

@@ -47,14 +47,6 @@ namespace Android.Views
 		{
 		}
 
-		public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context)
-		{
-		}
-
-		protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public Context Context => context;
 
 		public virtual int Id { get; set; } = -1;
@@ -82,19 +74,15 @@ namespace Android.Views
 
 		public virtual bool Enabled { get; set; } = true;
 		public bool Clickable { get; set; }
-		internal bool LongClickable { get; set; }
 		public bool Focusable { get; set; }
 		public virtual bool Selected { get; set; }
 		public bool ClipToOutline { get; set; }
 		public ViewOutlineProvider OutlineProvider { get; set; }
 		public float Alpha { get; set; } = 1f;
 		public float Elevation { get; set; }
-		public float TranslationX { get; set; }
 		public float TranslationY { get; set; }
 		public float ScaleX { get; set; } = 1f;
 		public float ScaleY { get; set; } = 1f;
-		public float GetX() => Left + TranslationX;
-		public float GetY() => Top + TranslationY;
 		public void SetY(float y) => TranslationY = y - Top;
 		public virtual StatusBarVisibility SystemUiVisibility { get; set; }
 
@@ -240,11 +228,6 @@ namespace Android.Views
 			background = resid == 0 ? null : Drawable.FromResource(resid);
 		}
 
-		public void SetBackgroundDrawable(Drawable d)
-		{
-			background = d;
-		}
-
 		public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
 
 		int minimumWidth;
@@ -342,7 +325,7 @@ namespace Android.Views
 			focusChange?.Invoke(this, new FocusChangeEventArgs(hasFocus));
 		}
 
-		// Listeners and events: as Xamarin's events, subscribing to Click/LongClick sets the view's listener (replacing one the framework set)
+		// Listeners and events: as Xamarin's events, subscribing to Click sets the view's listener (replacing one the framework set)
 
 		public interface IOnTouchListener : IJavaObject
 		{
@@ -355,7 +338,6 @@ namespace Android.Views
 		}
 
 		EventHandler click;
-		EventHandler<LongClickEventArgs> longClick;
 		EventHandler<FocusChangeEventArgs> focusChange;
 		readonly List<IOnLayoutChangeListener> layoutListeners = new List<IOnLayoutChangeListener>();
 
@@ -375,16 +357,6 @@ namespace Android.Views
 				Clickable = true;
 			}
 			remove => click -= value;
-		}
-
-		public event EventHandler<LongClickEventArgs> LongClick
-		{
-			add
-			{
-				longClick += value;
-				LongClickable = true;
-			}
-			remove => longClick -= value;
 		}
 
 		public event EventHandler<FocusChangeEventArgs> FocusChange
@@ -409,15 +381,6 @@ namespace Android.Views
 			return true;
 		}
 
-		public virtual bool PerformLongClick()
-		{
-			if (longClick == null)
-				return false;
-			var e = new LongClickEventArgs(true);
-			longClick(this, e);
-			return e.Handled;
-		}
-
 		/// <summary>The host's touch: the touch listener first, then the view's own handling.</summary>
 		internal bool DispatchTouchEvent(MotionEvent e)
 		{
@@ -427,16 +390,6 @@ namespace Android.Views
 		}
 
 		public virtual bool OnTouchEvent(MotionEvent e) => false;
-
-		public sealed class LongClickEventArgs : EventArgs
-		{
-			public LongClickEventArgs(bool handled)
-			{
-				Handled = handled;
-			}
-
-			public bool Handled { get; set; }
-		}
 
 		public sealed class FocusChangeEventArgs : EventArgs
 		{
@@ -459,12 +412,6 @@ namespace Android.Views
 		public bool PostDelayed(Action action, long delayMillis)
 		{
 			AndroidHost.Loop.Post(action, delayMillis, this, action);
-			return true;
-		}
-
-		public bool RemoveCallbacks(Action action)
-		{
-			AndroidHost.Loop.Remove(this, action);
 			return true;
 		}
 
@@ -503,7 +450,6 @@ namespace Android.Views
 	[Flags]
 	public enum StatusBarVisibility
 	{
-		Visible = 0,
 	}
 
 	[Flags]

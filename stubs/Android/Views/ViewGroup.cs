@@ -29,29 +29,15 @@ namespace Android.Views
 		{
 		}
 
-		protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public int ChildCount => children.Count;
 
 		public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-
-		internal IReadOnlyList<View> Children => children;
 
 		public virtual void AddView(View child) => AddView(child, -1);
 
 		public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
 
 		public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
-
-		public virtual void AddView(View child, int width, int height)
-		{
-			LayoutParams lp = GenerateDefaultLayoutParams();
-			lp.Width = width;
-			lp.Height = height;
-			AddView(child, -1, lp);
-		}
 
 		public virtual void AddView(View child, int index, LayoutParams @params)
 		{

@@ -74,8 +74,6 @@ namespace Android.Views
 
 		public View FindViewById(int id) => DecorView.FindViewById(id);
 
-		public T FindViewById<T>(int id) where T : View => (T)DecorView.FindViewById(id);
-
 		public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
 
 		Color statusBarColor;

@@ -41,10 +41,6 @@ namespace Android.Webkit
 		WebViewClient client = new WebViewClient();
 		int loading;
 
-		public WebView(Context context) : base(context)
-		{
-		}
-
 		public WebView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
@@ -107,12 +103,10 @@ namespace Android.Webkit
 
 	public enum ClientError
 	{
-		Unknown = -1,
 	}
 
 	public interface IWebResourceRequest : IJavaObject
 	{
-		Android.Net.Uri Url { get; }
 	}
 
 	public class WebResourceResponse : Java.Lang.Object

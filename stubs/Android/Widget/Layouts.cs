@@ -27,10 +27,6 @@ namespace Android.Widget
 		{
 		}
 
-		protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public Orientation Orientation { get; set; }
 
 		public void SetGravity(GravityFlags gravity)
@@ -52,11 +48,6 @@ namespace Android.Widget
 		{
 			public LayoutParams(int width, int height) : base(width, height)
 			{
-			}
-
-			public LayoutParams(int width, int height, float weight) : base(width, height)
-			{
-				Weight = weight;
 			}
 
 			public LayoutParams(ViewGroup.LayoutParams source) : base(source)
@@ -83,14 +74,6 @@ namespace Android.Widget
 		{
 		}
 
-		public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
-		protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
 		protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
@@ -101,11 +84,6 @@ namespace Android.Widget
 		{
 			public LayoutParams(int width, int height) : base(width, height)
 			{
-			}
-
-			public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height)
-			{
-				Gravity = gravity;
 			}
 
 			public LayoutParams(ViewGroup.LayoutParams source) : base(source)
@@ -120,19 +98,14 @@ namespace Android.Widget
 
 	public enum LayoutRules
 	{
-		LeftOf = 0,
 		RightOf = 1,
-		Above = 2,
 		Below = 3,
-		AlignBaseline = 4,
 		AlignLeft = 5,
-		AlignTop = 6,
 		AlignRight = 7,
 		AlignBottom = 8,
 		AlignParentLeft = 9,
 		AlignParentTop = 10,
 		AlignParentRight = 11,
-		AlignParentBottom = 12,
 		CenterInParent = 13,
 		CenterHorizontal = 14,
 		CenterVertical = 15,
@@ -145,18 +118,6 @@ namespace Android.Widget
 		}
 
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-
-		public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
-		protected RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
-		public void SetGravity(GravityFlags gravity)
 		{
 		}
 

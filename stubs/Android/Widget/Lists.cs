@@ -36,10 +36,6 @@ namespace Android.Widget
 		{
 		}
 
-		protected BaseAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public abstract int Count { get; }
 		public abstract Java.Lang.Object GetItem(int position);
 		public abstract long GetItemId(int position);
@@ -78,10 +74,6 @@ namespace Android.Widget
 		{
 		}
 
-		protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-
 		internal abstract IAdapter RawAdapter { get; set; }
 
 		public IAdapter Adapter
@@ -92,29 +84,14 @@ namespace Android.Widget
 
 		public int Count => RawAdapter?.Count ?? 0;
 
-		public long GetItemIdAtPosition(int position) => position >= 0 && position < Count ? RawAdapter.GetItemId(position) : long.MinValue;
-
 		public event EventHandler<ItemClickEventArgs> ItemClick;
 		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
 		internal bool HasItemClick => ItemClick != null;
 
-		public virtual bool PerformItemClick(View view, int position, long id)
-		{
-			if (ItemClick == null)
-				return false;
-			ItemClick(this, new ItemClickEventArgs(this, view, position, id));
-			return true;
-		}
+		internal virtual void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
 
-		internal bool PerformItemLongClick(View view, int position, long id)
-		{
-			if (ItemLongClick == null)
-				return false;
-			var e = new ItemLongClickEventArgs(true, this, view, position, id);
-			ItemLongClick(this, e);
-			return e.Handled;
-		}
+		internal void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
 
 		/// <summary>The host's view of the rows: position and view of each row built now.</summary>
 		internal abstract IEnumerable<KeyValuePair<int, View>> Rows { get; }
@@ -132,36 +109,22 @@ namespace Android.Widget
 
 		public class ItemClickEventArgs : EventArgs
 		{
-			public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+			public ItemClickEventArgs(int position)
 			{
-				Parent = parent;
-				View = view;
 				Position = position;
-				Id = id;
 			}
 
-			public AdapterView Parent { get; }
-			public View View { get; }
 			public int Position { get; }
-			public long Id { get; }
 		}
 
 		public class ItemLongClickEventArgs : EventArgs
 		{
-			public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+			public ItemLongClickEventArgs(int position)
 			{
-				Handled = handled;
-				Parent = parent;
-				View = view;
 				Position = position;
-				Id = id;
 			}
 
-			public bool Handled { get; set; }
-			public AdapterView Parent { get; }
-			public View View { get; }
 			public int Position { get; }
-			public long Id { get; }
 		}
 
 	}
@@ -169,10 +132,6 @@ namespace Android.Widget
 	public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
 	{
 		protected AdapterView(Context context) : base(context)
-		{
-		}
-
-		protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
 
@@ -283,13 +242,7 @@ namespace Android.Widget
 
 		public void SetSelectionFromTop(int position, int y) => ScrollToPosition(position);
 
-		public void SmoothScrollToPositionFromTop(int position, int offset) => ScrollToPosition(position);
-
 		public void SmoothScrollToPositionFromTop(int position, int offset, int duration) => ScrollToPosition(position);
-
-		public void SmoothScrollBy(int distance, int duration)
-		{
-		}
 
 		void ScrollToPosition(int position)
 		{
@@ -332,7 +285,7 @@ namespace Android.Widget
 				AddView(view);
 				rows.Add(new KeyValuePair<int, View>(position, view));
 			}
-			Scroll?.Invoke(this, new ScrollEventArgs(this, FirstVisiblePosition, rows.Count, count));
+			Scroll?.Invoke(this, new ScrollEventArgs());
 		}
 
 		View MakeRow(int position, Dictionary<int, View> old)
@@ -368,27 +321,14 @@ namespace Android.Widget
 			return base.RowAt(position);
 		}
 
-		public override bool PerformItemClick(View view, int position, long id)
+		internal override void PerformItemClick(int position)
 		{
-			if (Adapter != null && !Adapter.IsEnabled(position))
-				return false;
-			return base.PerformItemClick(view, position, id);
+			if (Adapter == null || Adapter.IsEnabled(position))
+				base.PerformItemClick(position);
 		}
 
 		public class ScrollEventArgs : EventArgs
 		{
-			public ScrollEventArgs(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
-			{
-				View = view;
-				FirstVisibleItem = firstVisibleItem;
-				VisibleItemCount = visibleItemCount;
-				TotalItemCount = totalItemCount;
-			}
-
-			public AbsListView View { get; }
-			public int FirstVisibleItem { get; }
-			public int VisibleItemCount { get; }
-			public int TotalItemCount { get; }
 		}
 
 	}
@@ -453,10 +393,6 @@ namespace Android.Widget
 
 	public class ListView : AbsListView
 	{
-		public ListView(Context context) : base(context)
-		{
-		}
-
 		public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}

@@ -11,10 +11,6 @@ namespace Android.Widget
 		int hour;
 		int minute;
 
-		public TimePicker(Context context) : base(context)
-		{
-		}
-
 		public TimePicker(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
@@ -49,10 +45,6 @@ namespace Android.Widget
 
 	public class DatePicker : FrameLayout
 	{
-		public DatePicker(Context context) : base(context)
-		{
-		}
-
 		public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}

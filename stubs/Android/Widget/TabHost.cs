@@ -92,7 +92,7 @@ namespace Android.Widget
 				CurrentView = spec.ContentView();
 				if (CurrentView.Parent == null)
 					tabContent.AddView(CurrentView, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
-				TabChanged?.Invoke(this, new TabChangeEventArgs(spec.Tag));
+				TabChanged?.Invoke(this, new TabChangeEventArgs());
 			}
 		}
 
@@ -100,12 +100,6 @@ namespace Android.Widget
 
 		public class TabChangeEventArgs : EventArgs
 		{
-			public TabChangeEventArgs(string tabId)
-			{
-				TabId = tabId;
-			}
-
-			public string TabId { get; }
 		}
 
 		public class TabSpec : Java.Lang.Object
@@ -161,10 +155,6 @@ namespace Android.Widget
 
 	public class TabWidget : LinearLayout
 	{
-		public TabWidget(Context context) : base(context)
-		{
-		}
-
 		public TabWidget(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
@@ -211,18 +201,10 @@ namespace Android.Widget
 
 		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context) { text = text, Duration = duration };
 
-		public static Toast MakeText(Context context, int resId, ToastLength duration) => MakeText(context, context.Resources.GetString(resId), duration);
-
-		public void SetText(string s) => text = s;
-
 		public void SetGravity(GravityFlags gravity, int xOffset, int yOffset)
 		{
 		}
 
 		public void Show() => Android.Host.AndroidHost.Print("TOAST: " + text);
-
-		public void Cancel()
-		{
-		}
 	}
 }

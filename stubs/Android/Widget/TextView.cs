@@ -28,21 +28,11 @@ namespace Android.Widget
 		{
 		}
 
-		public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
-		protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public string Text
 		{
 			get => text;
 			set => SetTextCore(value ?? "");
 		}
-
-		public void SetText(int resid) => SetTextCore(Context.Resources.GetString(resid));
 
 		/// <summary>Sets the text as the framework does: beforeTextChanged, the new text, onTextChanged, afterTextChanged.</summary>
 		void SetTextCore(string value)
@@ -68,15 +58,11 @@ namespace Android.Widget
 			textChanged?.Invoke(this, new TextChangedEventArgs(newSeq, 0, old.Length, value.Length));
 		}
 
-		public int Length() => text.Length;
-
 		public string Hint
 		{
 			get => hint;
 			set => hint = value;
 		}
-
-		public void SetHint(int resid) => hint = Context.Resources.GetString(resid);
 
 		public ColorStateList TextColors { get; private set; } = ColorStateList.ValueOf(Color.Black);
 
@@ -110,8 +96,6 @@ namespace Android.Widget
 
 		public void SetMaxWidth(int maxPixels) => MaxWidth = maxPixels;
 
-		public Paint Paint { get; } = new Paint();
-
 		public int MinWidth { get; private set; }
 
 		public void SetMinWidth(int minPixels) => MinWidth = minPixels;
@@ -139,8 +123,6 @@ namespace Android.Widget
 			compound[2] = right;
 			compound[3] = bottom;
 		}
-
-		public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom) => SetCompoundDrawables(Drawable.FromResource(start), Drawable.FromResource(top), Drawable.FromResource(end), Drawable.FromResource(bottom));
 
 		public void SetCompoundDrawablesRelativeWithIntrinsicBounds(Drawable start, Drawable top, Drawable end, Drawable bottom) => SetCompoundDrawables(start, top, end, bottom);
 
@@ -172,14 +154,6 @@ namespace Android.Widget
 		{
 		}
 
-		public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : this(context)
-		{
-		}
-
-		protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public int SelectionStart { get; private set; }
 		public int SelectionEnd { get; private set; }
 
@@ -208,14 +182,6 @@ namespace Android.Widget
 		}
 
 		public Button(Context context, IAttributeSet attrs) : this(context)
-		{
-		}
-
-		public Button(Context context, IAttributeSet attrs, int defStyleAttr) : this(context)
-		{
-		}
-
-		protected Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
 	}
@@ -250,17 +216,6 @@ namespace Android.Widget
 		{
 			Toggle();
 			return base.PerformClick();
-		}
-	}
-
-	public class CheckBox : CompoundButton
-	{
-		public CheckBox(Context context) : base(context)
-		{
-		}
-
-		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
 		}
 	}
 

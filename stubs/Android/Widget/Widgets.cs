@@ -20,14 +20,6 @@ namespace Android.Widget
 		{
 		}
 
-		public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
-		protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
 		public Drawable Drawable { get; private set; }
 
 		public virtual void SetImageResource(int resId) => Drawable = Drawable.FromResource(resId);
@@ -47,8 +39,6 @@ namespace Android.Widget
 		public ColorFilter ColorFilter { get; private set; }
 
 		public void SetColorFilter(Color color) => ColorFilter = new PorterDuffColorFilter(color, PorterDuff.Mode.SrcAtop);
-
-		public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = new PorterDuffColorFilter(color, mode);
 
 		public void SetColorFilter(ColorFilter cf) => ColorFilter = cf;
 
@@ -88,23 +78,11 @@ namespace Android.Widget
 		{
 		}
 
-		public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-		}
-
-		public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
 		public Drawable IndeterminateDrawable { get; set; }
 	}
 
 	public class Space : View
 	{
-		public Space(Context context) : base(context)
-		{
-		}
-
 		public Space(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
@@ -112,23 +90,9 @@ namespace Android.Widget
 
 	public class ScrollView : FrameLayout
 	{
-		public ScrollView(Context context) : base(context)
-		{
-		}
-
 		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
-
-		public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
-		protected ScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
-		public void ScrollTo(int x, int y) => ScrollToPosition(this, x, y);
 
 		public void SmoothScrollTo(int x, int y) => ScrollToPosition(this, x, y);
 
@@ -163,18 +127,6 @@ namespace Android.Widget
 		{
 		}
 
-		public HorizontalScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-		{
-		}
-
-		protected HorizontalScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-		{
-		}
-
-		public void ScrollTo(int x, int y) => ScrollView.ScrollToPosition(this, x, y);
-
 		public void SmoothScrollTo(int x, int y) => ScrollView.ScrollToPosition(this, x, y);
-
-		public void SmoothScrollBy(int dx, int dy) => ScrollView.ScrollToPosition(this, ScrollX + dx, ScrollY + dy);
 	}
 }

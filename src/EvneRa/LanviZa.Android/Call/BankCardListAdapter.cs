@@ -7,34 +7,14 @@ using Android.Widget;
 namespace LanviZa
 {
     // Список сохраненных банковских карт
-    public class BankCardListAdapter : BaseAdapter<BankCard>
+    public class BankCardListAdapter : ActivityListAdapter<BankCard>
     {
         public delegate void eOnItemClick(Guid id);
         public event eOnItemClick OnItemClick;
         public event eOnItemClick OnRemoveClick;
 
-        private readonly List<BankCard> items;
-        private readonly Activity context;
-
-        public BankCardListAdapter(Activity context, List<BankCard> items)
+        public BankCardListAdapter(Activity context, List<BankCard> items) : base(context, items)
         {
-            this.context = context;
-            this.items = items;
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override BankCard this[int position]
-        {
-            get { return items[position]; }
-        }
-
-        public override int Count
-        {
-            get { return items?.Count ?? 0; }
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

@@ -21,7 +21,7 @@ namespace LanviZa
 				AppSettings.PushTokenLocal = token;
 				if (UtilShared.IsNotNull(AppConfig.External?.AppsFlyerDevKey))
 				{
-					AppsFlyer.UpdateToken(context?.ApplicationContext, token);
+					AppsFlyer.UpdateToken(context.ApplicationContext, token);
 				}
 			}
 

@@ -18,16 +18,6 @@ namespace Firebase.Messaging
 		/// <summary>The device's registration token, given by the host (FirebaseHost.NewToken); null: the device has none, GetToken fails.</summary>
 		internal static string Token { get; set; }
 
-		/// <summary>Topics the app is subscribed to.</summary>
-		public IReadOnlyCollection<string> Topics
-		{
-			get
-			{
-				lock (topics)
-					return new List<string>(topics);
-			}
-		}
-
 		public Task GetToken() => Token == null ? Task.FromException("SERVICE_NOT_AVAILABLE") : Task.FromResult(Token);
 
 		public Task SubscribeToTopic(string topic)

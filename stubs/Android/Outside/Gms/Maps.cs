@@ -152,11 +152,10 @@ namespace Android.Gms.Maps
 		{
 			if (infoWindowMarker == null)
 				return;
-			Marker closed = infoWindowMarker;
 			View.RemoveView(infoWindow);
 			infoWindowMarker = null;
 			infoWindow = null;
-			InfoWindowClose?.Invoke(this, new InfoWindowCloseEventArgs(closed));
+			InfoWindowClose?.Invoke(this, new InfoWindowCloseEventArgs());
 		}
 
 		/// <summary>Size of the map's view in pixels (the screen's while the view has not been laid out).</summary>
@@ -164,12 +163,6 @@ namespace Android.Gms.Maps
 
 		public sealed class MyLocationButtonClickEventArgs : EventArgs
 		{
-			public MyLocationButtonClickEventArgs(bool handled)
-			{
-				Handled = handled;
-			}
-
-			public bool Handled { get; set; }
 		}
 
 		public sealed class CameraMoveStartedEventArgs : EventArgs
@@ -184,12 +177,6 @@ namespace Android.Gms.Maps
 
 		public sealed class InfoWindowCloseEventArgs : EventArgs
 		{
-			public InfoWindowCloseEventArgs(Marker marker)
-			{
-				Marker = marker;
-			}
-
-			public Marker Marker { get; }
 		}
 	}
 

@@ -21,40 +21,24 @@ namespace Android.Gms.Wallet
 
 	public static class WalletClass
 	{
-		public static PaymentsClient GetPaymentsClient(Activity activity, WalletOptions options) => new PaymentsClient(options);
+		public static PaymentsClient GetPaymentsClient(Activity activity, WalletOptions options) => new PaymentsClient();
 
 		public sealed class WalletOptions : Java.Lang.Object
 		{
-			WalletOptions(int environment)
-			{
-				Environment = environment;
-			}
-
-			internal int Environment { get; }
-
 			public sealed class Builder : Java.Lang.Object
 			{
-				int environment = WalletConstants.EnvironmentProduction;
+				public Builder SetEnvironment(int environment) => this;
 
-				public Builder SetEnvironment(int environment)
-				{
-					this.environment = environment;
-					return this;
-				}
-
-				public WalletOptions Build() => new WalletOptions(environment);
+				public WalletOptions Build() => new WalletOptions();
 			}
 		}
 	}
 
 	public class PaymentsClient : Java.Lang.Object
 	{
-		internal PaymentsClient(WalletClass.WalletOptions options)
+		internal PaymentsClient()
 		{
-			Options = options;
 		}
-
-		internal WalletClass.WalletOptions Options { get; }
 
 		/// <summary>No payment card can be used on the stand-in device.</summary>
 		public System.Threading.Tasks.Task<Java.Lang.Boolean> IsReadyToPayAsync(IsReadyToPayRequest request) => System.Threading.Tasks.Task.FromResult(Java.Lang.Boolean.False);
@@ -75,160 +59,82 @@ namespace Android.Gms.Wallet
 		public static Common.Apis.Status GetStatusFromIntent(Intent data) => null;
 	}
 
+	// The requests: the stand-in never pays, so what they ask for is not kept.
+
 	public sealed class IsReadyToPayRequest : Java.Lang.Object
 	{
-		IsReadyToPayRequest(List<int> allowedPaymentMethods)
-		{
-			AllowedPaymentMethods = allowedPaymentMethods;
-		}
-
-		internal List<int> AllowedPaymentMethods { get; }
-
 		public static Builder NewBuilder() => new Builder();
 
 		public sealed class Builder : Java.Lang.Object
 		{
-			readonly List<int> allowedPaymentMethods = new List<int>();
+			public Builder AddAllowedPaymentMethod(int paymentMethod) => this;
 
-			public Builder AddAllowedPaymentMethod(int paymentMethod)
-			{
-				allowedPaymentMethods.Add(paymentMethod);
-				return this;
-			}
-
-			public IsReadyToPayRequest Build() => new IsReadyToPayRequest(allowedPaymentMethods);
+			public IsReadyToPayRequest Build() => new IsReadyToPayRequest();
 		}
 	}
 
 	public sealed class PaymentDataRequest : Java.Lang.Object
 	{
-		internal TransactionInfo TransactionInfo { get; private set; }
-		internal List<int> AllowedPaymentMethods { get; } = new List<int>();
-		internal CardRequirements CardRequirements { get; private set; }
-		internal PaymentMethodTokenizationParameters TokenizationParameters { get; private set; }
-
 		public static Builder NewBuilder() => new Builder();
 
 		public sealed class Builder : Java.Lang.Object
 		{
-			readonly PaymentDataRequest request = new PaymentDataRequest();
+			public Builder SetTransactionInfo(TransactionInfo transactionInfo) => this;
 
-			public Builder SetTransactionInfo(TransactionInfo transactionInfo)
-			{
-				request.TransactionInfo = transactionInfo;
-				return this;
-			}
+			public Builder AddAllowedPaymentMethod(int paymentMethod) => this;
 
-			public Builder AddAllowedPaymentMethod(int paymentMethod)
-			{
-				request.AllowedPaymentMethods.Add(paymentMethod);
-				return this;
-			}
+			public Builder SetCardRequirements(CardRequirements cardRequirements) => this;
 
-			public Builder SetCardRequirements(CardRequirements cardRequirements)
-			{
-				request.CardRequirements = cardRequirements;
-				return this;
-			}
+			public Builder SetPaymentMethodTokenizationParameters(PaymentMethodTokenizationParameters parameters) => this;
 
-			public Builder SetPaymentMethodTokenizationParameters(PaymentMethodTokenizationParameters parameters)
-			{
-				request.TokenizationParameters = parameters;
-				return this;
-			}
-
-			public PaymentDataRequest Build() => request;
+			public PaymentDataRequest Build() => new PaymentDataRequest();
 		}
 	}
 
 	public sealed class TransactionInfo : Java.Lang.Object
 	{
-		internal int TotalPriceStatus { get; private set; }
-		internal string TotalPrice { get; private set; }
-		internal string CurrencyCode { get; private set; }
-
 		public static Builder NewBuilder() => new Builder();
 
 		public sealed class Builder : Java.Lang.Object
 		{
-			readonly TransactionInfo info = new TransactionInfo();
+			public Builder SetTotalPriceStatus(int totalPriceStatus) => this;
 
-			public Builder SetTotalPriceStatus(int totalPriceStatus)
-			{
-				info.TotalPriceStatus = totalPriceStatus;
-				return this;
-			}
+			public Builder SetTotalPrice(string totalPrice) => this;
 
-			public Builder SetTotalPrice(string totalPrice)
-			{
-				info.TotalPrice = totalPrice;
-				return this;
-			}
+			public Builder SetCurrencyCode(string currencyCode) => this;
 
-			public Builder SetCurrencyCode(string currencyCode)
-			{
-				info.CurrencyCode = currencyCode;
-				return this;
-			}
-
-			public TransactionInfo Build() => info;
+			public TransactionInfo Build() => new TransactionInfo();
 		}
 	}
 
 	public sealed class CardRequirements : Java.Lang.Object
 	{
-		internal List<int> AllowedCardNetworks { get; } = new List<int>();
-
 		public static Builder NewBuilder() => new Builder();
 
 		public sealed class Builder : Java.Lang.Object
 		{
-			readonly CardRequirements requirements = new CardRequirements();
+			public Builder AddAllowedCardNetworks(ICollection<Java.Lang.Integer> allowedCardNetworks) => this;
 
-			public Builder AddAllowedCardNetworks(ICollection<Java.Lang.Integer> allowedCardNetworks)
-			{
-				foreach (Java.Lang.Integer network in allowedCardNetworks)
-					requirements.AllowedCardNetworks.Add(network.IntValue());
-				return this;
-			}
-
-			public CardRequirements Build() => requirements;
+			public CardRequirements Build() => new CardRequirements();
 		}
 	}
 
 	public sealed class PaymentMethodTokenizationParameters : Java.Lang.Object
 	{
-		internal int TokenizationType { get; private set; }
-		internal Dictionary<string, string> Parameters { get; } = new Dictionary<string, string>();
-
 		public static Builder NewBuilder() => new Builder();
 
 		public sealed class Builder : Java.Lang.Object
 		{
-			readonly PaymentMethodTokenizationParameters parameters = new PaymentMethodTokenizationParameters();
+			public Builder SetPaymentMethodTokenizationType(int tokenizationType) => this;
 
-			public Builder SetPaymentMethodTokenizationType(int tokenizationType)
-			{
-				parameters.TokenizationType = tokenizationType;
-				return this;
-			}
+			public Builder AddParameter(string name, string value) => this;
 
-			public Builder AddParameter(string name, string value)
-			{
-				parameters.Parameters[name] = value;
-				return this;
-			}
-
-			public PaymentMethodTokenizationParameters Build() => parameters;
+			public PaymentMethodTokenizationParameters Build() => new PaymentMethodTokenizationParameters();
 		}
 	}
 
 	public sealed class PaymentData : Java.Lang.Object
 	{
-		PaymentData()
-		{
-		}
-
 		public PaymentMethodToken PaymentMethodToken { get; }
 
 		/// <summary>The stand-in never pays, so no result carries payment data.</summary>
@@ -237,10 +143,6 @@ namespace Android.Gms.Wallet
 
 	public sealed class PaymentMethodToken : Java.Lang.Object
 	{
-		PaymentMethodToken()
-		{
-		}
-
 		public string Token { get; }
 	}
 }
@@ -249,8 +151,5 @@ namespace Android.Gms.Common.Apis
 {
 	public sealed class Status : Java.Lang.Object
 	{
-		Status()
-		{
-		}
 	}
 }

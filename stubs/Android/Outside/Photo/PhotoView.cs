@@ -7,10 +7,6 @@ namespace ImageViews.Photo
 {
 	public class PhotoView : ImageView
 	{
-		public PhotoView(Context context) : base(context)
-		{
-		}
-
 		public PhotoView(Context context, IAttributeSet attr) : base(context, attr)
 		{
 		}

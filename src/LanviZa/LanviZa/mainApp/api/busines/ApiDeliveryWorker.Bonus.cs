@@ -141,8 +141,7 @@ namespace LanviZa
 
 			public enum CheckinOrderErrorCode
 			{
-				Ok = 0,
-				Error = 1
+				Ok = 0
 			}
 
 			#endregion
@@ -174,7 +173,6 @@ namespace LanviZa
 			public class GetCustomerResponse
 			{
 				public ErrorCode ErrorCode { get; set; }
-				public string DisplayMessage { get; set; }
 				public Guid? Id { get; set; }
 				public string Name { get; set; }
 				public string Phone { get; set; }
@@ -194,7 +192,6 @@ namespace LanviZa
 
 			public class CustomersUpdateResponse
 			{
-				public ErrorCode ErrorCode { get; set; }
 				public string DisplayMessage { get; set; }
 				public Guid CustomerId { get; set; }
 				public List<WalletCodeInfo> WalletBalanceList { get; set; }

@@ -80,7 +80,7 @@ namespace LanviZa
 		#region Запрос к API
 
 		/// <summary>
-		/// Выполнить подписанный запрос к API доставки с токеном; при отказе в доступе (401) один раз обновить токен и повторить
+		/// Выполнить подписанный запрос к API доставки с токеном; если ответа нет, один раз повторить (при отказе в доступе (401) - с новым токеном)
 		/// </summary>
 		/// <param name="httpMethod">"GET" или "POST"</param>
 		/// <param name="apiMethod">Метод API</param>
@@ -102,7 +102,6 @@ namespace LanviZa
 			// заголовок
 			string headers = string.Format("{0}\n{1}\n{2}", httpMethod, url.Replace("http://", "").Replace("https://", ""), SignatureVersion);
 
-			T result = null;
 			using (HttpClientCustom client = new HttpClientCustom(AppSettings.Delivery.RequestTimeout))
 			{
 				client.DefaultRequestHeaders.Add("SignatureVersion", SignatureVersion);
@@ -134,7 +133,7 @@ namespace LanviZa
 
 							if (httpResponse.StatusCode != HttpStatusCode.Unauthorized)
 							{
-								result = DeliveryResponse.Create<T>(content, headers, httpResponse.Headers);
+								T result = DeliveryResponse.Create<T>(content, headers, httpResponse.Headers);
 								if (result != null)
 									return result;
 							}
@@ -158,7 +157,7 @@ namespace LanviZa
 					}
 				}
 			}
-			return result;
+			return null;
 		}
 
 		/// <summary>
@@ -220,9 +219,6 @@ namespace LanviZa
 			/// <returns>Ответ, null - пустой ответ или неверная подпись</returns>
 			public static T Create<T>(string content, string requestHeaders, HttpResponseHeaders headers) where T : class
 			{
-				if (UtilShared.IsNull(content) || UtilShared.IsNull(requestHeaders) || headers == null)
-					return null;
-
 				try
 				{
 					string signature = headers.TryGetValues("Signature", out IEnumerable<string> values) ? values.FirstOrDefault() : null;
