@@ -139,10 +139,12 @@ namespace LanviZa.Tests
 			Assert.Contains("TOAST: Необходимо ввести адрес доставки", app.Do("type eCoPhone " + Phone, "tap btnCoDelivery", "tap btnCoSendOrder"));
 			Assert.Contains("TOAST: Необходимо выбрать точку для самовывоза", app.Do("tap btnCoSelfService", "tap btnCoSendOrder"));
 
-			// Арбат works 10:00-22:00: a preorder at 23:30 (at 05:00 when it is late already) is refused by the point's check at sending
+			// Арбат works 10:00-22:00: a preorder at 23:30 (at 05:00 tomorrow when it is late already) is refused by the point's check at sending
 			PickPoint(app, "Арбате");
 			string time = DateTime.Now.Hour >= 22 ? "05:00" : "23:30";
 			app.Do("tap btnCoTimeManual", "tap btnCoTime", "type TimePicker " + time, "tap buttonOk");
+			if (app.Screen().Contains("Изменилась дата вашего заказа"))
+				app.Do("tap btnOk");
 			Assert.Contains(time, app.Screen());
 			app.Do("tap btnCoSendOrder");
 			string refused = Until(app, s => s.StartsWith("PopupSimpleDialog") && s.Contains("Отправка заказа"), "tap vCash", "tap btnSendOrder");
