@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace LanviZa
 {
@@ -80,6 +81,7 @@ namespace LanviZa
 		public bool MetricaEventListOrderSend { get; set; }
 
 		// Вкладки, профиль, авторизация
+		[JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
 		public List<string> TabList { get; set; } = new List<string>();
 		public List<string> ProfileList { get; set; }
 		public List<ProfileUrl> ProfileUrlList { get; set; }
@@ -136,6 +138,7 @@ namespace LanviZa
 
 		// Тип заказа, адрес, терминалы
 		public bool OrderTypeRequired { get; set; }
+		[JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
 		public List<OrderTypeEnum> OrderTypeListAvailable { get; set; } = new List<OrderTypeEnum> { OrderTypeEnum.Delivery, OrderTypeEnum.SelfService };
 		public AddressListFormPageDefaultType AddressListFormPageDefault { get; set; }
 		public bool AddressOnMapDisable { get; set; }

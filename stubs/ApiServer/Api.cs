@@ -884,7 +884,7 @@ public class Api
 			PaymentRec pay = S.Payments.Values.FirstOrDefault(p => p.PaymentId == paymentId);
 			return pay == null
 				? "<html><body><h3>Платеж не найден</h3></body></html>"
-				: $"<html><body><h3>Оплата заказа: {pay.Sum:0.##} ₽</h3><p>Платежный шлюз стенда: платеж не оплачен ({pay.State}).</p></body></html>";
+				: $"<html><body><h3>Оплата заказа: {pay.Sum:0.##} ₽</h3><p>Платежный шлюз стенда: платеж {pay.State switch { "payment.succeeded" => "оплачен", "payment.canceled" => "отменен", "refund.succeeded" => "возвращен", _ => "не оплачен" }} ({pay.State}).</p></body></html>";
 		}
 	}
 

@@ -21,16 +21,17 @@ public static class StandIn
 
 	/// <summary>
 	/// Start the stand-in on URL (e.g. http://127.0.0.1:0 for a free port); data from DATADIR (default: data beside the
-	/// assembly); state in memory. LOG gets the printed lines (codes, orders...; default: console).
+	/// assembly); state in memory, or kept in the file STATEPATH when given. LOG gets the printed lines (codes, orders...;
+	/// default: console).
 	/// </summary>
-	public static async Task<Handle> StartAsync(string url = "http://127.0.0.1:0", string dataDir = null, TextWriter log = null)
+	public static async Task<Handle> StartAsync(string url = "http://127.0.0.1:0", string dataDir = null, TextWriter log = null, string statePath = null)
 	{
 		WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
 		builder.Logging.ClearProviders();
 		builder.WebHost.UseUrls(url);
 		WebApplication app = builder.Build();
 
-		Store store = new(dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"), log ?? Console.Out);
+		Store store = new(dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"), log ?? Console.Out, statePath);
 		Api api = new(store);
 
 		app.MapGet("/", () => "LanviZa API stand-in");
@@ -122,7 +123,10 @@ public static class StandIn
 				post = null;
 			}
 			lock (store)
+			{
 				answer = api.Handle(method, request.Query, post, token, request.Host.Value, onlinePay, out status);
+				store.Save();
+			}
 		}
 
 		string json = answer.ToJsonString();

@@ -1,7 +1,9 @@
 // Stand-in for the delivery cloud API: its data (data/*.json, read afresh when a file changes) and its state
-// (tokens, customers, codes, orders, payments, bookings, reviews), kept in memory.
+// (tokens, customers, codes, orders, payments, bookings, reviews), kept in memory and, given a state file, saved
+// there when it changes and loaded from it at start.
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace ApiServer;
@@ -10,15 +12,35 @@ public class Store
 {
 	public static readonly JsonNodeOptions NodeOptions = new() { PropertyNameCaseInsensitive = true };
 
+	static readonly JsonSerializerOptions StateOptions = new() { PropertyNameCaseInsensitive = true };
+
 	readonly string dataDir;
+	readonly string statePath;
+	string savedState;
 	readonly Dictionary<string, (DateTime Time, JsonNode Node, int Revision)> cache = new();
 	public readonly TextWriter Log;
 	public State S = new();
 
-	public Store(string dataDir, TextWriter log)
+	public Store(string dataDir, TextWriter log, string statePath = null)
 	{
 		this.dataDir = dataDir;
+		this.statePath = statePath;
 		Log = log;
+		if (statePath != null && File.Exists(statePath))
+			S = JsonSerializer.Deserialize<State>(savedState = File.ReadAllText(statePath), StateOptions);
+	}
+
+	/// <summary>Write the state to the state file (if any) when it differs from what was saved; called under the store's lock</summary>
+	public void Save()
+	{
+		if (statePath == null)
+			return;
+		string text = JsonSerializer.Serialize(S, StateOptions);
+		if (text == savedState)
+			return;
+		File.WriteAllText(statePath + ".tmp", text);
+		File.Move(statePath + ".tmp", statePath, true);
+		savedState = text;
 	}
 
 	/// <summary>Data file data/NAME.json (a copy, free to change) and its revision (changes with the file's content)</summary>

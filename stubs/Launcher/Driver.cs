@@ -18,6 +18,9 @@ namespace Launcher
 		readonly TextWriter output;
 		bool started;
 
+		/// <summary>A `back` whose settling waits for the next line: a `back` right after it reaches the app at once, as a double press does.</summary>
+		bool backUnsettled;
+
 		/// <param name="output">Where the app's TOAST/INTENT/NOTIFICATION/EXCEPTION lines go (standard output when null).</param>
 		public Driver(TextWriter output = null)
 		{
@@ -53,6 +56,9 @@ namespace Launcher
 			int space = line.IndexOf(' ');
 			string command = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
 			string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+			if (backUnsettled && command != "back")
+				AndroidHost.WaitIdle(SettleSeconds);
+			backUnsettled = false;
 			try
 			{
 				switch (command)
@@ -67,7 +73,10 @@ namespace Launcher
 						return "";
 				}
 				string result = Act(command, rest);
-				AndroidHost.WaitIdle(SettleSeconds);
+				if (command == "back")
+					backUnsettled = true;
+				else
+					AndroidHost.WaitIdle(SettleSeconds);
 				if (AndroidHost.HasExited)
 					result = (result.Length > 0 ? result + Environment.NewLine : "") + "LAUNCHER: the app has closed";
 				return result;

@@ -102,7 +102,7 @@ namespace LanviZa.Tests
 			app.Do("tab Контакты");
 			string screen = app.Screen();
 			Assert.Contains("#lblDescription \"Пример кафе: пицца, супы и десерты с доставкой и самовывозом\"", screen);
-			Assert.Contains("#lblPhone \"+74950000000, +78120000000\"", screen);
+			Assert.Contains("#lblPhone \"+7 (495) 000-00-00, +7 (812) 000-00-00\"", screen);
 			Assert.Contains("#lblEmail \"hello@lanviza.example, feedback@lanviza.example\"", screen);
 			Assert.Contains("#lblAddress \"Москва, Тверская улица, 10\"", screen);
 

@@ -166,7 +166,7 @@ namespace LanviZa.Tests
 			app.Do("tap btnCoSendOrder");
 			string pay = Until(app, s => s.StartsWith("OrderCheckoutPayForm"));
 			Assert.Contains("\"100 ₽\"", pay);   // 100 welcome bonuses, under 30 % of the sum
-			app.Do("tap 100 ₽", "wait 1", "tap 100 ₽", "type eSum 150", "tap btnOk");
+			Assert.Contains("TOAST: Максимально доступная сумма к списанию 100", app.Do("tap 100 ₽", "wait 1", "tap 100 ₽", "type eSum 150", "tap btnOk"));
 			Assert.StartsWith("PopupBonusSumChangeDialog", app.Screen());   // above the wallet's maximum: not taken
 			app.Do("type eSum 50", "tap btnOk");
 			Assert.Contains("#lblSumPay \"481 ₽\"", app.Screen());

@@ -112,7 +112,7 @@ namespace LanviZa.Tests
 			Assert.Contains("#btnFeedback \"Оставить отзыв\"", screen);
 			Assert.DoesNotContain("#btnRefresh", screen);
 
-			Assert.Contains("INTENT: android.intent.action.VIEW tel:+7 (495) 000-00-00", app.Do("tap btnCall", "tap +74950000000"));
+			Assert.Contains("INTENT: android.intent.action.VIEW tel:+74950000000", app.Do("tap btnCall", "tap +7 (495) 000-00-00"));
 
 			// repeat: the croissant keeps its menu limit of 3, the soup (no limit) its 5, the cheesecake left the menu and is reported
 			app.Invoke(() => DatabaseHelper.SaveProductAsync(DatabaseHelper.GetProductListByGroup(Guid.Empty).Where(p => p.Code != "D-01").ToList())).GetAwaiter().GetResult();

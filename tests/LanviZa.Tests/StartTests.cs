@@ -71,6 +71,7 @@ namespace LanviZa.Tests
 				Assert.Equal(2, api.Calls("getConfig"));
 				Assert.Equal(downloads, Lists.Select(api.Calls).ToArray());
 				Assert.True(string.IsNullOrEmpty(second.Invoke(() => AppSettings.OwnerPhone)));
+				Assert.Equal(3, second.Invoke(() => AppSettings.GetConfigExternal().OrderTypeListAvailable.Count));   // the downloaded list replaces the default
 				second.Quit();
 
 				// a new menu: only the menu is downloaded, and the basket of the old menu is cleared

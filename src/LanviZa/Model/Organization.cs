@@ -17,7 +17,7 @@ namespace LanviZa
 		public string Description { get; set; }
 		public List<string> PhoneList { get; set; }
 
-		/// <summary>Телефоны для набора (PhoneList - для показа)</summary>
+		/// <summary>Телефоны для показа (PhoneList - для набора)</summary>
 		public List<string> PhoneOriginalList { get; set; }
 		public List<string> EmailList { get; set; }
 		public List<string> HomePageList { get; set; }

@@ -175,7 +175,7 @@ namespace LanviZa
 
 			if (decimalSum > this.maxSum)
 			{
-				Util.ToastShow("{0} {1}".ToFormat("Максимально доступная сумма к списанию", UtilShared.ToCurrencyStr(maxSum, true)), ToastLength.Short, this);
+				Util.ToastShow("{0} {1}".ToFormat("Максимально доступная сумма к списанию", UtilShared.ToCurrencyStr(maxSum, true)), ToastLength.Short, this.Activity);
 
 				return;
 			}
