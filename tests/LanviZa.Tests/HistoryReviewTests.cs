@@ -119,8 +119,8 @@ namespace LanviZa.Tests
 			Assert.Contains("TOAST: Заказ изменен, некоторые позиции на данный момент недоступны для заказа", app.Do("tap btnRepeat"));
 			screen = app.Screen();
 			Assert.StartsWith("TabHostForm > BasketForm", screen);
-			Assert.Contains("[0] Круассан | Сливочный, из слоёного теста | 360 | ₽ | 3 ШТ", screen);
-			Assert.Contains("[1] Борщ | Со сметаной и чесночными пампушками | 1750 | ₽ | 5 ШТ", screen);
+			Assert.Contains("[0] Круассан | Сливочный, из слоёного теста | 360 | ₽ | - | 3 ШТ", screen);
+			Assert.Contains("[1] Борщ | Со сметаной и чесночными пампушками | 1750 | ₽ | - | 5 ШТ", screen);
 		}
 
 		[Fact]

@@ -47,8 +47,8 @@ namespace LanviZa.Tests
 			// totals from the stand-in's loyalty calculation: 590 + 750, delivery below 1500
 			app.Do("tab Корзина", "wait 5");
 			string basket = app.Screen();
-			Assert.Contains("Пицца Маргарита | Бортик: Классический бортик | 590 | ₽ | 1 ШТ", basket);
-			Assert.Contains("Пицца Маргарита | Бортик: Сырный бортик, Двойной сыр | 750 | ₽ | 1 ШТ", basket);
+			Assert.Contains("Пицца Маргарита | Бортик: Классический бортик | 590 | ₽ | - | 1 ШТ", basket);
+			Assert.Contains("Пицца Маргарита | Бортик: Сырный бортик, Двойной сыр | 750 | ₽ | - | 1 ШТ", basket);
 			Assert.Contains("Сумма заказа | 1340 ₽ | Стоимость доставки | 199 ₽ | ИТОГО К ОПЛАТЕ | 1539 ₽", basket);
 			Assert.DoesNotContain("недоступно", basket);
 		}
@@ -133,17 +133,17 @@ namespace LanviZa.Tests
 			app.Do("tab Меню", "tap ПИЦЦА", "tap btnPrice", "back", "tap СУПЫ", "tap btnPrice", "tab Корзина", "wait 3");
 			app.Do("tap btnPlus 0", "tap btnMinus 1", "wait 3");
 			string basket = app.Screen();
-			Assert.Contains("Пицца Маргарита | Бортик: Классический бортик | 1180 | ₽ | 2 ШТ", basket);
+			Assert.Contains("Пицца Маргарита | Бортик: Классический бортик | 1180 | ₽ | - | 2 ШТ", basket);
 			Assert.DoesNotContain("Борщ", basket);
 
 			app.Do("item lvBasket 0", "tap btnPlus");
 			Assert.Contains("TOAST: Изменения сохранены", app.Do("tap СОХРАНИТЬ", "wait 3"));
-			Assert.Contains("1770 | ₽ | 3 ШТ", app.Screen());
+			Assert.Contains("1770 | ₽ | - | 3 ШТ", app.Screen());
 
 			app.Quit();
 			using var again = AppSession.Start(dataDir: app.DataDir, server: app.Server);
 			again.Do("tab Корзина", "wait 3");
-			Assert.Contains("Пицца Маргарита | Бортик: Классический бортик | 1770 | ₽ | 3 ШТ", again.Screen());
+			Assert.Contains("Пицца Маргарита | Бортик: Классический бортик | 1770 | ₽ | - | 3 ШТ", again.Screen());
 
 			// a promo code (logged-in customers): 10 % off, delivery free from 1500
 			const string phone = "+79005557788";
@@ -192,8 +192,8 @@ namespace LanviZa.Tests
 			Assert.Contains("TOAST: Максимальное количество 3 шт", added);
 			Assert.Contains("TOAST: Максимальное количество 3 шт", app.Do("tab Корзина", "wait 3", "tap btnPlus 1"));
 			string basket = app.Screen();
-			Assert.Contains("Капучино | Объём: 350 мл, Сироп | 280 | ₽ | 1 ШТ", basket);
-			Assert.Contains("Круассан | Сливочный, из слоёного теста | 360 | ₽ | 3 ШТ", basket);
+			Assert.Contains("Капучино | Объём: 350 мл, Сироп | 280 | ₽ | - | 1 ШТ", basket);
+			Assert.Contains("Круассан | Сливочный, из слоёного теста | 360 | ₽ | - | 3 ШТ", basket);
 		}
 
 		[Fact]
