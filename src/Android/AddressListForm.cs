@@ -247,6 +247,8 @@ namespace LanviZa {
 							else
 								SetFocusHome();
 						} else {
+							newAddress.StreetId = null;
+							newAddress.Street = null;
 							UpdateStreet();
 						}
 					}
