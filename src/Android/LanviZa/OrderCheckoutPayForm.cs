@@ -561,7 +561,7 @@ namespace LanviZa
       foreach (var p in paymentTypeList)
       {
         var mCode = p.Code.ToUpper();
-        if (mCode == mCardCode && isCardOnlineAvailable && configExternal.OnlinePayType != OnlinePayType.NotUsed || AppConfig.IsBankReviewBuild)
+        if (mCode == mCardCode && isCardOnlineAvailable && (configExternal.OnlinePayType != OnlinePayType.NotUsed || AppConfig.IsBankReviewBuild))
         {
           foreach (var mOnlinePaySubtype in onlinePaSubtypeAvailableList)
           {
@@ -892,6 +892,11 @@ namespace LanviZa
         intent.PutExtra("paramGooglePayGateway", googlePayGateway);
         intent.PutExtra("paramGooglePayMerchantId", googlePayMerchantId);
         intent.PutExtra("paramOnlinePayTest", onlinePayTest);
+      }
+      else if (isCardApplePay || isCardSbp)
+      {
+        intent.PutExtra("paramPaymentType", configExternal.OnlinePayTypeCode);
+        intent.PutExtra("paramPaymentName", isCardSbp ? "Система быстрых платежей" : "Apple Pay");
       }
       else if (isCardCourier)
       {
@@ -1737,6 +1742,7 @@ namespace LanviZa
           else if (isDeposit5000) strMessage = string.Format("Подготовить сдачу с 5000 {0}", "₽");
           else if (isDepositCustom) strMessage = string.Format("Подготовить сдачу с {0} {1}", Overload.GetText(eDepositCustom), "₽");
         }
+        comment = Intent.GetStringExtra("paramComment");
         if (UtilShared.IsNotNull(strMessage)) comment = comment + (UtilShared.IsNotNull(comment) ? ". " : "") + strMessage;
 
         if (!configExternal.SendOrderAsync)
@@ -1932,7 +1938,11 @@ namespace LanviZa
             errorCheck = ex;
           }
           await dialog.Hide();
-          if (errorCheck != null) throw errorCheck;
+          if (errorCheck != null)
+          {
+            Util.ShowPopupDialog(this, "Отправка заказа", errorCheck.Message);
+            return;
+          }
           if (result != null)
           {
             if (UtilShared.IsNotNull(result.Problem))
