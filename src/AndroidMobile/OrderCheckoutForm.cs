@@ -446,17 +446,17 @@ namespace LanviZa
                     {
                         Util.ToastShow("Отсутствуют доступные типы оплаты. Выберите другой тип заказа", ToastLength.Short, this);
                     }
-                    else if (isManualDeliveryDate)
+                    else
                     {
                         DateTime minDateTimeStart = UtilShared.RoundTo5Minute(DateTime.Now.AddMinutes(orderDurationInMinutes));
-                        if (customOrderTime < minDateTimeStart)
+                        if (isManualDeliveryDate && customOrderTime < minDateTimeStart)
                         {
                             var format = orderDurationInMinutes.ToString() + " " + "мин";
                             DialogMinTimeShow(isSelfService ? string.Format("Минимальное время приготовления {0}. Установить минимальное время?", format) : string.Format("Минимальное время приготовления и доставки {0}. Установить минимальное время?", format));
                         }
 
                         //date in future
-                        else if (customOrderTime.Date > DateTime.Now.Date.AddDays(configExternal.PreorderDeliveryMaxDay + 1))
+                        else if (isManualDeliveryDate && customOrderTime.Date > DateTime.Now.Date.AddDays(configExternal.PreorderDeliveryMaxDay + 1))
                         {
                             Util.ToastShow(string.Format("Заказ можно оформить максимум за {0} дн от текущей даты", configExternal.PreorderDeliveryMaxDay), ToastLength.Short, this);
                         }
@@ -467,8 +467,9 @@ namespace LanviZa
                     }
 
                     //check work time before send
-                    else if (configExternal.CheckWorkTimeBeforeSend)
+                    if (result && !isManualDeliveryDate && configExternal.CheckWorkTimeBeforeSend)
                     {
+                        result = false;
                         var dayHour = isSelfService && terminalSelfService != null ? terminalSelfService.OpeningHour(customOrderTime) : (!isSelfService && terminal != null ? terminal.OpeningHour(customOrderTime) : null);
 
                         if (dayHour == null) //average open hours for all terminal
@@ -510,13 +511,15 @@ namespace LanviZa
                     }
 
                     // check custom check first
-                    else if (vCustomCheckFirst.Visibility == ViewStates.Visible && isCustomCheckFirst && UtilShared.IsNull(eCustomCheckFirst.Text))
+                    if (result && vCustomCheckFirst.Visibility == ViewStates.Visible && isCustomCheckFirst && UtilShared.IsNull(eCustomCheckFirst.Text))
                     {
+                        result = false;
                         Util.ToastShow("Необходимо заполнить номер телефона друга, порекомендовавшего Вам GreenBowl", ToastLength.Short, this);
                         Overload.SetFocus(eCustomCheckFirst);
                     }
-                    else
+                    else if (result)
                     {
+                        result = false;
                         var loyality = DatabaseHelper.GetOrderLoyality(true)?.Response;
                         if (loyality?.CheckCreateOrderResult?.Problem != null && !string.IsNullOrEmpty(loyality.CheckCreateOrderResult.Problem))
                         {
