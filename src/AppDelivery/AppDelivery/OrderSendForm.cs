@@ -396,6 +396,10 @@ namespace LanviZa
 			{
 				AutoResolveHelper.ResolveTask(mPaymentsClient.LoadPaymentData(request), this, REQUESTCODE_GOOGLE_PAY);
 			}
+			else
+			{
+				CloseForm();
+			}
 		}
 
 		private PaymentDataRequest CreatePaymentDataRequest(OrderRequest orderRequest)
@@ -975,8 +979,8 @@ namespace LanviZa
 
 		protected override async void OnDestroy()
 		{
-			await OnlinePayFinished();
 			base.OnDestroy();
+			await OnlinePayFinished();
 		}
 
 		#region Screen
@@ -1248,7 +1252,8 @@ namespace LanviZa
 			}
 			catch { ShowError("Платеж банковской картой невозможен"); return; }
 
-			AppSettings.OnlinePayCardHash = savedCardHash;
+			if (Convert.ToInt16(chkCardSave.Tag.ToString()) == 1)
+				AppSettings.OnlinePayCardHash = savedCardHash;
 
 			payHelper.Register(hash);
 		}
@@ -1308,7 +1313,7 @@ namespace LanviZa
 				return;
 			}
 
-			if (!isSendResult)
+			if (!isSendResult || AppConfig.External.SendEmailAllOrderRequired)
 			{
 				var emailHelper = new EmailHelper();
 				var sendByEmailResult = await emailHelper.SendOrderEmail(orderRequest, orderInfo);
