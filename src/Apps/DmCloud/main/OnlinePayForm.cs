@@ -209,6 +209,10 @@ namespace LanviZa
             {
                 AutoResolveHelper.ResolveTask(mPaymentsClient.LoadPaymentData(request), this, REQUESTCODE_GOOGLE_PAY);
             }
+            else
+            {
+                CloseForm();
+            }
         }
 
         private PaymentDataRequest CreatePaymentDataRequest()
