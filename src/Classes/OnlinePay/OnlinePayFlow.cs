@@ -86,9 +86,9 @@ namespace LanviZa
             if (token.IsCancellationRequested)
                 return;
 
-            if (info == null)
+            if (info == null || !IsFinalState(info.State))
             {
-                // время ожидания оплаты истекло: платеж отменяется
+                // время ожидания оплаты истекло или опрос прерван ошибкой облака: платеж отменяется
                 await ApiOnlinePayWorker.CancelAsync(orderId);
                 info = await ApiOnlinePayWorker.GetPaymentInfoAync(orderId, GetTimeoutRequest(config), token);
                 if (token.IsCancellationRequested)
