@@ -99,9 +99,9 @@ namespace LanviZa
             if (cts.IsCancellationRequested)
                 return;
 
-            if (info == null)
+            if (info == null || info.ErrorCode != ApiOnlinePayWorker.ErrorCode.Success)
             {
-                // время ожидания оплаты истекло: результат проверяется еще раз
+                // время ожидания оплаты истекло или облако вернуло ошибку: результат проверяется еще раз
                 await PaymentFinish(true);
                 return;
             }
