@@ -324,7 +324,8 @@ namespace LanviZa
                     InJustDecodeBounds = true,
                     InPurgeable = true
                 };
-                BitmapFactory.DecodeStream(new System.IO.FileStream(file.Path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite), null, o);
+                using (var stream = new System.IO.FileStream(file.Path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
+                    BitmapFactory.DecodeStream(stream, null, o);
                 int nWidthTmp = o.OutWidth;
                 int nHeightTmp = o.OutHeight;
                 int nScale = 1;
@@ -340,7 +341,8 @@ namespace LanviZa
                 {
                     InSampleSize = nScale,
                 };
-                return BitmapFactory.DecodeStream(new System.IO.FileStream(file.Path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite), null, o2);
+                using (var stream2 = new System.IO.FileStream(file.Path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
+                    return BitmapFactory.DecodeStream(stream2, null, o2);
             }
             catch
             {
@@ -545,7 +547,7 @@ namespace LanviZa
         //-------------------------------------------------------------------------------
         public static int GetSharedInt(string key, int value)
         {
-            return Convert.ToInt16(GetSharedDecimal(key, Convert.ToDecimal(value)));
+            return Convert.ToInt32(GetSharedDecimal(key, Convert.ToDecimal(value)));
         }
         //-------------------------------------------------------------------------------
         //-------------------------------------------------------------------------------
@@ -1250,14 +1252,14 @@ namespace LanviZa
             int width = area.Width();
             int height = area.Height();
 
-            if (bitmap.Width < width)
+            if (bitmap.Width - area.Left < width)
             {
-                width = bitmap.Width;
+                width = bitmap.Width - area.Left;
             }
 
-            if (bitmap.Height < height)
+            if (bitmap.Height - area.Top < height)
             {
-                height = bitmap.Height;
+                height = bitmap.Height - area.Top;
             }
 
             Bitmap areaBitmap = Bitmap.CreateBitmap(bitmap, area.Left, area.Top, width, height);
