@@ -257,15 +257,12 @@ namespace LanviZa
 			Activity activity = (Activity)context;
 			if (ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.Camera) == Permission.Denied)
 			{
-				if (!ActivityCompat.ShouldShowRequestPermissionRationale(activity, Android.Manifest.Permission.Camera))
+				if (ActivityCompat.ShouldShowRequestPermissionRationale(activity, Android.Manifest.Permission.Camera))
 				{
 					PopupSimpleDialog dialog = new PopupSimpleDialog("Открыть заказ", AppConfig.NsCameraUsageDescription, "OK", null, null);
 					dialog.Show(activity);
 				}
-				else
-				{
-					ActivityCompat.RequestPermissions(activity, new String[] { Android.Manifest.Permission.Camera }, 1);
-				}
+				ActivityCompat.RequestPermissions(activity, new String[] { Android.Manifest.Permission.Camera }, 1);
 
 				return false;
 			}
