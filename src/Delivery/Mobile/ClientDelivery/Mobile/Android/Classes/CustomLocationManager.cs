@@ -40,6 +40,7 @@ namespace LanviZa
 				locationManager.RequestLocationUpdates(LocationManager.GpsProvider, minTime, GpsDistanceChange, this);
 			}
 			catch { return; }
+			if (!locationOnlyGpsProvider)
 			try
 			{
 				locationManager.RequestLocationUpdates(LocationManager.NetworkProvider, minTime, NetworkDistanceChange, this);
