@@ -122,6 +122,7 @@ namespace LanviZa
                 btnClear.Visibility = ViewStates.Gone;
                 return;
             }
+            searchList = null;
             lvStreet.Adapter = new StreetListAdapter(this, streetList);
             lvStreet.ItemClick -= listView_ItemClick;
             lvStreet.ItemClick += listView_ItemClick;
