@@ -202,6 +202,7 @@ namespace LanviZa
 
             if (orderRequest == null)
             {
+                btnAddCard.SetEnabled(true);
                 return;
             }
 
