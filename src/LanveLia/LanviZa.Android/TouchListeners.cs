@@ -221,7 +221,8 @@ namespace LanviZa
             if (cycleCompletionSource != null)
             {
                 // Ждем завершения последнего цикла
-                await cycleCompletionSource.Task;
+                await Task.WhenAny(cycleCompletionSource.Task, Task.Delay(TimeSpan.FromMilliseconds(rotateAnimation.Duration)));
+                cycleCompletionSource = null;
             }
             view.ClearAnimation();
         }
