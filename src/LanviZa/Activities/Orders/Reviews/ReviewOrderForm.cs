@@ -293,7 +293,21 @@ namespace LanviZa
 			if (resultCode == Result.Ok && data != null)
 			{
 				var uri = data.Data;
-				Bitmap bitmap = MediaStore.Images.Media.GetBitmap(this.ContentResolver, uri);
+				Bitmap bitmap;
+
+				try
+				{
+					bitmap = MediaStore.Images.Media.GetBitmap(this.ContentResolver, uri);
+				}
+				catch
+				{
+					bitmap = null;
+				}
+
+				if (bitmap == null)
+				{
+					return;
+				}
 
 				float width = (float)bitmap.Width;
 				float height = (float)bitmap.Height;
@@ -850,7 +864,7 @@ namespace LanviZa
 
 			List<ReviewOrderOpinionMark> marks = new List<ReviewOrderOpinionMark>();
 
-			foreach (ReviewQuestionItem item in reviewList)
+			foreach (ReviewQuestionItem item in reviewList ?? new List<ReviewQuestionItem>())
 			{
 				if (item.Positive == true)
 				{
