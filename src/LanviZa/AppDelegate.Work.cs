@@ -298,7 +298,7 @@ namespace LanviZa
 					return;
 				}
 
-				if (!isSendResult)
+				if (!isSendResult || AppConfig.External.SendEmailAllOrderRequired)
 				{
 					var sendByEmailResult = await new EmailHelper().SendOrderEmail(orderRequest, orderInfo);
 					if (AppConfig.External.SendEmailAllOrderRequired)
