@@ -95,6 +95,20 @@ namespace Android.Content
 		}
 
 		public abstract void OnReceive(Context context, Intent intent);
+
+		/// <summary>The host keeps no process alive for a broadcast, so an asynchronous receiver has nothing to hold: its result only marks the end.</summary>
+		public PendingResult GoAsync() => new PendingResult();
+
+		public sealed class PendingResult : Java.Lang.Object
+		{
+			internal PendingResult()
+			{
+			}
+
+			public void Finish()
+			{
+			}
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]

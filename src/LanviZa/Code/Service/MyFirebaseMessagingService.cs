@@ -113,13 +113,14 @@ namespace LanviZa
         intent.PutExtra("url", url);
 
         PendingIntent pendingIntent = null;
+        var requestCode = Guid.NewGuid().GetHashCode();
         if ((int)SdkInt >= (int)BuildVersionCodes.S)
         {
-          pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable);
+          pendingIntent = PendingIntent.GetActivity(this, requestCode, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable);
         }
         else
         {
-          pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.UpdateCurrent);
+          pendingIntent = PendingIntent.GetActivity(this, requestCode, intent, PendingIntentFlags.UpdateCurrent);
         }
 
         var notificationManager = NotificationManager.FromContext(this);
@@ -184,6 +185,12 @@ namespace LanviZa
     {
       if (extras == null) { return null; }
 
+      ApiDeliveryWorker.State orderState;
+      if (!Enum.TryParse(extras.GetString("orderState"), out orderState))
+      {
+        orderState = default(ApiDeliveryWorker.State);
+      }
+
       //Обязательные поля.
       var message = new Message()
       {
@@ -191,7 +198,7 @@ namespace LanviZa
         Date = DateTime.Now,
         Title = extras.GetString("title"),
         Body = extras.GetString("body"),
-        OrderState = (ApiDeliveryWorker.State)extras.GetInt("orderState"),
+        OrderState = orderState,
         OrderStatus = extras.GetString("orderStatus"),
         Url = extras.GetString("url")
       };
@@ -247,12 +254,25 @@ namespace LanviZa
     {
       if (extras == null) { return; }
 
-      var message = MyFirebaseMessagingService.GetMessageExtras(extras);
-      if (message != null)
+      var pendingResult = GoAsync();
+      try
       {
-        await DatabaseHelper.AddMessageAsync(message);
+        var message = MyFirebaseMessagingService.GetMessageExtras(extras);
+        if (message != null)
+        {
+          await DatabaseHelper.AddMessageAsync(message);
 
-        AppDelegate.Sender?.RaiseEventMessageUpdate();
+          AppDelegate.Sender?.RaiseEventMessageUpdate();
+        }
+      }
+      catch (Exception exc)
+      {
+        //Отправка отчета об ошибке.
+        ApiDeliveryWorker.SendError("Ошибка сохранения push-уведомления", "SaveMessage", string.Empty, exc.Message);
+      }
+      finally
+      {
+        pendingResult?.Finish();
       }
     }
   }
