@@ -926,7 +926,7 @@ public class Api
 		if (terminal["OpeningHours"] == null)
 			return true;
 		int minute = (int)(date - date.Date).TotalMinutes;
-		bool Open(JsonNode h, int time) => h != null && !Bool(h["Closed"]) && (Bool(h["AllDay"]) || (time >= Int(h["From"]) && time + duration <= Int(h["To"])));
+		bool Open(JsonNode h, int time) => h != null && !Bool(h["Closed"]) && (Bool(h["AllDay"]) ? time < 1440 : (time >= Int(h["From"]) && time + duration <= Int(h["To"])));
 		return Open(Hours(terminal, date), minute) || Open(Hours(terminal, date.AddDays(-1)), minute + 1440);
 	}
 

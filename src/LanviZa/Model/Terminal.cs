@@ -103,7 +103,7 @@ namespace LanviZa
 			bool IsOpen(OpeningHourInfo hour, int time)
 			{
 				if (hour == null || hour.Closed) return false;
-				if (hour.AllDay) return true;
+				if (hour.AllDay) return time < 1440;
 				int duration = isSelfService ? SelfServiceDurationInMinutes : hour.DeliveryDurationInMinutes;
 				return time >= hour.From && time + duration <= hour.To;
 			}
