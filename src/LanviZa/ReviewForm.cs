@@ -259,7 +259,19 @@ namespace LanviZa
             if (resultCode == Result.Ok && data != null)
             {
                 var bitmapUri = data.Data;
-                Bitmap imageBitmap = MediaStore.Images.Media.GetBitmap(ContentResolver, bitmapUri);
+                Bitmap imageBitmap;
+                try
+                {
+                    imageBitmap = MediaStore.Images.Media.GetBitmap(ContentResolver, bitmapUri);
+                }
+                catch
+                {
+                    imageBitmap = null;
+                }
+                if (imageBitmap == null)
+                {
+                    return;
+                }
                 float width = imageBitmap.Width;
                 float height = imageBitmap.Height;
                 if (width > IMAGE_MAX_WIDTH || height > IMAGE_MAX_HEIGHT)
