@@ -91,6 +91,8 @@ namespace LanviZa
             var config = AppConfig.External;
             isHideBasketButton = config.ButtonProductListToBasketHidden || !config.TabList.Any(t => t == "menu");
 
+            selfServiceInsideText = AppConfig.External.SelfServiceInsideText;
+
             tabWidgetHeight = 0;
             if (context.Parent != null)
             {
@@ -105,8 +107,6 @@ namespace LanviZa
                 var tabHost = (TabHost)((TabHostForm)parent).FindViewById(Android.Resource.Id.TabHost);
                 tabWidgetHeight = tabHost?.TabWidget?.MeasuredHeight ?? 0;
             }
-
-            selfServiceInsideText = AppConfig.External.SelfServiceInsideText;
         }
 
         public override long GetItemId(Int32 position)
