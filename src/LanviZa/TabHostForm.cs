@@ -921,10 +921,12 @@ namespace LanviZa
             this.isFormVisible = true;
             if (this.isAppInitStart)
             {
+                this.isAppInitStart = false;
                 this.AppInitStart();
             }
             if (this.isAppInitFinish)
             {
+                this.isAppInitFinish = false;
                 this.AppInitFinish();
             }
             if (this.isUpdateAuth)
@@ -972,7 +974,7 @@ namespace LanviZa
                     case LoadStatus.Start:        // start app
                         if (AppSettings.Region.IsNull())
                         {
-                            this.ShowRegionList();
+                            this.RunOnUiThread(this.ShowRegionList);
                         }
                         else
                         {
