@@ -530,7 +530,7 @@ namespace LanviZa
 
 				if (!await DatabaseHelper.SaveProductAsync(response.Nomenclature.ProductList)) { return false; }
 			}
-			catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
+			catch (Exception ex) { System.Console.WriteLine(ex.ToString()); return false; }
 
 			AppSettings.IsRefreshImage = true;
 
