@@ -353,7 +353,7 @@ namespace LanviZa
                     TabHostForm.SaveProfile(new ApiDeliveryWorker.Bonus.GetCustomerResponse
                     {
                         Name = eName.Text,
-                        Email = email,
+                        Email = eEmail.Text.Trim(),
                         Birthday = dtmBirthday,
                         ShouldReceivePromoActionsInfo = isPush,
                         Card = card,
