@@ -20,8 +20,19 @@ namespace LanviZa
         public event eOnCancel CancelClick;
         public event eOnOk OkClick;
         
+        public PopupSimpleDialog() : base()
+        {
+        }
+
         public PopupSimpleDialog(string title = null, string message = null, string okText = null, string cancelText = null, String otherText = null) : base()
         {
+            Bundle args = new Bundle();
+            args.PutString("title", title);
+            args.PutString("message", message);
+            args.PutString("okText", okText);
+            args.PutString("cancelText", cancelText);
+            args.PutString("otherText", otherText);
+            Arguments = args;
             this.title = title;
             this.message = message;
             this.okText = okText;
@@ -40,6 +51,15 @@ namespace LanviZa
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                message = Arguments.GetString("message");
+                okText = Arguments.GetString("okText");
+                cancelText = Arguments.GetString("cancelText");
+                otherText = Arguments.GetString("otherText");
+            }
 
             View view = inflater.Inflate(Resource.Layout.PopupSimpleDialog, container, false);
             

@@ -38,6 +38,8 @@ namespace Android.App
 
 		public int Id { get; internal set; }
 
+		public Bundle Arguments { get; set; }
+
 		internal bool IsRemoving { get; set; }
 
 		public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);

@@ -230,5 +230,7 @@ namespace Android.OS
 		public int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
 
 		public void PutInt(string key, int value) => Values[key] = value;
+
+		public void PutString(string key, string value) => Values[key] = value;
 	}
 }
