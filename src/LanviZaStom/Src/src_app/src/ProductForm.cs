@@ -457,8 +457,11 @@ namespace LanviZa
             holder.llModifier.SetHidden(true);
             holder.vSwitcherList.RemoveAllViews();
 
-            if (basketModifierExList != null) product.ModifierExList = basketModifierExList;
-            else product.ModifierExList = await GetModifierExListAsync(product.Id);
+            if (basketModifierExList != null) holder.product.ModifierExList = basketModifierExList;
+            else holder.product.ModifierExList = await GetModifierExListAsync(holder.product.Id);
+            if (position != holder.Position) return;
+            UpdateHolder(holder);
+            holder.vSwitcherList.RemoveAllViews();
 
             if (holder.product.ModifierExList != null && holder.product.ModifierExList.Count > 0)
             {
@@ -803,6 +806,7 @@ namespace LanviZa
 
                 if (current.IsGroup == false)
                 {
+                    count = new decimal();
                     if (current.Count < (current.Type == ModifierType.Check && current.Required ? 1 : current.MinAmount))
                         message = UtilShared.ToFormat("Минимальное количество дополнения \"{0}\" в разделе \"{1}\" {2} шт.",
                                                       current.Modifier.Name,
