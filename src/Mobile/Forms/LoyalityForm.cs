@@ -33,6 +33,7 @@ namespace LanviZa
         private DateTime lastFormActive = DateTime.MinValue;
         private bool isUpdatingCardNumber;
         private CancellationTokenSource tBarcode;
+        private bool isBarcodeTimer;
         private bool shortCodeIsCamera;
         private List<MarketingAction> actionList;
         private Guid idempotenceKey = Guid.NewGuid();
@@ -167,6 +168,10 @@ namespace LanviZa
             }
             if (isFormVisible) return;
             isFormVisible = true;
+            if (isBarcodeTimer)
+            {
+                await BarCodeDynamicUpdate();
+            }
             if (isAppInitStart)
             {
                 AppInitStartIfNeeded();
@@ -203,6 +208,8 @@ namespace LanviZa
             isFormVisible = false;
             updateImage = null;
             CancelTimerUpdate();
+            isBarcodeTimer = tBarcode != null;
+            CancelTimerBarcode();
         }
 
         private void AppInitStart()
