@@ -404,7 +404,7 @@ namespace LanviZa
                         var actionGroupList = DatabaseHelper.GetGroupList().Where(x => x.IsActionList).ToList();
                         if ((actionGroupList == null) || (actionGroupList.Count == 0))
                         {
-                            CloseForm();
+                            RunOnUiThread(() => CloseForm());
                             return;
                         }
                         group = actionGroupList.First();
@@ -468,7 +468,7 @@ namespace LanviZa
                             totalFiber += Math.Round(productExList[i].Product.FiberFullAmount * productExList[i].Product.WeightScale, 1);
                             totalFat += Math.Round(productExList[i].Product.FatFullAmount * productExList[i].Product.WeightScale, 1);
                             totalCarbohydrate += Math.Round(productExList[i].Product.CarbohydrateFullAmount * productExList[i].Product.WeightScale, 1);
-                            if ((i == count - 1) || ((i > 0) && productExList[i + 1].IsFirstInGroup))
+                            if ((i == count - 1) || productExList[i + 1].IsFirstInGroup)
                             {
                                 var productInner = new Product
                                 {
