@@ -861,6 +861,9 @@ namespace LanviZa
 
         public static string CheckOrderTypeAvailable(Product product)
         {
+            if (product.OrderTypeTagList?.Contains(AppSettings.OrderTypeActive) == true)
+                return null;
+
             if (product.OrderTypeTagList?.Any(x => x == OrderTypeEnum.Delivery) == true && AppSettings.OrderTypeActive != OrderTypeEnum.Delivery)
                 return UtilShared.ToFormat("Только для типа заказа \"{0}\"", "Доставка");
 
@@ -894,6 +897,14 @@ namespace LanviZa
 
             decimal priceCount = ((product.GetPriceByTerminal() + (product.IsPriceModifier ? product.GetModifierDefaultSumByTerminal() : 0)) * product.WeightScale);
 
+            if (count > 0)
+            {
+                int maxCountInOrder = product.MaxCountInOrder;
+                int? countByBasket;
+                if (maxCountInOrder > 0 && (countByBasket = basketList?.Where(b => b.Product != null && b.Product.Id == product.Id)?.Sum(b => b.Count) + count) > maxCountInOrder)
+                    throw new Exception(null, new Exception(UtilShared.ToFormat("Максимальное количество {0} шт", maxCountInOrder.ToString())));
+            }
+
             if (index < 0)
             {
                 Basket basket = new Basket
@@ -918,14 +929,6 @@ namespace LanviZa
 
                 if(isAutoAdd)
                     basketList[index].IsAutoAdd = true;
-            }
-
-            if (count > 0)
-            {
-                int maxCountInOrder = product.MaxCountInOrder;
-                int? countByBasket;
-                if (maxCountInOrder > 0 && (countByBasket = basketList?.Where(b => b.Product != null && b.Product.Id == product.Id)?.Sum(b => b.Count)) > maxCountInOrder)
-                    throw new Exception(null, new Exception(UtilShared.ToFormat("Максимальное количество {0} шт", maxCountInOrder.ToString())));
             }
 
             if (AppSettings.BonusSystem.IsActive && AppConfig.External.MetricaEventListAddBasket)
