@@ -1,7 +1,8 @@
 // Stand-in for the Picasso binding (Square.Picasso): loads a local image file into an ImageView, sized and transformed as asked;
-// the image and the callbacks come on the main thread after the call, as Picasso's do.
+// the image and the callbacks come on the main thread after the call, as Picasso's do, unless the request is cancelled or replaced first.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Android.Graphics;
 using Android.Host;
 using Android.Widget;
@@ -26,10 +27,13 @@ namespace Square.Picasso
 		public static Picasso Get() => instance;
 
 		public RequestCreator Load(Java.IO.File file) => new RequestCreator(file);
+
+		public void CancelRequest(ImageView view) => RequestCreator.Pending.Remove(view);
 	}
 
 	public class RequestCreator : Java.Lang.Object
 	{
+		internal static readonly ConditionalWeakTable<ImageView, RequestCreator> Pending = new ConditionalWeakTable<ImageView, RequestCreator>();
 		readonly Java.IO.File file;
 		readonly List<ITransformation> transformations = new List<ITransformation>();
 		int targetWidth;
@@ -71,6 +75,7 @@ namespace Square.Picasso
 
 		public void Into(ImageView target, Action onSuccess, Action<Java.Lang.Exception> onError = null)
 		{
+			Pending.AddOrUpdate(target, this);
 			Bitmap bitmap = file == null ? null : BitmapFactory.DecodeFile(file.Path);
 			if (bitmap == null)
 			{
@@ -82,6 +87,9 @@ namespace Square.Picasso
 				bitmap = transformation.Transform(bitmap);
 			AndroidHost.Post(() =>
 			{
+				if (!Pending.TryGetValue(target, out RequestCreator current) || current != this)
+					return;
+				Pending.Remove(target);
 				target.SetImageBitmap(bitmap);
 				onSuccess?.Invoke();
 			});

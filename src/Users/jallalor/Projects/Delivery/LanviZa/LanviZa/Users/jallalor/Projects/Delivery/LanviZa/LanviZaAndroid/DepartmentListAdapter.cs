@@ -106,6 +106,7 @@ namespace LanviZa
 			}
 			if (!isPhotoExist)
 			{
+				Picasso.Get().CancelRequest(holder.imgPhoto);
 				holder.imgPhoto.SetScaleType(ImageView.ScaleType.FitCenter);
 				holder.imgPhoto.SetImageResource(Resource.Drawable.logo_placeholder_4x);
 			}
