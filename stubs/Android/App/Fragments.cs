@@ -66,6 +66,11 @@ namespace Android.App
 		{
 		}
 
+		/// <summary>The host never recreates a fragment, so it never asks for its state.</summary>
+		public virtual void OnSaveInstanceState(Bundle outState)
+		{
+		}
+
 		public virtual void OnDestroy()
 		{
 		}

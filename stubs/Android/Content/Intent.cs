@@ -232,5 +232,9 @@ namespace Android.OS
 		public void PutInt(string key, int value) => Values[key] = value;
 
 		public void PutString(string key, string value) => Values[key] = value;
+
+		public long GetLong(string key) => Values.TryGetValue(key, out object v) && v is long l ? l : 0;
+
+		public void PutLong(string key, long value) => Values[key] = value;
 	}
 }

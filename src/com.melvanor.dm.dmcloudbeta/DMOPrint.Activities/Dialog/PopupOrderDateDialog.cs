@@ -38,6 +38,9 @@ namespace LanviZa {
       }
     }
 
+    public PopupOrderDateDialog () {
+    }
+
     public PopupOrderDateDialog (string cancelText, string clearText, DateTime dateTime) {
       this.cancelText = cancelText;
       this.clearText = clearText;
@@ -104,8 +107,24 @@ namespace LanviZa {
       Dialog.Window.SetLayout (WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent);
     }
 
+    public override void OnSaveInstanceState (Bundle outState) {
+      base.OnSaveInstanceState (outState);
+      outState.PutString ("cancelText", cancelText);
+      outState.PutString ("clearText", clearText);
+      outState.PutLong ("dateTime", dateTime.ToBinary ());
+      outState.PutLong ("minDate", minDate.ToBinary ());
+      outState.PutLong ("maxDate", maxDate.ToBinary ());
+    }
+
     public override void OnCreate (Bundle savedInstanceState) {
       base.OnCreate (savedInstanceState);
+      if (savedInstanceState != null) {
+        cancelText = savedInstanceState.GetString ("cancelText");
+        clearText = savedInstanceState.GetString ("clearText");
+        dateTime = DateTime.FromBinary (savedInstanceState.GetLong ("dateTime"));
+        minDate = DateTime.FromBinary (savedInstanceState.GetLong ("minDate"));
+        maxDate = DateTime.FromBinary (savedInstanceState.GetLong ("maxDate"));
+      }
       SetStyle (Android.App.DialogFragmentStyle.Normal, AppConfig.AppThemeLight ? Resource.Style.AppTheme_Light_PopupDialog : Resource.Style.AppTheme_PopupDialog);
     }
   }
