@@ -20,10 +20,18 @@ namespace LanviZa {
     private string clearText;
     private DateTime dateTime;
 
+    public PopupOrderTimeDialog () {
+    }
+
     public PopupOrderTimeDialog (string cancelText, string clearText, DateTime dateTime) {
       this.cancelText = cancelText;
       this.clearText = clearText;
       this.dateTime = dateTime;
+      Bundle args = new Bundle ();
+      args.PutString ("cancelText", cancelText);
+      args.PutString ("clearText", clearText);
+      args.PutLong ("dateTime", dateTime.ToBinary ());
+      Arguments = args;
     }
 
     public void Show (Activity context) {
@@ -83,6 +91,11 @@ namespace LanviZa {
 
     public override void OnCreate (Bundle savedInstanceState) {
       base.OnCreate (savedInstanceState);
+      if (Arguments != null) {
+        cancelText = Arguments.GetString ("cancelText");
+        clearText = Arguments.GetString ("clearText");
+        dateTime = DateTime.FromBinary (Arguments.GetLong ("dateTime"));
+      }
       SetStyle (Android.App.DialogFragmentStyle.Normal, AppConfig.AppThemeLight ? Resource.Style.AppTheme_Light_PopupDialog : Resource.Style.AppTheme_PopupDialog);
     }
   }
