@@ -1528,6 +1528,10 @@ namespace LanviZa
                    {
                        lvProduct.RemoveHeaderView(vheaderProduct);
                    }
+                   else
+                   {
+                       break;
+                   }
                }
 
                vHeaderProduct.Tag = "header";
@@ -1841,6 +1845,11 @@ namespace LanviZa
            {
                ChangeDepartmentIfNeeded(AppSettings.DepartmentIdActive);
            }
+
+           if (isUpdateRegion)
+           {
+               ChangeRegionIfNeeded();
+           }
        }
 
        void OnStopForm()
@@ -2021,7 +2030,7 @@ namespace LanviZa
                         // Check stopList
                         List<Guid> terminalIdList = AppSettings.ChkTerminalIdByDepartment.Select(c => c.TerminalId).ToList();
                         List<Guid> stopList = DatabaseHelper.GetStopListByTerminal(terminalIdList).Where(s => s.Balance <= 0).Select(s => s.ProductId).ToList();
-                        groupList = groupList.Where(g => g.IsIncludedInMenu && !g.IsActionList && (g.LinkList?.Any() ?? IsProductAvailable(g.Id, stopList, terminalIdList))).ToList();
+                        groupList = groupList.Where(g => g.IsIncludedInMenu && !g.IsActionList && ((g.LinkList?.Any() ?? false) || IsProductAvailable(g.Id, stopList, terminalIdList))).ToList();
 
                         if (groupList != null && groupList.Any())
                         {
