@@ -115,6 +115,7 @@ namespace LanviZa
             holder = (ViewHolder)convertView.Tag;
 
             holder.imgPhoto.Tag = item.Name;
+            Picasso.Get().CancelRequest(holder.imgPhoto);
             if (item.IsImageExist)
             {
                 var fileName = DatabaseHelper.GetPhotoFileName(item.Id, item.ImageId);
@@ -127,6 +128,10 @@ namespace LanviZa
                     if (AppConfig.ListItemPhotoCenterCrop) { holder.imgPhoto.SetScaleType(ImageView.ScaleType.FitCenter);}
                     holder.imgPhoto.SetImageResource(Resource.Mipmap.PhotoGrey);
                 }
+            }
+            else
+            {
+                holder.imgPhoto.SetImageDrawable(null);
             }
 
             var sDate = string.Empty;
