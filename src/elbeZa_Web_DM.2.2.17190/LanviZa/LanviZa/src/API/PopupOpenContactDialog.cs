@@ -28,6 +28,10 @@ namespace LanviZa
         private string phone;
         private string mapSearch;
 
+        public PopupOpenContactDialog()
+        {
+        }
+
         public PopupOpenContactDialog(string title, string textBtnMaps, string textBtnPhone, string textBtnCancel, string mapSearch, string phone)
         {
             this.title = title;
@@ -36,11 +40,30 @@ namespace LanviZa
             this.textBtnCancel = textBtnCancel;
             this.mapSearch = mapSearch;
             this.phone = phone;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutString("textBtnMaps", textBtnMaps);
+            args.PutString("textBtnPhone", textBtnPhone);
+            args.PutString("textBtnCancel", textBtnCancel);
+            args.PutString("mapSearch", mapSearch);
+            args.PutString("phone", phone);
+            Arguments = args;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                textBtnMaps = Arguments.GetString("textBtnMaps");
+                textBtnPhone = Arguments.GetString("textBtnPhone");
+                textBtnCancel = Arguments.GetString("textBtnCancel");
+                mapSearch = Arguments.GetString("mapSearch");
+                phone = Arguments.GetString("phone");
+            }
 
             View view = inflater.Inflate(Resource.Layout.PopupBottomSheet, container, false);
 
