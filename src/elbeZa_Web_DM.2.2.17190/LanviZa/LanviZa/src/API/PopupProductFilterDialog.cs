@@ -78,6 +78,12 @@ namespace LanviZa
 
 
         // Конструктор
+        public PopupProductFilterDialog()
+        {
+            this.filterList = new List<ProductFilter>();
+        }
+
+        // Конструктор
         public PopupProductFilterDialog(List<ProductFilter> filterList)
         {
             this.filterList = filterList;
