@@ -26,16 +26,32 @@ namespace LanviZa
             eName.SelectAll();
         }
 
+        public PopupChangeName()
+        {
+        }
+
         public PopupChangeName(string title, string name, string cancel)
 		{
 			this.title = title;
 			this.name = name;
             this.cancel = cancel;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutString("name", name);
+            args.PutString("cancel", cancel);
+            Arguments = args;
 		}
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			if (Arguments != null)
+			{
+				title = Arguments.GetString("title");
+				name = Arguments.GetString("name");
+				cancel = Arguments.GetString("cancel");
+			}
 			var view = inflater.Inflate(Resource.Layout.popup_change_name, container, false);
 
 			eName = view.FindViewById<EditText>(Resource.Id.eName);
