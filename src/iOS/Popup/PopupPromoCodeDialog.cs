@@ -22,16 +22,32 @@ namespace LanviZa
 
         private EditText ePromoCode;
 
+        public PopupPromoCodeDialog()
+		{
+		}
+
         public PopupPromoCodeDialog(string title, string value, string cancelButtonTitle)
 		{
             this.title = title;
             this.value = value;
             this.cancelButtonTitle = cancelButtonTitle;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutString("value", value);
+            args.PutString("cancelButtonTitle", cancelButtonTitle);
+            Arguments = args;
 		}
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                value = Arguments.GetString("value");
+                cancelButtonTitle = Arguments.GetString("cancelButtonTitle");
+            }
             View v = inflater.Inflate(Resource.Layout.popup_promo_code, container, false);
 
             LinearLayout ll = v.FindViewById<LinearLayout>(Resource.Id.ll);
