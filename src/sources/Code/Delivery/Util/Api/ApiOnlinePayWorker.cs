@@ -195,10 +195,11 @@ namespace LanviZa
                 client.DefaultRequestHeaders.Add("SignatureVersion", SignatureVersion);
                 client.DefaultRequestHeaders.Add("Signature"       , signature);
 
-                var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutRequest));
+                var timeout = CancellationTokenSource.CreateLinkedTokenSource(tokenOnlinePayFlow);
+                timeout.CancelAfter(TimeSpan.FromSeconds(timeoutRequest));
                 try
                 {
-                    var httpResponse = await client.GetAsync(url);
+                    var httpResponse = await client.GetAsync(url, timeout.Token);
                     result           = GetPaymentInfoResponse.Create(await httpResponse.Content.ReadAsStringAsync(), headers, httpResponse.Headers);
                 }
                 catch
@@ -224,10 +225,11 @@ namespace LanviZa
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
-                timeout = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutRequest));
+                timeout = CancellationTokenSource.CreateLinkedTokenSource(tokenOnlinePayFlow);
+                timeout.CancelAfter(TimeSpan.FromSeconds(timeoutRequest));
                 try
                 {
-                    var httpResponse = await client.GetAsync(url);
+                    var httpResponse = await client.GetAsync(url, timeout.Token);
                     result           = GetPaymentInfoResponse.Create(await httpResponse.Content.ReadAsStringAsync(), headers, httpResponse.Headers);
                 }
                 catch (Exception ex)
