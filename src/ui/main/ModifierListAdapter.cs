@@ -143,6 +143,7 @@ namespace LanviZa
                 viewHolder.llChk.Visibility = ViewStates.Gone;
                 viewHolder.lblUnavailable.Visibility = ViewStates.Gone;
 
+                viewHolder.llCount.Visibility = ViewStates.Visible;
                 viewHolder.lblCount.Visibility = ViewStates.Visible;
                 viewHolder.lblCount.Text = itm.Count.ToString("0");
 
