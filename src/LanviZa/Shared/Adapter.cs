@@ -302,6 +302,7 @@ namespace LanviZa
 
                 holder.imgPhoto.Tag = entry.Product.Name;
 
+                Picasso.Get().CancelRequest(holder.imgPhoto);
                 if (entry.Product.IsImageExist)
                 {
                     string filename = DatabaseHelper.GetPhotoFileName(entry.Product.Id, entry.Product.ImageId, 0);
@@ -539,6 +540,7 @@ namespace LanviZa
             imgPhoto.SetImageBitmap(null);
             imgPhoto.SetBackgroundResource(ProductListAdapter.GetListPhotoEmptyDrawable());
 
+            Picasso.Get().CancelRequest(imgPhoto);
             if (item.IsImageExist)
                 ProductListAdapter.LoadImage(imgPhoto, DatabaseHelper.GetPhotoFileName("news", item.ImageId.Value, AppSettings.ImageSizeSmall));
             else

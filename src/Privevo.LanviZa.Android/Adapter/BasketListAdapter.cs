@@ -4,6 +4,7 @@ using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Square.Picasso;
 using static LanviZa.ApiDeliveryWorker.Bonus;
 using static LanviZa.ApiDeliveryWorker.Customers;
 using System;
@@ -347,6 +348,7 @@ namespace LanviZa
                 holder.vCard.RequestLayout();
                 holder.lblSelector.RequestLayout();
 
+                Picasso.Get().CancelRequest(holder.imgPhoto);
                 if (item.Product.IsImageExist)
                 {
                     string photoName = DatabaseHelper.GetPhotoFileName(item.Product.Id, item.Product.ImageId, 0);
