@@ -53,7 +53,16 @@ namespace LanviZa.Tests
 			string all = app.Screen();
 			Assert.Contains("Тверская улица", all);
 			Assert.DoesNotContain("Невский проспект", all);
-			app.Do("type eSearch арб");
+			// a row of the list as downloaded, before any search
+			app.Do("item lvStreet 1");
+			Assert.Contains("#lblStreet \"Арбат\"", app.Screen());
+			// a city of one street takes it; back in a city of many, its street is to be chosen again
+			app.Do("tap btnCity", "tap Химки");
+			Assert.Contains("#lblStreet \"Ленинградская улица\"", app.Screen());
+			app.Do("tap btnCity", "tap Москва");
+			Assert.Contains("TOAST: Необходимо выбрать улицу", app.Do("tap btnSave"));
+
+			app.Do("tap btnStreet", "type eSearch арб");
 			string found = app.Screen();
 			Assert.Contains("[0] Арбат", found);
 			Assert.Contains("[1] Новый Арбат", found);
@@ -252,7 +261,7 @@ namespace LanviZa.Tests
 		}
 
 		/// <summary>A copy of the stand-in's data folder, to change for one test.</summary>
-		static string CopyData()
+		internal static string CopyData()
 		{
 			string data = Directory.CreateTempSubdirectory("lanviza-data-").FullName;
 			foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
@@ -260,7 +269,7 @@ namespace LanviZa.Tests
 			return data;
 		}
 
-		static void Edit(string dataDir, string name, Action<JsonNode> change)
+		internal static void Edit(string dataDir, string name, Action<JsonNode> change)
 		{
 			string file = Path.Combine(dataDir, name + ".json");
 			JsonNode node = JsonNode.Parse(File.ReadAllText(file));

@@ -182,6 +182,37 @@ namespace LanviZa.Tests
 			Assert.Equal(50m, app.Server.Api.Read(s => s.Customers[Phone].Balance));
 		}
 
+		[Fact]
+		public async Task CardTypedOnTheOldSendingPathIsNotKeptUnlessSaveIsTicked()
+		{
+			StandIn.Handle server = await StandIn.StartAsync("http://127.0.0.1:0", log: TextWriter.Null);
+			server.Api.Configure("config.OnlinePayType", JsonValue.Create("CloudPayments"));
+			using AppSession app = Start(server);
+			AddPizza(app);
+			CheckoutAt(app, "Тверской");
+			Until(app, s => s.StartsWith("OrderSendForm") && s.Contains("#btnCardSend"), "tap vCard", "tap btnSendOrder");
+			app.Do("type eCardNumber 4242 4242 4242 4242", "type eCardMonth 12", "type eCardYear 30", "type eCardHolder IVAN PETROV", "type eCardCvc 123", "tap btnCardSend");
+			Assert.Equal(1, server.Api.Calls("onlinepay/register"));
+			Assert.Null(app.Invoke(() => AppSettings.OnlinePayCardHash));
+		}
+
+		[Fact]
+		public async Task ChangeIsAskedOnceInTheCommentOfAnOrderSentAgainAfterARefusal()
+		{
+			string data = AddressAboutTests.CopyData();
+			using AppSession app = Start(await StandIn.StartAsync("http://127.0.0.1:0", data, TextWriter.Null));
+			AddPizza(app);
+			CheckoutAt(app, "Тверской");
+			AddressAboutTests.Edit(data, "terminals", terminals => terminals.AsArray().First(t => ((string)t["Name"]).Contains("Тверской"))["IsOrderProhibited"] = true);
+			app.Do("tap vCash", "tap chkDeposit", "tap btnDeposit1000");
+			Assert.Contains("временно не принимает заказы", Until(app, s => s.StartsWith("PopupSimpleDialog") && s.Contains("Отправка заказа"), "tap btnSendOrder"));
+
+			AddressAboutTests.Edit(data, "terminals", terminals => terminals.AsArray().First(t => ((string)t["Name"]).Contains("Тверской"))["IsOrderProhibited"] = false);
+			Until(app, s => s.StartsWith("OrderSendNewForm") && s.Contains("#lblNumber"), "tap btnOk", "tap btnSendOrder");
+			string comment = (string)app.Server.Api.Read(s => s.Orders.Single()).Request["Order"]["Comment"];
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(comment, "Подготовить сдачу с 1000 ₽"));
+		}
+
 		#region Steps
 
 		/// <summary>The app on its tabs; the menu's promotion slider never lets it idle, so each act settles for at most a second (transitions are awaited by Until)</summary>

@@ -138,6 +138,7 @@ namespace LanviZa.Tests
 			Assert.Contains("TOAST: Введите email", app.Do("type eEmail anna@example", "tap btnSave"));
 			app.Do("type eEmail anna@example.ru", "tap eSex", "tap Женский", "tap btnBirthdayChange", "type DatePicker 14.03.1992", "tap buttonOk", "tap chkPush");
 			Assert.Contains("TOAST: Личные данные сохранены", app.Do("tap btnSave", "wait 2"));
+			Assert.Equal("anna@example.ru", app.Invoke(() => AppSettings.BonusSystem.Email));
 			app.Do("tap btnProfileEdit", "wait 2");
 			string profile = app.Screen();
 			Assert.Contains("#eEmail \"anna@example.ru\"", profile);
@@ -150,6 +151,12 @@ namespace LanviZa.Tests
 			app.Do("tap btnBonusRefresh", "wait 2");
 			Assert.Contains("#lblRank \"БАЗОВЫЙ\"", app.Screen());
 			Assert.Contains("\"100\"", app.Screen());
+			// a refresh still spinning when another tab is opened ends, and the button takes taps again
+			app.Driver.SettleSeconds = 0.2;
+			app.Do("tap btnBonusRefresh", "tab Меню");
+			app.Driver.SettleSeconds = 1;
+			string refreshed = app.Do("wait 2", "tab Профиль", "screen");
+			Assert.DoesNotContain("(disabled)", refreshed.Split('\n').First(l => l.Contains("#btnBonusRefresh")));
 			Assert.Matches("INTENT: android.intent.action.SEND \\w{32}", app.Do("tap Пригласить друга", "wait 2"));
 			Assert.Contains("INTENT: android.intent.action.VIEW https://t.me/lanviza_cafe", app.Do("tap Связаться с нами", "tap Написать в Telegram"));
 			app.Do("tap Уведомления");
@@ -247,8 +254,9 @@ namespace LanviZa.Tests
 			Assert.Contains("https://lanviza.example/new", app.Do("tap Да"));
 
 			// messages tab: an order message; copy, delete one, delete all
-			app.Do("push type=order title=Заказ body=\"Заказ готов\"", "tap btnNotification");
+			app.Do("push type=order title=Заказ body=\"Заказ готов\" orderState=3", "tap btnNotification");
 			Assert.Contains("Заказ | Заказ готов", app.Screen());
+			Assert.Contains(app.Invoke(() => DatabaseHelper.GetMessageListAsync().Result), m => m.OrderState == ApiDeliveryWorker.State.OnWay);
 			Assert.Contains("TOAST: Скопировано", app.Do("long Заказ готов", "tap Скопировать текст"));
 			app.Do("long Заказ готов", "tap Удалить");
 			Assert.Contains("Список пуст", app.Screen());
