@@ -18,13 +18,22 @@ namespace LanviZa
         public delegate void eOnClear();
         public event eOnClear OnClear;
 
-        private readonly string title;
-        private readonly string btnOkText;
+        private string title;
+        private string btnOkText;
+
+        public PopupMenuDialog()
+        {
+        }
 
         public PopupMenuDialog(string title, string btnOkText = "Удалить все")
         {
             this.title = title;
             this.btnOkText = btnOkText;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutString("btnOkText", btnOkText);
+            Arguments = args;
         }
 
         public void Show(Activity context)
@@ -35,6 +44,11 @@ namespace LanviZa
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                btnOkText = Arguments.GetString("btnOkText");
+            }
             View vPlugin = inflater.Inflate(Resource.Layout.popup_dialog_menu, container, false);
 
             var vOverlayWhite = vPlugin.FindViewById<LinearLayout>(Resource.Id.vOverlayWhite);

@@ -17,11 +17,21 @@ namespace LanviZa
         private string message;
         private string accept;
 
+        public PopupUserAgreementDialog()
+        {
+        }
+
         public PopupUserAgreementDialog(string title, string message, string accept)
         {
             this.title = title;
             this.message = message;
             this.accept = accept;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutString("message", message);
+            args.PutString("accept", accept);
+            Arguments = args;
         }
 
         public void Show(Activity context)
@@ -32,6 +42,12 @@ namespace LanviZa
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                message = Arguments.GetString("message");
+                accept = Arguments.GetString("accept");
+            }
             View vImage = inflater.Inflate(Resource.Layout.popup_user_agreement_dialog, container, false);
 
             TextView lblTitle = vImage.FindViewById<TextView>(Resource.Id.lblTitle);

@@ -84,6 +84,10 @@ namespace LanviZa
 			TextView lblMessage;
 			ImageView pbWait;
 
+			public WaitDialog()
+			{
+			}
+
 			public WaitDialog(PopupWaitDialogHelper helper)
 			{
 				this.helper = helper;
@@ -91,6 +95,12 @@ namespace LanviZa
 
 			public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 			{
+				if (helper == null)
+				{
+					Dismiss();
+					return null;
+				}
+
 				View view = inflater.Inflate(Resource.Layout.popup_wait_layout, container, false);
 
 				lblTitle = view.FindViewById<TextView>(Resource.Id.lblTitle);

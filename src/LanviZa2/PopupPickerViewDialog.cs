@@ -14,13 +14,22 @@ namespace LanviZa
         public delegate void eOnSelect(int index);
         public event eOnSelect OnSelect;
 
-        private readonly string title;
-        private readonly List<string> items;
+        private string title;
+        private List<string> items;
+
+        public PopupPickerViewDialog() : base()
+        {
+        }
 
         public PopupPickerViewDialog(string title, List<string> items) : base()
         {
             this.title = title;
             this.items = items;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutStringArrayList("items", items);
+            Arguments = args;
         }
 
         public void Show(Activity context)
@@ -31,6 +40,12 @@ namespace LanviZa
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                items = new List<string>(Arguments.GetStringArrayList("items"));
+            }
 
             var view = inflater.Inflate(Resource.Layout.popup_picker_view_dialog, container, false);
 

@@ -16,19 +16,19 @@ namespace LanviZa
         public delegate void eOnButtonClick(int index);
         public event eOnButtonClick OnButtonClick = null;
 
-        readonly String title;
-        readonly List<String> menuList;
-        readonly int selectIndex = -1;
+        String title;
+        List<String> menuList;
+        int selectIndex = -1;
 
         public bool ShowCancel { get; set; }
 
-        public PopupMenuListDialog(String title, String menu, int selectIndex = -1)
+        public PopupMenuListDialog()
         {
-            this.title = title;
-            this.menuList = new List<String>() { menu };
-            this.selectIndex = selectIndex;
-
             ShowCancel = true;
+        }
+
+        public PopupMenuListDialog(String title, String menu, int selectIndex = -1) : this(title, new List<String>() { menu }, selectIndex)
+        {
         }
 
         public PopupMenuListDialog(String title, List<String> menuList, int selectIndex = -1)
@@ -38,6 +38,12 @@ namespace LanviZa
             this.selectIndex = selectIndex;
 
             ShowCancel = true;
+
+            var args = new Bundle();
+            args.PutString("title", title);
+            args.PutStringArrayList("menuList", menuList);
+            args.PutInt("selectIndex", selectIndex);
+            Arguments = args;
         }
 
         public void Show(Activity context)
@@ -48,6 +54,13 @@ namespace LanviZa
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+
+            if (Arguments != null)
+            {
+                title = Arguments.GetString("title");
+                menuList = new List<String>(Arguments.GetStringArrayList("menuList"));
+                selectIndex = Arguments.GetInt("selectIndex");
+            }
 
             var v = inflater.Inflate(Resource.Layout.LayoutPopupMenuListDialog, container, false);
 

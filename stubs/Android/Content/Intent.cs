@@ -236,5 +236,9 @@ namespace Android.OS
 		public long GetLong(string key) => Values.TryGetValue(key, out object v) && v is long l ? l : 0;
 
 		public void PutLong(string key, long value) => Values[key] = value;
+
+		public IList<string> GetStringArrayList(string key) => Values.TryGetValue(key, out object v) ? v as IList<string> : null;
+
+		public void PutStringArrayList(string key, IList<string> value) => Values[key] = value;
 	}
 }

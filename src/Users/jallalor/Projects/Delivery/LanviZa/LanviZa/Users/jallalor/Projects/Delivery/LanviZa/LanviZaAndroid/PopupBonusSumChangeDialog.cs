@@ -33,6 +33,10 @@ namespace LanviZa
 		private TextView lblRoundSumDetail;
 		private TextView lblTotalSum;
 
+		public PopupBonusSumChangeDialog()
+		{
+		}
+
 		public PopupBonusSumChangeDialog(string wallet, int programType, decimal maxSum, decimal sumOrder, OrderCheckoutPayForm.BonusPayment bonusPayment, decimal bonusRoundSumUnit)
 		{
 			this.wallet = wallet;
@@ -58,6 +62,11 @@ namespace LanviZa
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			if (this.bonusPayment == null)
+			{
+				this.Dismiss();
+				return null;
+			}
 			View view = inflater.Inflate(Resource.Layout.PopupBonusSumChangeDialog, container, false);
 
 			TextView lblWallet = view.FindViewById<TextView>(Resource.Id.lblWallet);
@@ -126,6 +135,10 @@ namespace LanviZa
 		public override void OnStart()
 		{
 			base.OnStart();
+			if (this.bonusPayment == null)
+			{
+				return;
+			}
 
 			Dialog.Window.SetLayout(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 			Dialog.Window.SetBackgroundDrawableResource(global::Android.Resource.Color.Transparent);
