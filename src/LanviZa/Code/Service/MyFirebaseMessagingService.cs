@@ -185,11 +185,7 @@ namespace LanviZa
     {
       if (extras == null) { return null; }
 
-      ApiDeliveryWorker.State orderState;
-      if (!Enum.TryParse(extras.GetString("orderState"), out orderState))
-      {
-        orderState = default(ApiDeliveryWorker.State);
-      }
+      Enum.TryParse(extras.GetString("orderState"), out ApiDeliveryWorker.State orderState);
 
       //Обязательные поля.
       var message = new Message()
