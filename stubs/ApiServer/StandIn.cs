@@ -12,7 +12,7 @@ namespace ApiServer;
 
 public static class StandIn
 {
-	/// <summary>Secret.Key and Secret.Sign of src/LanviZa/AppData.cs (copied, the app assembly is not referenced)</summary>
+	/// <summary>Secret.Key and Secret.Sign of src/AppData.cs (copied, the app assembly is not referenced)</summary>
 	public const string Key = "YOUR_KEY";
 	public const string Sign = "YOUR_SIGN";
 
